@@ -1,0 +1,5 @@
+namespace RalriVan.Shared.Models.Auth;
+
+// Request para helper de login JWT
+
+public record RefreshTokenRequest(string RefreshToken);

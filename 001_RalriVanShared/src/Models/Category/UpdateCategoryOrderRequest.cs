@@ -1,0 +1,6 @@
+namespace RalriVan.Shared.Models.Category;
+
+/// <summary>
+/// The list holds category ids in their intended display order.
+/// </summary>
+public record UpdateCategoryOrderRequest(List<Guid> CategoryIds);

@@ -1,0 +1,7 @@
+namespace RalriVan.Shared.Models.Push;
+
+/// <summary>
+/// Removes a staff device registration identified only by its token.
+/// </summary>
+public record UnregisterDeviceRequest(
+    string Token);

@@ -1,0 +1,6 @@
+namespace RalriVan.Shared.Rules;
+
+/// <summary>
+/// Como o cliente recebe o pedido.
+/// </summary>
+public enum CustomerOrderKind { Delivery, Pickup, Table }

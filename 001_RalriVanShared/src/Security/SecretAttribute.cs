@@ -1,0 +1,5 @@
+namespace RalriVan.Shared.Security;
+
+/// <summary>Marca uma prop string como sensível.</summary>
+[AttributeUsage(AttributeTargets.Property)]
+public sealed class SecretAttribute : Attribute;

@@ -1,0 +1,8 @@
+using RalriVan.Shared.Models.Order;
+using RalriVan.Utilities;
+
+namespace RalriVan.Components.Pages.Orders;
+
+public partial class OrderManager
+{
+}

@@ -145,3 +145,13 @@ public class FileStorageSettings
 {
     public FileStorageProvider Provider { get; set; } = FileStorageProvider.Local;
 }
+
+/// <summary>
+/// Dados de apresentação da aplicação.
+/// </summary>
+public class ApplicationDetail
+{
+    public string ApplicationName { get; set; }
+    public string Description { get; set; }
+    public string ContactWebsite { get; set; }
+}

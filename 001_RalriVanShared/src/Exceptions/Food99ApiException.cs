@@ -18,4 +18,11 @@ public class Food99ApiException : HttpRequestException
     /// This holds the partner's error text as received.
     /// </summary>
     public string ErrMsg { get; }
+
+    public Food99ApiException(int errno, string errMsg)
+        : base($"99Food: {errMsg} (errno {errno})")
+    {
+        Errno = errno;
+        ErrMsg = errMsg;
+    }
 }

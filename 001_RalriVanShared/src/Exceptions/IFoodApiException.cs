@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
@@ -11,6 +12,14 @@ public sealed partial class IFoodApiException : HttpRequestException
     public string? ErrorCode { get; }
     public string? ErrorMessage { get; }
     public string Body { get; }
+
+    public IFoodApiException(string operation, HttpStatusCode statusCode, string? errorCode, string? errorMessage, string body)
+        : base($"iFood {operation} falhou ({(int)statusCode}): {errorMessage ?? errorCode ?? body}", null, statusCode)
+    {
+        ErrorCode = errorCode;
+        ErrorMessage = errorMessage;
+        Body = body;
+    }
 
     /// <summary>
     /// Reads the whole body before returning, so the response content is consumed; the raw text

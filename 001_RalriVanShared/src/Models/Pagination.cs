@@ -25,18 +25,17 @@ public class Pagination<T>
     }
 
     /// <summary>
-    /// Used by System.Text.Json, which binds parameters to properties by name; "count" and
-    /// "pageIndex" match no property, so they get default values when deserializing.
+    /// Used by System.Text.Json, which binds parameters to properties by name.
     /// </summary>
     [JsonConstructor]
-    public Pagination(List<T> items, int count, int pageIndex, int pageSize)
+    public Pagination(List<T> items, int totalCount, int currentPage, int pageSize)
     {
         Items = items;
-        TotalCount = count;
-        CurrentPage = pageIndex;
+        TotalCount = totalCount;
+        CurrentPage = currentPage;
         PageSize = pageSize;
         // Rounds up, e.g. count 21 with pageSize 10 gives 3 pages. A pageSize of 0 makes the
         // division infinite or NaN, so the cast result is undefined.
-        TotalPages = (int)Math.Ceiling(count / (double)pageSize);
+        TotalPages = (int)Math.Ceiling(totalCount / (double)pageSize);
     }
 }

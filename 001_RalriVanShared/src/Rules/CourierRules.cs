@@ -8,7 +8,7 @@ public static class CourierRules
 {
     /// <summary>Vínculo ainda em aberto. Entregue, recusado e cancelado não contam.</summary>
     public static bool IsActive(CourierAssignmentStatus? status) =>
-        status is CourierAssignmentStatus.Offered
+        status is CourierAssignmentStatus.Sent
             or CourierAssignmentStatus.Accepted
             or CourierAssignmentStatus.PickedUp;
 

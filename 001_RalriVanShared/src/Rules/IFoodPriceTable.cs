@@ -65,6 +65,9 @@ public sealed partial class IFoodPriceTable : IMarketplacePriceTable
     public decimal OptionPrice(decimal price, IFoodSalesChannel channel = IFoodSalesChannel.Delivery)
         => MarketplacePriceRules.WithMargin(price, StoreMargin(channel));
 
+    /// <summary>Whether the channel has a store margin of its own.</summary>
+    public bool HasOwnMargin(IFoodSalesChannel channel) => ChannelMargin(channel) is not null;
+
     /// <summary>
     /// A channel with no margin of its own falls back to the general store margin.
     /// </summary>

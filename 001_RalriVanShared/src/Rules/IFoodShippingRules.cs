@@ -35,12 +35,12 @@ public static class IFoodShippingRules
         => !string.IsNullOrWhiteSpace(pickupCode)
            && confirmedAt is null
            && DeliveredByIFood(deliveredBy, partner, partnerStatus)
-           && driverStatus is not (IFoodDriverStatus.OnTheWay or IFoodDriverStatus.Arrived or IFoodDriverStatus.InTransit or IFoodDriverStatus.ArrivedAtDestination)
+           && driverStatus is not (IFoodDriverStatus.Collected or IFoodDriverStatus.ArrivedAtDestination)
            && !PartnerDeliveryRules.IsPickedUp(partnerStatus);
 
     public static bool NeedsPickupCode(OrderStatus from, OrderStatus to)
-        => from is OrderStatus.DispatchedForDelivery or OrderStatus.AtMerchant or OrderStatus.ReadyForPickup
-           && to is OrderStatus.Delivered or OrderStatus.Returned or OrderStatus.Undelivered;
+        => from is OrderStatus.OutForDelivery or OrderStatus.ReadyForDelivery
+           && to is OrderStatus.Delivered;
 
     /// <summary>
     /// Outside iFood, or with another partner, a request can always be cancelled; with the iFood
@@ -54,7 +54,7 @@ public static class IFoodShippingRules
     /// driver who has a status and has not returned to origin.
     /// </summary>
     public static bool Trackable(OrderStatus status, string? deliveredBy, IFoodDriverStatus? driverStatus, DeliveryPartner? partner, PartnerDeliveryStatus? partnerStatus)
-        => status is not (OrderStatus.Finalized or OrderStatus.Cancelled or OrderStatus.Undelivered)
+        => status is not (OrderStatus.Finished or OrderStatus.Cancelled)
            && (ShippingTrackable(partner, partnerStatus)
                || (string.Equals(deliveredBy, IFoodDelivery, StringComparison.OrdinalIgnoreCase)
                    && driverStatus is not null && driverStatus is not IFoodDriverStatus.ReturnedToOrigin));

@@ -2,7 +2,6 @@ using RalriVan.Shared.Models.Item;
 using RalriVan.Shared.Models.Menu;
 using RalriVan.Shared.Models.Product;
 using RalriVan.Shared.Models.SideDish;
-using RalriVan.Shared.Models.Shared;
 using System.Linq;
 
 namespace RalriVan.Shared.Rules

@@ -145,6 +145,13 @@ public static partial class PizzaRules
         return pick;
     }
 
+    /// <summary>Whether a choice is sold under the chosen size: a size by the pizza's own sizes; a flavor, edge or crust by its
+    /// listing under the size (before a size is chosen, every one passes); a non-pizza choice always.</summary>
+    public static bool Offered(PizzaResponse? pizza, SideDishResponse group, ItemResponse item, PizzaSizeResponse? size)
+        => pizza is null || group.PizzaPart is null
+            || (group.PizzaPart == PizzaPart.Size ? Size(pizza, item.Id) is not null
+                : size is null || PriceOf(pizza, size.ItemId, item.Id) is not null);
+
     /// <summary>A required group's only choosable listing under the size: offered and not sold out; null otherwise.</summary>
     private static ItemResponse? OnlyChoice(PizzaResponse pizza, SideDishResponse group, PizzaSizeResponse? size)
         => group.MinSelection > 0 && OptionDisplay.MenuItems(group).Where(i => !i.SoldOut && Offered(pizza, group, i, size)).ToList() is { Count: 1 } one ? one[0] : null;

@@ -37,7 +37,7 @@ public static class IFoodPaymentNames
     /// The first part is the iFood method when given, otherwise the generic Short name. Example:
     /// (any, DigitalWallet, " apple_pay ", "Visa") gives "Carteira digital Apple Pay Visa".
     /// </summary>
-    public static string Label(PaymentMethod method, IFoodPaymentMethod? iFoodMethod, string? wallet, string? brand)
+    public static string Label(PaymentMethod method, IFoodPaymentMethod? iFoodMethod, string? wallet, string? brand = null)
     {
         List<string> parts = [iFoodMethod.HasValue ? Short(iFoodMethod.Value) : PaymentMethodNames.Short(method)];
         // The wallet name is added only for DigitalWallet, so a stray wallet value on a card

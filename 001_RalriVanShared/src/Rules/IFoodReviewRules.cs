@@ -11,6 +11,8 @@ public static class IFoodReviewRules
     public const string FromMerchant = "MERCHANT";
     public const string PrivateVisibility = "PRIVATE";
     public const string PolicyUrl = "https://portal.ifood.com.br/evaluation-policies";
+    public const int AnswerMinLength = 10;
+    public const int AnswerMaxLength = 300;
 
     /// <summary>
     /// O prazo de resposta é de 5 dias corridos a partir da criação da avaliação.

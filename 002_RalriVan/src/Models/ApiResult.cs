@@ -6,8 +6,8 @@ namespace RalriVan.Models;
 /// </summary>
 public sealed record ApiError(
     string? Message,
-    Dictionary<string, string>? FieldErrors,
-    string? Code
+    Dictionary<string, string>? FieldErrors = null,
+    string? Code = null
 );
 
 public class ApiResult<T>

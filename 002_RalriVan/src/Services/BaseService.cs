@@ -128,7 +128,7 @@ public abstract class BaseService
     /// <summary>
     /// The message and the field errors of an error response; the whole of it is in <see cref="ApiError"/>.
     /// </summary>
-    protected async Task<(string Message, Dictionary<string, string>? FieldErrors)> ExtractErrorDetailAsync(HttpResponseMessage response)
+    protected async Task<(string Message, Dictionary<string, string>? Fields)> ExtractErrorDetailAsync(HttpResponseMessage response)
     {
         var error = await ExtractErrorAsync(response);
         return (error.Message, error.FieldErrors);

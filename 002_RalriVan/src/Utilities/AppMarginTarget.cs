@@ -18,11 +18,11 @@ public sealed record AppMarginTarget(
 {
     public string ChannelName => SaleChannelRules.Name(Channel);
     /// <summary>
-    /// Amazon takes the feminine preposition ("na"/"da"); every other channel takes the masculine
+    /// 99Food takes the feminine preposition ("na"/"da"); every other channel takes the masculine
     /// ("no"/"do"). OfChannel follows the same rule.
     /// </summary>
-    public string InChannel => (Channel == SaleChannel.Amazon ? "na" : "no") + " " + ChannelName;
-    public string OfChannel => (Channel == SaleChannel.Amazon ? "da" : "do") + " " + ChannelName;
+    public string InChannel => (Channel == SaleChannel.Food99 ? "na" : "no") + " " + ChannelName;
+    public string OfChannel => (Channel == SaleChannel.Food99 ? "da" : "do") + " " + ChannelName;
     /// <summary>
     /// Names the source of the inherited margin for InheritedNote.
     /// </summary>
@@ -52,6 +52,14 @@ public sealed record AppMarginTarget(
     public static AppMarginTarget ForCategory(SaleChannel channel, IMarketplacePriceTable table, Guid categoryId, string name) =>
         new(channel, name, null, categoryId, null, table.CategoryMargin(categoryId), table.InheritedMargin(null),
             InheritedFromCategory: false, table.Rounding);
+
+    /// <summary>
+    /// A product target inherits its category's margin, and the general one when the category has
+    /// no margin of its own.
+    /// </summary>
+    public static AppMarginTarget ForProduct(SaleChannel channel, IMarketplacePriceTable table, Guid productId, Guid? categoryId, string name, decimal basePrice) =>
+        new(channel, name, productId, categoryId, basePrice, table.ProductMargin(productId), table.InheritedMargin(categoryId),
+            InheritedFromCategory: categoryId is { } category && table.CategoryMargin(category) is not null, table.Rounding);
 }
 
 /// <summary>Uma alteração de margem de um alvo. Margem nula volta a herdar.</summary>

@@ -16,10 +16,10 @@ public static class CustomerMessages
         var opening = first is null ? "Oi!" : $"Oi, {first}!";
         return segment switch
         {
-            CustomerSegment.Sleeping => opening + " Sentimos sua falta por aqui. Que tal pedir hoje?",
-            CustomerSegment.Birthday => first is null ? "Feliz aniversário! 🎉" : $"Feliz aniversário, {first}! 🎉",
-            CustomerSegment.Loyal => opening + " Obrigado pela preferência de sempre.",
-            CustomerSegment.DigitalOrder => opening + " Obrigado pelo seu pedido. Esperamos você de novo!",
+            CustomerSegment.Inactive => opening + " Sentimos sua falta por aqui. Que tal pedir hoje?",
+            CustomerSegment.Birthdays => first is null ? "Feliz aniversário! 🎉" : $"Feliz aniversário, {first}! 🎉",
+            CustomerSegment.Frequent => opening + " Obrigado pela preferência de sempre.",
+            CustomerSegment.New => opening + " Obrigado pelo seu pedido. Esperamos você de novo!",
             _ => opening
         };
     }

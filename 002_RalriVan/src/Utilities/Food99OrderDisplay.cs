@@ -12,17 +12,17 @@ public static class Food99OrderDisplay
     /// <summary>The delivery mode the platform chose.</summary>
     public static string DeliveryText(OrderResponse o) => o.Food99DeliveryType switch
     {
-        SelfService => "Retirada pelo cliente",
-        CollectByPlatform => "Entregador da 99",
-        CollectByMerchant => "Entrega própria",
+        Pickup => "Retirada pelo cliente",
+        Food99DeliveryType.Platform => "Entregador da 99",
+        Store => "Entrega própria",
         _ => "—",
     };
 
     /// <summary>The label for the handover code, which depends on the delivery type.</summary>
     public static string? CodeLabel(OrderResponse o) => o.Food99DeliveryType switch
     {
-        SelfService => "Código de retirada",
-        CollectByPlatform => "Código de coleta",
+        Pickup => "Código de retirada",
+        Food99DeliveryType.Platform => "Código de coleta",
         _ => null,
     };
 
@@ -38,24 +38,24 @@ public static class Food99OrderDisplay
     /// <summary>The courier's last pushed event — it only appears when a push arrived.</summary>
     public static string? CourierText(OrderResponse o) => o.Food99CourierStatus switch
     {
-        Food99CourierStatus.CourierAssigned => "Entregador designado",
-        Food99CourierStatus.CourierArrivedAtPickup => "Entregador chegou na loja",
-        Food99CourierStatus.Delivering => "Pedido coletado",
-        Food99CourierStatus.CourierArrivedAtDelivery => "Entregador chegou no cliente",
-        Food99CourierStatus.Delivered => "Entregue",
+        Food99CourierStatus.Assigned => "Entregador designado",
+        Food99CourierStatus.ArrivedAtStore => "Entregador chegou na loja",
+        Food99CourierStatus.Taken => "Pedido coletado",
+        Food99CourierStatus.ArrivedAtCustomer => "Entregador chegou no cliente",
+        Food99CourierStatus.Finished => "Entregue",
         Food99CourierStatus.Cancelled => "Entrega cancelada",
-        Food99CourierStatus.ReassignCourier => "Novo entregador designado",
-        Food99CourierStatus.Abnormal => "Entrega interrompida",
+        Food99CourierStatus.Reassigned => "Novo entregador designado",
+        Food99CourierStatus.Aborted => "Entrega interrompida",
         _ => null,
     };
 
     /// <summary>The fee line's name.</summary>
     public static string FeeText(Food99FeeType type) => type switch
     {
-        SmallOrderFee => "Taxa de pedido pequeno",
+        SmallOrder => "Taxa de pedido pequeno",
         Tip => "Gorjeta",
-        ServiceFee => "Taxa de serviço",
-        OrderMinimumSupplement => "Complemento do pedido mínimo",
+        Service => "Taxa de serviço",
+        MinimumTopUp => "Complemento do pedido mínimo",
         _ => "Taxa adicional",
     };
 

@@ -48,13 +48,13 @@ public static class IFoodOrderDisplay
 
     private static string? DriverStatusText(IFoodDriverStatus? status) => status switch
     {
-        IFoodDriverStatus.Designated => "Entregador designado",
-        IFoodDriverStatus.EnRouteToStore => "Entregador a caminho da loja",
-        IFoodDriverStatus.ArrivedAtStore => "Entregador chegou na loja",
+        IFoodDriverStatus.Assigned => "Entregador designado",
+        IFoodDriverStatus.GoingToOrigin => "Entregador a caminho da loja",
+        IFoodDriverStatus.ArrivedAtOrigin => "Entregador chegou na loja",
         IFoodDriverStatus.Collected => "Pedido coletado",
-        IFoodDriverStatus.ArrivedAtCustomer => "Entregador chegou no cliente",
-        IFoodDriverStatus.ReturningToStore => "Entregador voltando à loja",
-        IFoodDriverStatus.AtStore => "Pedido devolvido à loja",
+        IFoodDriverStatus.ArrivedAtDestination => "Entregador chegou no cliente",
+        IFoodDriverStatus.ReturningToOrigin => "Entregador voltando à loja",
+        IFoodDriverStatus.ReturnedToOrigin => "Pedido devolvido à loja",
         _ => null,
     };
 
@@ -140,11 +140,11 @@ public static class IFoodOrderDisplay
 
     /// <summary>Avançar o agendado antes do preparo exige justificativa (o preparo pertence ao iFood).</summary>
     public static bool AdvancesBeforePreparation(OrderResponse o, OrderStatus target)
-        => o.Source == OrderSource.Ifood
+        => o.Source == OrderSource.IFood
            && OrderDisplay.IsScheduled(o)
            && o.IFoodPreparationStart is { } preparationStart
            && DateTimeOffset.Now < preparationStart
-           && target is OrderStatus.Preparo or OrderStatus.Pronto or OrderStatus.Concluido;
+           && target is OrderStatus.InPreparation or OrderStatus.ReadyForDelivery or OrderStatus.Finished;
 
     /// <summary>
     /// Call this only after AdvancesBeforePreparation returned true, which guarantees

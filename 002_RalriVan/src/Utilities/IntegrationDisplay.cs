@@ -12,14 +12,14 @@ public static class IntegrationDisplay
     public static string IFoodStatus(IFoodConnectionStatus? status) => status switch
     {
         IFoodConnectionStatus.Connected => "Conectado",
-        IFoodConnectionStatus.AwaitingUserCode => "Pendente",
+        IFoodConnectionStatus.Pending => "Pendente",
         _ => "Desconectado",
     };
 
     public static string IFoodStatusCss(IFoodConnectionStatus? status) => status switch
     {
         IFoodConnectionStatus.Connected => "ok",
-        IFoodConnectionStatus.AwaitingUserCode => "warn",
+        IFoodConnectionStatus.Pending => "warn",
         _ => "neutral",
     };
 
@@ -30,10 +30,10 @@ public static class IntegrationDisplay
 
     public static string IFoodStoreState(IFoodStoreState state) => state switch
     {
-        Shared.Enums.IFoodStoreState.Open => "Aberta",
-        Shared.Enums.IFoodStoreState.OpenWithRestrictions => "Aberta com restrições",
+        Shared.Enums.IFoodStoreState.Ok => "Aberta",
+        Shared.Enums.IFoodStoreState.Warning => "Aberta com restrições",
         Shared.Enums.IFoodStoreState.Closed => "Fechada",
-        Shared.Enums.IFoodStoreState.Problem => "Com problema",
+        Shared.Enums.IFoodStoreState.Error => "Com problema",
         _ => "Indisponível",
     };
 
@@ -42,8 +42,8 @@ public static class IntegrationDisplay
     /// </summary>
     public static string IFoodStoreStateCss(IFoodStoreState state) => state switch
     {
-        Shared.Enums.IFoodStoreState.Open => "ok",
-        Shared.Enums.IFoodStoreState.Problem => "bad",
+        Shared.Enums.IFoodStoreState.Ok => "ok",
+        Shared.Enums.IFoodStoreState.Error => "bad",
         _ => "warn",
     };
 
@@ -54,7 +54,7 @@ public static class IntegrationDisplay
     {
         null or default(Food99StoreState) => "neutral",
         Food99StoreState.Open => "ok",
-        Food99StoreState.Closed or Food99StoreState.Maintenance or Food99StoreState.PartialException => "warn",
+        Food99StoreState.Closed or Food99StoreState.Paused => "warn",
         _ => "bad",
     };
 

@@ -31,17 +31,17 @@ public static class OrderDisplay
     {
         OrderStatus.Pending => "status-pending",
         OrderStatus.InPreparation => "status-inpreparation",
-        OrderStatus.Ready => "status-ready",
+        OrderStatus.ReadyForDelivery => "status-ready",
         OrderStatus.OutForDelivery => "status-outfordelivery",
         OrderStatus.Delivered => "status-delivered",
         OrderStatus.Cancelled => "status-cancelled",
-        OrderStatus.Finalizado => "status-finalizado",
+        OrderStatus.Finished => "status-finalizado",
         _ => string.Empty
     };
 
     public static string GetStatusText(OrderStatus status)
     {
-        return status != OrderStatus.Ready ? OrderStatusNames.Of(status) : "Pronto";
+        return status != OrderStatus.ReadyForDelivery ? OrderStatusNames.Of(status) : "Pronto";
     }
 
     /// <summary>
@@ -53,7 +53,7 @@ public static class OrderDisplay
     {
         // Only a Ready status on an order that is neither a table nor counter order gets the
         // longer text. Every other combination falls back to the single-argument text.
-        if (status != OrderStatus.Ready || order.Table != null || order.Source == OrderSource.Counter)
+        if (status != OrderStatus.ReadyForDelivery || order.Table != null || order.Source == OrderSource.Counter)
         {
             return GetStatusText(status);
         }
@@ -113,10 +113,10 @@ public static class OrderDisplay
             return "iFood · " + GetIFoodOrderTypeLabel(order.IFoodOrderType);
         }
 
-        if (order.Source == OrderSource.NinetyNineFood)
+        if (order.Source == OrderSource.Food99)
         {
-            // Anything other than Takeout, including PlatformDelivery, reads "Entrega".
-            return "99Food · " + (order.Food99DeliveryType == Food99DeliveryType.Takeout
+            // Anything other than Pickup, including Platform, reads "Entrega".
+            return "99Food · " + (order.Food99DeliveryType == Food99DeliveryType.Pickup
                 ? "Retirada"
                 : "Entrega");
         }
@@ -141,11 +141,11 @@ public static class OrderDisplay
     {
         OrderStatus.Pending => "sc-pending",
         OrderStatus.InPreparation => "sc-inprep",
-        OrderStatus.Ready => "sc-ready",
+        OrderStatus.ReadyForDelivery => "sc-ready",
         OrderStatus.OutForDelivery => "sc-outfordelivery",
         OrderStatus.Delivered => "sc-delivered",
         OrderStatus.Cancelled => "sc-cancelled",
-        OrderStatus.Finalizado => "sc-finalizado",
+        OrderStatus.Finished => "sc-finalizado",
         _ => "sc-default"
     };
 
@@ -171,8 +171,8 @@ public static class OrderDisplay
 
     /// <summary>Pedido de entrega: não é retirada nem balcão.</summary>
     public static bool IsDeliveryOrder(OrderResponse order) =>
-        order.Source == OrderSource.NinetyNineFood
-            ? order.Food99DeliveryType != Food99DeliveryType.Takeout
+        order.Source == OrderSource.Food99
+            ? order.Food99DeliveryType != Food99DeliveryType.Pickup
             : order.Source == OrderSource.IFood
                 ? string.IsNullOrWhiteSpace(order.IFoodOrderType) ||
                   string.Equals(order.IFoodOrderType, "DELIVERY", StringComparison.OrdinalIgnoreCase)
@@ -204,7 +204,7 @@ public static class OrderDisplay
         {
             // Only the ready-or-later steps are removed, never the current status. An order
             // already sitting in Ready still shows Ready even while a kitchen item is pending.
-            options.RemoveAll(s => s != order.Status && s is OrderStatus.Ready or OrderStatus.Delivered or OrderStatus.OutForDelivery);
+            options.RemoveAll(s => s != order.Status && s is OrderStatus.ReadyForDelivery or OrderStatus.Delivered or OrderStatus.OutForDelivery);
         }
 
         // Quando a plataforma entrega, a loja não marca saída, entrega nem finalização.
@@ -212,7 +212,7 @@ public static class OrderDisplay
         {
             // This runs after the kitchen filter, so both removals can apply together. The current
             // status always survives, because the select must still show where the order is.
-            options.RemoveAll(s => s != order.Status && s is OrderStatus.Delivered or OrderStatus.Finalizado or OrderStatus.OutForDelivery);
+            options.RemoveAll(s => s != order.Status && s is OrderStatus.Delivered or OrderStatus.Finished or OrderStatus.OutForDelivery);
         }
 
         return options;
@@ -238,7 +238,7 @@ public static class OrderDisplay
                 // Sem item de cozinha, o pedido pode ir direto para Pronto.
                 if (!hasKitchen)
                 {
-                    options.Add(OrderStatus.Ready);
+                    options.Add(OrderStatus.ReadyForDelivery);
                 }
                 // Entrega sem item de cozinha pode sair direto.
                 if (!hasKitchen && isDelivery)
@@ -249,11 +249,11 @@ public static class OrderDisplay
                 options.Add(OrderStatus.Cancelled);
                 break;
             case OrderStatus.InPreparation:
-                options.Add(OrderStatus.Ready);
+                options.Add(OrderStatus.ReadyForDelivery);
                 if (canClosePayment) options.Add(OrderStatus.Delivered);
                 options.Add(OrderStatus.Cancelled);
                 break;
-            case OrderStatus.Ready:
+            case OrderStatus.ReadyForDelivery:
                 if (isDelivery)
                 {
                     options.Add(OrderStatus.OutForDelivery);
@@ -266,7 +266,7 @@ public static class OrderDisplay
                 options.Add(OrderStatus.Cancelled);
                 break;
             case OrderStatus.Delivered:
-                if (hasTable) options.Add(OrderStatus.Finalizado);
+                if (hasTable) options.Add(OrderStatus.Finished);
                 options.Add(OrderStatus.Cancelled);
                 break;
         }
@@ -277,7 +277,7 @@ public static class OrderDisplay
         {
             // No iFood a loja não marca Entregue nem Finalizado por conta própria.
             options.RemoveAll(s => s != current
-                && (s == OrderStatus.Delivered || s == OrderStatus.Finalizado));
+                && (s == OrderStatus.Delivered || s == OrderStatus.Finished));
         }
 
         return options;
@@ -348,10 +348,10 @@ public static class OrderDisplay
         }
 
         var payment = pending[0];
-        // Payments tied to a gateway or to link, partner, app or wallet methods are confirmed
-        // elsewhere, not by this button.
+        // Payments tied to a gateway, sent as a link or paid online (app, partner or wallet) are
+        // confirmed elsewhere, not by this button.
         if (payment.Gateway is not null ||
-            payment.Method is PaymentMethod.PaymentLink or PaymentMethod.PartnerPaid or PaymentMethod.AppPending or PaymentMethod.DigitalWallet)
+            payment.Method is PaymentMethod.Link or PaymentMethod.Online)
         {
             return null;
         }
@@ -374,13 +374,13 @@ public static class OrderDisplay
     }
 
     public static bool CanEdit(OrderResponse o) =>
-        o.Status != OrderStatus.Cancelled && o.Source is not OrderSource.IFood and not OrderSource.NinetyNineFood;
+        o.Status != OrderStatus.Cancelled && o.Source is not OrderSource.IFood and not OrderSource.Food99;
 
     public static bool CanCollect(OrderResponse o) =>
         o.Status != OrderStatus.Cancelled && !IsFullyPaid(o) && !PlatformDelivers(o);
 
     // Em entrega ainda conta como pedido ativo.
-    public static bool IsActive(OrderResponse o) => o.Status is OrderStatus.Pending or OrderStatus.InPreparation or OrderStatus.Ready or OrderStatus.OutForDelivery;
+    public static bool IsActive(OrderResponse o) => o.Status is OrderStatus.Pending or OrderStatus.InPreparation or OrderStatus.ReadyForDelivery or OrderStatus.OutForDelivery;
     /// <summary>
     /// Timing and type come as text from iFood and are compared without regard to case.
     /// </summary>
@@ -396,7 +396,7 @@ public static class OrderDisplay
     public static DateTimeOffset? AcceptDeadline(OrderResponse o)
     {
         // The 99Food deadline counts from creation, whatever the delivery type.
-        if (o?.Source == OrderSource.NinetyNineFood && o.Status == OrderStatus.Pending)
+        if (o?.Source == OrderSource.Food99 && o.Status == OrderStatus.Pending)
         {
             return o.CreatedAt.AddMinutes(Food99AcceptMinutes);
         }
@@ -432,7 +432,7 @@ public static class OrderDisplay
     public static string IFoodCardCss(OrderResponse o) => o.Source switch
     {
         OrderSource.IFood => o.Status == OrderStatus.Cancelled ? " cg-ifood-card cg-ifood-cancelled" : " cg-ifood-card",
-        OrderSource.NinetyNineFood => o.Status == OrderStatus.Cancelled ? " cg-food99-card cg-ifood-cancelled" : " cg-food99-card",
+        OrderSource.Food99 => o.Status == OrderStatus.Cancelled ? " cg-food99-card cg-ifood-cancelled" : " cg-food99-card",
         _ => string.Empty
     };
 
@@ -450,7 +450,7 @@ public static class OrderDisplay
         {
             return OriginKind.IFood;
         }
-        if (o.Source == OrderSource.NinetyNineFood)
+        if (o.Source == OrderSource.Food99)
         {
             return OriginKind.Food99;
         }
@@ -480,7 +480,7 @@ public static class OrderDisplay
 
         // Checks run in priority order and the first match wins. A pending QR order from a table
         // comes right after a 99Food cancellation request.
-        if (o.Source == OrderSource.TableQrCode && o.Status == OrderStatus.Pending)
+        if (o.Source == OrderSource.Table && o.Status == OrderStatus.Pending)
         {
             return "Confirmar pedido da mesa";
         }
@@ -515,7 +515,7 @@ public static class OrderDisplay
 
     // Acima de 12h é resíduo de pedido parado: não vira alarme.
     public static bool IsLate(OrderResponse o) =>
-        o.Status is OrderStatus.Pending or OrderStatus.InPreparation or OrderStatus.Ready &&
+        o.Status is OrderStatus.Pending or OrderStatus.InPreparation or OrderStatus.ReadyForDelivery &&
         Age(o).TotalMinutes >= LateAfterMinutes && Age(o).TotalHours < 12;
 
     /// <summary>"há 14 min" / "há 2 h 09" / data quando o pedido já passou do dia.</summary>
@@ -547,28 +547,28 @@ public static class OrderDisplay
     {
         PaymentStatus.Approved => "ok",
         PaymentStatus.Pending => "warn",
-        PaymentStatus.Failed or PaymentStatus.Cancelled or PaymentStatus.Expired => "bad",
+        PaymentStatus.Rejected or PaymentStatus.Cancelled => "bad",
         _ => "neutral"
     };
 
     /// <summary>Onde o dinheiro sai: de volta pelo mesmo canal, só o dinheiro devolve na gaveta.</summary>
     public static string RefundPlace(PaymentResponse p) => p.Method switch
     {
-        PaymentMethod.Dinheiro => "em dinheiro",
-        PaymentMethod.Pix or PaymentMethod.CartaoMaquininha or PaymentMethod.CartaoNaMesa => "na maquininha",
+        PaymentMethod.Cash => "em dinheiro",
+        PaymentMethod.Pix or PaymentMethod.CreditCardMachine or PaymentMethod.DebitCardMachine => "na maquininha",
         PaymentMethod.Online => "pelo app do banco",
         _ => p.Gateway?.Name is { Length: > 0 } g ? "no app ou painel do " + g : "no app do banco ou da maquininha"
     };
 
     /// <summary>A pergunta do modal, antes de sair mexendo em caixa e status.</summary>
     public static string RefundConfirmText(PaymentResponse p) =>
-        p.Method == PaymentMethod.Dinheiro
+        p.Method == PaymentMethod.Cash
             ? $"Estornar R$ {p.Amount:N2} em dinheiro? O valor sai como Saída no caixa e você devolve em espécie ao cliente."
             : $"Marcar R$ {p.Amount:N2} como estornado? O sistema não devolve sozinho: faça a devolução {RefundPlace(p)}.";
 
     /// <summary>O que virou depois do clique.</summary>
     public static string RefundDoneText(PaymentResponse p) =>
-        p.Method == PaymentMethod.Dinheiro
+        p.Method == PaymentMethod.Cash
             ? "Pagamento estornado. Saída registrada no caixa."
             : $"Marcado como estornado. Faça a devolução {RefundPlace(p)}.";
 
@@ -586,14 +586,14 @@ public static class OrderDisplay
     /// <summary>O passo em que o enviado está, em texto do painel. Vazio quando não há envio.</summary>
     public static string PartnerStatus(PartnerDeliveryStatus? status) => status switch
     {
-        PartnerDeliveryStatus.Procurando => "Procurando entregador",
-        PartnerDeliveryStatus.AceiteLoja => "Entregador a caminho da loja",
-        PartnerDeliveryStatus.Coletado => "Pedido coletado",
-        PartnerDeliveryStatus.AceiteCliente => "A caminho do cliente",
-        PartnerDeliveryStatus.Concluido => "Entregue",
-        PartnerDeliveryStatus.Cancelado => "Cancelada",
-        PartnerDeliveryStatus.Devolvido => "Devolvida à loja",
-        PartnerDeliveryStatus.SemEntregador => "Sem entregador",
+        PartnerDeliveryStatus.Searching => "Procurando entregador",
+        PartnerDeliveryStatus.GoingToPickup => "Entregador a caminho da loja",
+        PartnerDeliveryStatus.PickedUp => "Pedido coletado",
+        PartnerDeliveryStatus.InTransit => "A caminho do cliente",
+        PartnerDeliveryStatus.Delivered => "Entregue",
+        PartnerDeliveryStatus.Cancelled => "Cancelada",
+        PartnerDeliveryStatus.Returned => "Devolvida à loja",
+        PartnerDeliveryStatus.Failed => "Sem entregador",
         _ => "",
     };
 
@@ -617,7 +617,7 @@ public static class OrderDisplay
     public static bool AwaitsFood99CancellationAnswer(OrderResponse? o)
     {
         // Null orders, other sources and orders with no request time all answer false.
-        if (o?.Source != OrderSource.NinetyNineFood || o.Food99CancelApplyAt is not { } apply)
+        if (o?.Source != OrderSource.Food99 || o.Food99CancelApplyAt is not { } apply)
         {
             return false;
         }
@@ -633,7 +633,7 @@ public static class OrderDisplay
     /// </summary>
     public static bool AwaitsFood99RefundAnswer(OrderResponse? o)
     {
-        if (o?.Source != OrderSource.NinetyNineFood || o.Food99RefundApplyAt is not { } apply)
+        if (o?.Source != OrderSource.Food99 || o.Food99RefundApplyAt is not { } apply)
         {
             return false;
         }
@@ -648,11 +648,11 @@ public static class OrderDisplay
     /// recebimento, em preparo ou pronto. Some sozinho depois da confirmação, que grava a data.
     /// </summary>
     public static bool NeedsFood99CashConfirmation(OrderResponse? o) =>
-        o?.Source == OrderSource.NinetyNineFood &&
-        o.Food99DeliveryType == Food99DeliveryType.PlatformDelivery &&
+        o?.Source == OrderSource.Food99 &&
+        o.Food99DeliveryType == Food99DeliveryType.Platform &&
         o.Food99CashConfirmedAt is null &&
         o.Food99ShopPaidMoney is > 0 &&
-        o.Status is OrderStatus.InPreparation or OrderStatus.Ready;
+        o.Status is OrderStatus.InPreparation or OrderStatus.ReadyForDelivery;
 
     /// <summary>
     /// A plataforma é quem entrega neste pedido. Nesse caso a loja não despacha nem
@@ -671,7 +671,7 @@ public static class OrderDisplay
         }
 
         // Any platform-delivered order that is not from 99Food is labelled iFood.
-        return o.Source == OrderSource.NinetyNineFood ? "Com a 99Food" : "Com o iFood";
+        return o.Source == OrderSource.Food99 ? "Com a 99Food" : "Com o iFood";
     }
 
     /// <summary>Total já devolvido neste pedido, para medir o quanto um cancelamento passou do que o cliente paga.</summary>
@@ -694,18 +694,18 @@ public static class OrderDisplay
 
     /// <summary>Itens do iFood não se editam; na 99Food só até haver cancelamento parcial.</summary>
     public static bool CanEditItems(OrderResponse o) =>
-        o.Source != OrderSource.IFood && (o.Source != OrderSource.NinetyNineFood || o.Food99PartialCancelledAt is null);
+        o.Source != OrderSource.IFood && (o.Source != OrderSource.Food99 || o.Food99PartialCancelledAt is null);
 
     /// <summary>Remover opcional não vale para pedidos de marketplace: o pedido nasce na plataforma.</summary>
     public static bool CanRemoveOptions(OrderResponse o) =>
-        o.Source is not OrderSource.IFood and not OrderSource.NinetyNineFood;
+        o.Source is not OrderSource.IFood and not OrderSource.Food99;
 
     /// <summary>
     /// A loja da 99Food entrega? Só no tipo de entrega pela loja. Fora do pedido da
     /// 99Food não há distinção.
     /// </summary>
     public static bool Food99StoreDelivers(OrderResponse o) =>
-        o.Source != OrderSource.NinetyNineFood || o.Food99DeliveryType == Food99DeliveryType.Delivery;
+        o.Source != OrderSource.Food99 || o.Food99DeliveryType == Food99DeliveryType.Store;
 
     /// <summary>
     /// Os entregadores que o botão "Meus entregadores" oferece neste pedido. No iFood,
@@ -723,7 +723,7 @@ public static class OrderDisplay
         // The status pattern binds only to o.Status, so this requires a code, no confirmation yet,
         // and an InPreparation or Ready status.
         var pending = !string.IsNullOrWhiteSpace(o.IFoodPickupCode) && o.IFoodPickupConfirmedAt is null
-            && o.Status is OrderStatus.InPreparation or OrderStatus.Ready;
+            && o.Status is OrderStatus.InPreparation or OrderStatus.ReadyForDelivery;
 
         return pending && IFoodShippingRules.DeliveredByIFood(o.IFoodDeliveredBy,
             o.DeliveryPartner, o.PartnerDeliveryStatus);
@@ -756,19 +756,19 @@ public static class OrderDisplay
         && Food99StoreDelivers(o)
         && o.Table == null &&
         !string.IsNullOrWhiteSpace(o.DeliveryAddress) &&
-        o.Status == OrderStatus.Ready &&
+        o.Status == OrderStatus.ReadyForDelivery &&
         !PartnerDeliveryRules.IsActive(o.PartnerDeliveryStatus)
         && !CourierRules.IsActive(o.CourierStatus);
 
     /// <summary>O envio interno (Courier) em texto de painel: chamado, a caminho da loja, saiu, entregue.</summary>
     public static string CourierStatus(CourierAssignmentStatus status) => status switch
     {
-        CourierAssignmentStatus.Pendente => "Aguardando aceite",
-        CourierAssignmentStatus.Aceito => "A caminho da loja",
-        CourierAssignmentStatus.EmEntrega => "Saiu para entrega",
-        CourierAssignmentStatus.Entregue => "Entregue",
-        CourierAssignmentStatus.Recusado => "Recusou",
-        CourierAssignmentStatus.Cancelado => "Cancelada",
+        CourierAssignmentStatus.Sent => "Aguardando aceite",
+        CourierAssignmentStatus.Accepted => "A caminho da loja",
+        CourierAssignmentStatus.PickedUp => "Saiu para entrega",
+        CourierAssignmentStatus.Delivered => "Entregue",
+        CourierAssignmentStatus.Rejected => "Recusou",
+        CourierAssignmentStatus.Cancelled => "Cancelada",
         _ => "",
     };
 
@@ -780,10 +780,10 @@ public static class OrderDisplay
     {
         OrderStatus.Pending,
         OrderStatus.InPreparation,
-        OrderStatus.Ready,
+        OrderStatus.ReadyForDelivery,
         OrderStatus.OutForDelivery,
         OrderStatus.Delivered,
-        OrderStatus.Finalizado,
+        OrderStatus.Finished,
         OrderStatus.Cancelled
     };
 }

@@ -11,9 +11,9 @@ public static class PaymentLabels
     /// <summary>The ones that can back a spot.</summary>
     public static readonly PaymentMethod[] LinkableMethods =
     [
-        PaymentMethod.Representative,
         PaymentMethod.Pix,
-        PaymentMethod.Card,
-        PaymentMethod.MercadoPago,
+        PaymentMethod.Tap,
+        PaymentMethod.CreditCard,
+        PaymentMethod.Online,
     ];
 }

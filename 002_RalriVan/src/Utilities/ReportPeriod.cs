@@ -1,7 +1,5 @@
 namespace RalriVan.Utilities;
 
-public enum PeriodPreset { Today, Last7Days, ThisMonth, LastMonth }
-
 /// <summary>
 /// The date ranges the period picker offers, and the ranges it can recognise again — because a shared
 /// link can carry any two dates, and if none of the buttons match, the page opens with none of them

@@ -125,7 +125,7 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
         StateHasChanged();
         try
         {
-            var result = await CashRegisterService.OpenAsync(new OpenCashRegisterRequest(cashInitialAmount));
+            var result = await CashRegisterService.OpenAsync(new OpenCashRegisterRequest(cashInitialAmount, null));
             if (!result.Success)
             {
                 Toast.Error(result.ErrorMessage ?? "Não foi possível abrir o caixa.");

@@ -102,7 +102,7 @@ public class ItemEditor : ComponentBase
         recipeRows = RecipeEditor.From(recipe);
         // The item counts as recipe-tracked only if at least one row has stock. An empty or
         // stockless recipe opens in the untracked mode, which is the default.
-        stockTracking = recipeRows.Any(r => r.HasStock) ? StockTracking.Recipe : StockTracking.None;
+        stockTracking = recipeRows.Any(r => r.StockItemId is not null) ? StockTracking.Recipe : StockTracking.None;
         isLoadingStock = false;
         StateHasChanged();
     }

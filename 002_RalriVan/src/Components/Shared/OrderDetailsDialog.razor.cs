@@ -422,7 +422,7 @@ public class OrderDetailsDialog : ComponentBase
             AddPaymentButton(builder, 19, "e-flat e-small e-danger pay-cancel-btn", "e-icons e-circle-close",
                 () => CancelPayment(payment), "Cancelar este pagamento");
         }
-        else if (payment.Status == PaymentStatus.Paid && payment.Gateway == null && order.Status != OrderStatus.Cancelled)
+        else if (payment.Status == PaymentStatus.Approved && payment.Gateway == null && order.Status != OrderStatus.Cancelled)
         {
             AddPaymentButton(builder, 20, "e-flat e-small e-warning pay-cancel-btn", "e-icons e-refresh",
                 () => RefundPayment(payment), "Estornar (devolver) este pagamento");

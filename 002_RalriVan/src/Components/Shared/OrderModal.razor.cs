@@ -98,14 +98,16 @@ public partial class OrderModal : ComponentBase
             var saved = company?.PayOnDeliveryMethods;
             var methods = saved is { Count: > 0 } ? saved : DefaultDeliveryMethods.ToList();
             // Pagamento online do cliente não se aplica à cobrança na entrega.
-            return methods.Where(m => m != PaymentMethod.ClientOnline)
+            return methods.Where(m => m != PaymentMethod.Online)
                 .Select(m => new DeliveryPayOption(m, PaymentMethodNames.Full(m))).ToList();
         }
     }
 
     private sealed record DeliveryPayOption(PaymentMethod? Method, string Label);
     private static readonly PaymentMethod[] DefaultDeliveryMethods =
-        [PaymentMethod.Money, PaymentMethod.Card, PaymentMethod.Pix, PaymentMethod.Cheque];
+        [PaymentMethod.Cash, PaymentMethod.CreditCard, PaymentMethod.Pix];
+
+    private bool IsEditMode => editingOrderId != null;
 
     /// <summary>
     /// Only an edited order that was not saved as delivery may move between table and counter.
@@ -830,15 +832,15 @@ public partial class OrderModal : ComponentBase
                 DeliveryAddress: trimmedAddress,
                 NeighborhoodId: selectedServiceMode == OrderServiceMode.Delivery ? selectedNeighborhoodId : null,
                 Discount: RequestedDiscount,
-                Observation: trimmedObservation,
+                Observations: trimmedObservation,
                 Source: OrderSource.Counter,
                 Products: createProductRequests)
             {
                 DeliveryNumber = trimmedNumber,
                 DeliveryAddressComplement = trimmedComplement,
                 DiscountReason = DiscountReasonToSend,
-                PayMethod = selectedServiceMode == OrderServiceMode.Delivery ? newOrderPayMethod : null,
-                ChangeFor = selectedServiceMode == OrderServiceMode.Delivery && newOrderPayMethod == PaymentMethod.Money ? newOrderChangeFor : null,
+                PaymentMethod = selectedServiceMode == OrderServiceMode.Delivery ? newOrderPayMethod : null,
+                ChangeFor = selectedServiceMode == OrderServiceMode.Delivery && newOrderPayMethod == PaymentMethod.Cash ? newOrderChangeFor : null,
             };
 
             var createResult = await OrderService.CreateAsync(request);

@@ -419,7 +419,7 @@ public class PaymentModal : ComponentBase, IDisposable
             .ToList() ?? [];
 
         tapGateways = methodGateways?.Items?
-            .Where(l => l.Method == PaymentMethod.HybridTap && l.Active && l.Gateway is { Active: true, AvailableOnPos: true })
+            .Where(l => l.Method == PaymentMethod.Tap && l.Active && l.Gateway is { Active: true, AvailableOnPos: true })
             .OrderBy(l => l.Priority)
             .Select(l => new TapGatewayOption(l.Gateway!.Id, l.Gateway!.Name, l.Gateway!.Type))
             .ToList() ?? [];
@@ -588,13 +588,13 @@ public class PaymentModal : ComponentBase, IDisposable
             return;
         }
         // The received cash goes to the request only when it exceeds the charge, which is exactly
-        // when Change has a value. If the customer hands over the exact amount, ReceivedAmount is
+        // when Change has a value. If the customer hands over the exact amount, ChangeFor is
         // null.
         var cashReceivedAmount = selectedMethod == PaymentMethod.Cash && Change.HasValue ? cashReceived : null;
 
         var result = await PaymentService.CreateAsync(new CreatePaymentRequest(
             order.Id, selectedMethod, amount, GatewayId: gatewayId,
-            ReceivedAmount: cashReceivedAmount));
+            ChangeFor: cashReceivedAmount));
         isLoading = false;
         if (!result.Success || result.Data == null)
         {
@@ -658,7 +658,7 @@ public class PaymentModal : ComponentBase, IDisposable
 
         tapPicker = false;
 
-        method = PaymentMethod.HybridTap;
+        method = PaymentMethod.Tap;
         step = Step.Result;
         isLoading = true;
         paid = false;
@@ -668,9 +668,9 @@ public class PaymentModal : ComponentBase, IDisposable
 
         // The chosen provider can be missing from the list, for example when the dropdown was
         // never touched and holds a value that is no longer listed. In that case the charge falls
-        // back to GatewayType.Sipag.
+        // back to GatewayType.InfinitePay.
         var gatewayType = tapGateways.FirstOrDefault(g => g.Id == tapSelectedGatewayId)?.Type
-                          ?? GatewayType.Sipag;
+                          ?? GatewayType.InfinitePay;
         // Tap providers take the charge in integer cents, rounding half away from zero. For
         // example, R$ 12,345 becomes 1234,5 cents, which rounds to 1235.
         var amountInCents = (long)Math.Round(amount * 100m, MidpointRounding.AwayFromZero);
@@ -691,7 +691,7 @@ public class PaymentModal : ComponentBase, IDisposable
         // device is stored with it. If this call fails, the customer has already been charged,
         // which is why the fallback message tells the operator to check Pagamentos.
         var result = await PaymentService.CreateAsync(new CreatePaymentRequest(
-            order.Id, PaymentMethod.HybridTap, amount, Nsu: tapResult.Nsu));
+            order.Id, PaymentMethod.Tap, amount, ExternalReference: tapResult.Nsu));
 
         isLoading = false;
         if (!result.Success || result.Data == null)

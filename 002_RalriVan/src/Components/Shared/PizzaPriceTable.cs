@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
-using RalriVan.Components.Pizza;
 
 namespace RalriVan.Components.Shared
 {

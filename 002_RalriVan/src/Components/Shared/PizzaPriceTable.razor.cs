@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using System.Globalization;
-using RalriVan.Components.Pizza;
 
 namespace RalriVan.Components.Shared;
 

@@ -66,8 +66,8 @@ namespace RalriVan.Components.Shared
         /// </summary>
         private static readonly OrderStatus[] autoPrintStatusOptions = new[]
         {
-            OrderStatus.Preparando, OrderStatus.Entrega,
-            OrderStatus.Produzido, OrderStatus.Outros
+            OrderStatus.InPreparation, OrderStatus.OutForDelivery,
+            OrderStatus.ReadyForDelivery
         };
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -452,7 +452,7 @@ public class ProductEditor : ComponentBase
         // ingredient. A stock response that is null, or that holds only blank rows, leaves
         // tracking at None.
         stockTracking = stock?.TrackResale == true ? StockTracking.Resale
-            : recipeRows.Any(r => r.IngredientId is not null) ? StockTracking.Recipe
+            : recipeRows.Any(r => r.StockItemId is not null) ? StockTracking.Recipe
             : StockTracking.None;
         isLoadingStock = false;
         StateHasChanged();

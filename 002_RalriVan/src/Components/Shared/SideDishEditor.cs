@@ -41,7 +41,7 @@ public class SideDishEditor : ComponentBase
     private bool formActive = true;
     private bool formHighlight;
     private bool formRepeat;
-    private OptionGroupKind formKind = OptionGroupKind.Checkbox;
+    private OptionGroupKind formKind = OptionGroupKinds.Default;
     private List<Guid> selectedItemIds = new();
     private Dictionary<string, string>? fieldErrors;
     private bool isSaving;
@@ -273,7 +273,7 @@ public class SideDishEditor : ComponentBase
         formActive = true;
         formHighlight = false;
         formRepeat = false;
-        formKind = OptionGroupKind.Checkbox;
+        formKind = OptionGroupKinds.Default;
         selectedItemIds = new List<Guid>();
         fieldErrors = null;
     }

@@ -41,21 +41,21 @@ public class StatusChangeFlow : ComponentBase
         var code = OrderDisplay.OrderCode(o);
         // Order matters: 99Food is checked first, then partner delivery, then iFood; only the
         // first match asks for a reason.
-        if (target == OrderStatus.Cancelado && o.Source == OrderSource.NinetyNineFood)
+        if (target == OrderStatus.Cancelled && o.Source == OrderSource.Food99)
         {
             return await PrepareFood99CancelAsync(o, code);
         }
-        if (target == OrderStatus.Cancelado && OrderDisplay.CancelsPartnerDelivery(o))
+        if (target == OrderStatus.Cancelled && OrderDisplay.CancelsPartnerDelivery(o))
         {
             return await PreparePartnerCancelAsync(o, code);
         }
-        if (target == OrderStatus.Cancelado && o.Source == OrderSource.IFood)
+        if (target == OrderStatus.Cancelled && o.Source == OrderSource.IFood)
         {
             return await PrepareIFoodCancelAsync(o, code);
         }
 
         // Cancels no branch above handled only need a plain yes/no confirmation.
-        if (target == OrderStatus.Cancelado && !await Toast.ConfirmAsync(OrderDisplay.CancelConfirmText(o, code), "Cancelar pedido", "Cancelar pedido", "Voltar"))
+        if (target == OrderStatus.Cancelled && !await Toast.ConfirmAsync(OrderDisplay.CancelConfirmText(o, code), "Cancelar pedido", "Cancelar pedido", "Voltar"))
         {
             return null;
         }

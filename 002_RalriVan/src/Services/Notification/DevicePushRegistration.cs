@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
-using RalriVan.Services.Base;
 using RalriVan.Services.Connection;
 using RalriVan.Services.Notification.Interfaces;
 using RalriVan.Shared.Models.Push;

@@ -9,6 +9,9 @@ namespace RalriVan.Services.Offline
         public CompanyBlockReason? Reason { get; private set; }
 
         /// <inheritdoc />
+        public bool IsDisabled => Reason is not null;
+
+        /// <inheritdoc />
         public event Action<CompanyBlockReason?>? Changed;
 
         /// <inheritdoc />

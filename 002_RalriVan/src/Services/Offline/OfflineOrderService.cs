@@ -44,6 +44,95 @@ public class OfflineOrderService : IOfflineOrderService
         _logger = logger;
     }
 
+    public async Task<ApiResult<OrderResponse>> CreateOfflineAsync(CreateOrderRequest request)
+    {
+        // Duplicate product ids keep only the first entry, as in QueueUpdateProductsAsync.
+        var products = (await _catalog.GetProductsAsync()).GroupBy(p => p.Id).ToDictionary(g => g.Key, g => g.First());
+        if (products.Count == 0)
+            return ApiResult<OrderResponse>.Fail("Cardápio ainda não foi baixado. Conecte ao servidor uma vez.");
+        if (request.Products?.Any(pr => !products.ContainsKey(pr.ProductId)) == true)
+            return ApiResult<OrderResponse>.Fail("Um dos produtos não está no cache offline. Conecte ao servidor para atualizar o cardápio.");
+
+        TableResponse? table = null;
+        if (request.TableId is Guid tableId
+            && (table = (await _catalog.GetTablesAsync()).FirstOrDefault(t => t.Id == tableId)) is null)
+            return ApiResult<OrderResponse>.Fail("A mesa não está no cache offline. Conecte ao servidor para atualizar as mesas.");
+
+        NeighborhoodResponse? neighborhood = null;
+        if (request.NeighborhoodId is Guid neighborhoodId
+            && (neighborhood = (await _catalog.GetNeighborhoodsAsync()).FirstOrDefault(n => n.Id == neighborhoodId)) is null)
+            return ApiResult<OrderResponse>.Fail("O bairro não está no cache offline. Conecte ao servidor para atualizar os bairros.");
+
+        var now = DateTimeOffset.Now;
+        var promotions = await _catalog.GetPromotionsAsync();
+        var channel = PromotionRules.ChannelOf(request.Source, table is not null);
+        var promotionTime = StoreRules.BrazilNow();
+
+        // Each line is priced from the cached menu and the best promotion running now. The line id
+        // is the external id OrderService stamped, so the sync sends the same key as the online POST.
+        var lines = new List<OrderProductResponse>();
+        foreach (var pr in request.Products ?? new List<CreateOrderProductRequest>())
+        {
+            var product = products[pr.ProductId];
+            var sides = ResolveSides(product, pr.Items);
+            var unitPrice = OptionDisplay.UnitPrice(OptionDisplay.BasePrice(product), sides);
+            var promo = PromotionRules.BestForUnit(promotions, product.Id, product.Category?.Id, product.Price,
+                product.Pizza is not null, unitPrice, channel, promotionTime);
+            lines.Add(new OrderProductResponse(
+                pr.ExternalId ?? Guid.NewGuid(), pr.Quantity, unitPrice, sides, product, now, null,
+                string.IsNullOrWhiteSpace(pr.Observation) ? null : pr.Observation.Trim(),
+                true, false, promo?.UnitDiscount ?? 0m, promo?.PromotionName, null));
+        }
+
+        var subTotal = lines.Sum(op => OrderTotals.Line(op.Price, op.UnitDiscount, op.Quantity));
+        // Freight follows the same rule as the order form: only delivery orders pay it.
+        decimal? freight = null;
+        if (neighborhood is not null || !string.IsNullOrWhiteSpace(request.DeliveryAddress))
+        {
+            var company = await _catalog.GetCompanyAsync();
+            freight = StoreRules.CalculateFreight(subTotal, neighborhood?.FixedDeliveryFee, neighborhood?.FreeDeliveryAbove,
+                company?.DeliveryFee, company?.UseFreeDeliveryAboveMinimum ?? false, company?.FreeDeliveryMinimumValue ?? 0);
+        }
+        var discount = OrderTotals.ClampDiscount(request.Discount, subTotal, freight);
+        var customerName = string.IsNullOrWhiteSpace(request.CustomerName) ? null : request.CustomerName.Trim();
+        var customer = string.IsNullOrWhiteSpace(request.CustomerPhone)
+            ? null
+            : new CustomerResponse(Guid.Empty, customerName ?? "", request.CustomerPhone.Trim(), now, null);
+
+        // OrderNumber 0 marks an order the server has not numbered yet. The id doubles as the
+        // outbox key, so a repeated request with the same ClientRequestId keeps the same order.
+        var order = new OrderResponse(
+            request.ClientRequestId ?? Guid.NewGuid(), 0, subTotal, freight, discount,
+            OrderTotals.Total(subTotal, freight, discount), OrderStatus.Pending, request.Source,
+            string.IsNullOrWhiteSpace(request.Observations) ? null : request.Observations.Trim(),
+            request.DeliveryAddress, request.DeliveryAddressComplement, new List<PaymentResponse>(),
+            table, neighborhood, null, customer, null, lines, now, null,
+            DiscountReason: request.DiscountReason,
+            DeliveryNumber: request.DeliveryNumber,
+            CustomerName: customerName);
+
+        await _store.EnqueueOrderAsync(new OutboxOrder
+        {
+            LocalExternalId = order.Id.ToString(),
+            ClientId = order.Id.ToString("N"),
+            OrderJson = JsonSerializer.Serialize(order, JsonConfiguration.DefaultOptions),
+            LocalNumber = OrderDisplay.ShortId(order.Id),
+            Status = "Pending",
+            CreatedAt = DateTime.UtcNow,
+            CreatedBy = await CurrentUserAsync()
+        });
+        _outboxSync.NotifyBacklogChanged();
+
+        _logger.LogInformation("[Offline] Pedido {Local} de {Total:C} salvo offline.", OrderDisplay.ShortId(order.Id), order.TotalAmount);
+
+        // The order is saved either way; a print failure is only reported.
+        var printError = await _autoPrint.PrintOfflineAsync(order);
+        if (printError != null)
+            _toast.Warning($"Pedido salvo offline, mas não foi impresso. {printError}", "Impressão");
+
+        return ApiResult<OrderResponse>.Ok(order);
+    }
+
     public async Task<List<OrderResponse>> GetPendingLocalOrdersAsync()
     {
         var rows = await _store.GetPendingOrdersAsync();

@@ -274,7 +274,7 @@ public class OutboxSyncService(
 
                 // O pedido fechou enquanto o parceiro estava offline: não há como aplicar as
                 // alterações. Dar o trabalho por perdido, dizendo no que ele mexeu.
-                if (outcome == Outcome.Ok && updated?.Status is OrderStatus.Completed or OrderStatus.Cancelled)
+                if (outcome == Outcome.Ok && updated?.Status is OrderStatus.Finished or OrderStatus.Cancelled)
                 {
                     // Setting Attempts to MaxAttempts moves the row out of the pending count and
                     // into the failed list, where the user can retry or discard it. It stays
@@ -471,7 +471,7 @@ public class OutboxSyncService(
             // Aguarda o login certo.
             issues.Add(new SyncIssue(SyncIssueKind.Order, order.LocalId.ToString(),
                 $"Pedido offline {order.LocalNumber} ({Total(order.OrderJson)})",
-                WaitingMessage(order.CreatedBy!), Retryable: true));
+                WaitingMessage(order.CreatedBy!), Waiting: true));
         }
 
         foreach (var d in (await _store.GetDirtyCachedOrdersAsync())
@@ -481,19 +481,19 @@ public class OutboxSyncService(
             var label = req is { OrderNumber: > 0 } ? $"Alteração do pedido #{req.OrderNumber}" : "Alteração de pedido";
 
             issues.Add(new SyncIssue(SyncIssueKind.Edit, d.ExternalId, label,
-                WaitingMessage(d.EditedBy!), Retryable: true));
+                WaitingMessage(d.EditedBy!), Waiting: true));
         }
 
         foreach (var p in (await _store.GetPendingPaymentsAsync()).Where(p => !IsMine(p.CreatedBy, user)))
         {
             issues.Add(new SyncIssue(SyncIssueKind.Payment, p.LocalId.ToString(), PaymentTitle(p),
-                WaitingMessage(p.CreatedBy!), Retryable: true));
+                WaitingMessage(p.CreatedBy!), Waiting: true));
         }
 
         foreach (var o in await _store.GetFailedOrdersAsync())
         {
             issues.Add(new SyncIssue(SyncIssueKind.Order, o.LocalId.ToString(),
-                $"Pedido offline {o.LocalNumber} ({Total(o.OrderJson)})", o.LastError, Retryable: false));
+                $"Pedido offline {o.LocalNumber} ({Total(o.OrderJson)})", o.LastError, Waiting: false));
         }
 
         foreach (var d in (await _store.GetDirtyCachedOrdersAsync()).Where(d => d.Attempts >= MaxAttempts))
@@ -502,13 +502,13 @@ public class OutboxSyncService(
             var label = req is { OrderNumber: > 0 } ? $"Alteração do pedido #{req.OrderNumber}" : "Alteração de pedido";
 
             issues.Add(new SyncIssue(SyncIssueKind.Edit, d.ExternalId, label,
-                d.LastError, Retryable: false));
+                d.LastError, Waiting: false));
         }
 
         foreach (var p in await _store.GetFailedPaymentsAsync())
         {
             issues.Add(new SyncIssue(SyncIssueKind.Payment, p.LocalId.ToString(), PaymentTitle(p),
-                p.LastError, Retryable: false));
+                p.LastError, Waiting: false));
         }
 
         return issues;

@@ -119,7 +119,7 @@ namespace RalriVan.Services.Order
 
             if (!_connectivity.IsOnline)
             {
-                return await _offline.QueueCreateAsync(stamped);
+                return await _offline.CreateOfflineAsync(stamped);
             }
 
             try
@@ -133,7 +133,7 @@ namespace RalriVan.Services.Order
                 // rather than shown as an error.
                 if ((!_connectivity.IsOnline) || response.StatusCode == HttpStatusCode.ServiceUnavailable)
                 {
-                    return await _offline.QueueCreateAsync(stamped);
+                    return await _offline.CreateOfflineAsync(stamped);
                 }
 
                 if (!response.IsSuccessStatusCode)
@@ -152,7 +152,7 @@ namespace RalriVan.Services.Order
             }
             catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
             {
-                return await _offline.QueueCreateAsync(stamped);
+                return await _offline.CreateOfflineAsync(stamped);
             }
             catch (Exception ex)
             {

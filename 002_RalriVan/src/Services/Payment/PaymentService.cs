@@ -29,6 +29,12 @@ public partial class PaymentService : BaseService, IPaymentService
     /// sincronizados na reconexão). O que exige internet (cartão/PIX: gateway/webhook) nunca entra.</summary>
     private static bool IsOfflinePayable(PaymentMethod m) => PaymentMethodRules.IsInPerson(m);
 
+    /// <summary>Sem conexão: o pagamento presencial entra na fila offline; o que depende do gateway é recusado.</summary>
+    private async Task<ApiResult<PaymentProviderResponse>> OfflineOutcomeAsync(CreatePaymentRequest request) =>
+        IsOfflinePayable(request.Method)
+            ? ApiResult<PaymentProviderResponse>.Ok(await _offline.QueuePaymentAsync(request))
+            : ApiResult<PaymentProviderResponse>.Fail("Sem conexão — offline só é possível registrar pagamentos presenciais.");
+
     public async Task<PaginationResult<PaymentResponse>?> SearchAsync(PaymentFilterRequest filter)
     {
         var client = _httpClientFactory.CreateClient(ClientName);
@@ -46,7 +52,7 @@ public partial class PaymentService : BaseService, IPaymentService
     {
         // Pagamento feito DEPOIS de a conexão dos aparelhos ter caído: continua no COMPUTADOR (a base),
         // que é quem registra/vende. Só pago presencialmente — fila única, sincronizado na volta.
-        if (request.AppOrderId != Guid.Empty && !_connectivity.IsOnline) return OfflineOutcome(request);
+        if (request.OrderId != Guid.Empty && !_connectivity.IsOnline) return await OfflineOutcomeAsync(request);
 
         try
         {

@@ -32,11 +32,12 @@ public class AutoPrintService : IAutoPrintService
 
     private static readonly OrderStatus[] LiveStatuses =
     [
-        OrderStatus.P,
-        OrderStatus.S,
-        OrderStatus.E,
-        OrderStatus.D,
-        OrderStatus.F
+        OrderStatus.Pending,
+        OrderStatus.InPreparation,
+        OrderStatus.ReadyForDelivery,
+        OrderStatus.OutForDelivery,
+        OrderStatus.Delivered,
+        OrderStatus.Finished
     ];
 
     private readonly IPlatformAlerts _platform;
@@ -96,7 +97,7 @@ public class AutoPrintService : IAutoPrintService
 
         return await orders.GetByStatusAsync(
             DateTimeOffset.UtcNow.AddDays(-1),
-            OrderStatus.C);
+            OrderStatus.Cancelled);
     }
 
     public async Task EnsureStartedAsync()
@@ -221,7 +222,7 @@ public class AutoPrintService : IAutoPrintService
         {
             // Cadastrada mas sem nada marcado: o pedido offline sempre imprime, não depende
             // do gatilho automático.
-            var (ok, error) = await _print.PrintOrderAsync(order, forceFull: true);
+            var (ok, error) = await _print.PrintOrderAsync(order, unattended: true);
             return ok ? null : error;
         }
 
@@ -318,7 +319,7 @@ public class AutoPrintService : IAutoPrintService
         {
             // Pedido esperando aceite que chegou pouco antes do início da sessão não vira
             // semente: sai na impressora, a não ser que já tenha saído numa execução anterior.
-            var ifoodConfirmed = o.Status == OrderStatus.P &&
+            var ifoodConfirmed = o.Status == OrderStatus.Pending &&
                 (o.IFoodScheduledFor ?? o.CreatedAt) >= _startedAt - PendingCatchUp;
 
             // A pending order from the catch-up window is left unseeded so the normal cycle prints

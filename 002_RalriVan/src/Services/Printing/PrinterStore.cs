@@ -30,7 +30,7 @@ public class PrinterStore : IPrinterStore
             // (imprime na confirmação).
             foreach (var p in list)
                 if (p.AutoPrintStatuses.Count == 0 && p.AutoPrint)
-                    p.AutoPrintStatuses.Add(OrderStatus.Confirmed);
+                    p.AutoPrintStatuses.Add(OrderStatus.InPreparation);
             return list;
         }
         catch

@@ -192,7 +192,7 @@ public static class ReceiptBuilder
         // Only paid payments and payments still to be collected are printed. Every other status is
         // dropped, and if nothing is left, the payment section and its header are left out.
         var payments = (order.Payments ?? new List<Shared.Models.Payment.PaymentResponse>())
-            .Where(p => p.Status is PaymentStatus.Paid or PaymentStatus.ToCollect)
+            .Where(p => p.Status is PaymentStatus.Approved or PaymentStatus.Pending)
             .ToList();
         if (payments.Count > 0)
         {
@@ -201,7 +201,7 @@ public static class ReceiptBuilder
             foreach (var payment in payments)
             {
                 // A "COBRAR" prefix marks money the courier or counter must still collect.
-                var prefix = payment.Status == PaymentStatus.Paid ? "PAGO" : "COBRAR";
+                var prefix = payment.Status == PaymentStatus.Approved ? "PAGO" : "COBRAR";
                 lines.Add(TwoCols($"{prefix} {IFoodOrderDisplay.PaymentText(payment)}", payment.Amount.ToString("C", Br), columns));
                 if (IFoodOrderDisplay.ChangeText(payment) is { } change)
                     lines.Add($"   {change}", bold: true);

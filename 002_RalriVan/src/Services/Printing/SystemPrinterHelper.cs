@@ -3,6 +3,8 @@ using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using RalriVan.Utilities;
 using QC = RalriVan.Utilities.QrCodeHelper;
+using Font = System.Drawing.Font;
+using Image = System.Drawing.Image;
 
 namespace RalriVan.Services.Printing;
 

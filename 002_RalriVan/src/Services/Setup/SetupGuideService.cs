@@ -54,13 +54,13 @@ public class SetupGuideService : ISetupGuideService
         // done.
         return
         [
-            new SetupStep(SetupStepKind.NegocioBasico,
+            new SetupStep(SetupStepKind.StoreData,
                 company != null
                     && !string.IsNullOrWhiteSpace(company.TradeName ?? company.Name)
                     && !string.IsNullOrWhiteSpace(company.Phone)
                     && !string.IsNullOrWhiteSpace(company.Address)),
-            new SetupStep(SetupStepKind.Horario, company?.OpeningShifts is { Count: > 0 }),
-            new SetupStep(SetupStepKind.Produto, productsTask.Result is { Count: > 0 }),
+            new SetupStep(SetupStepKind.OpeningHours, company?.OpeningShifts is { Count: > 0 }),
+            new SetupStep(SetupStepKind.Menu, productsTask.Result is { Count: > 0 }),
             new SetupStep(SetupStepKind.Delivery, company?.IsDeliveryEnabled ?? false),
             new SetupStep(SetupStepKind.Branding, !string.IsNullOrWhiteSpace(company?.LogoUrl)),
             new SetupStep(SetupStepKind.ShareMenu, Preferences.Get(SharedKey, false)),

@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using System.Net.Http;
 using System.Net.Http.Json;
-using RalriVan.Networking;
 using RalriVan.Services.Connection;
 using RalriVan.Services.Notification.Interfaces;
 using RalriVan.Utilities;

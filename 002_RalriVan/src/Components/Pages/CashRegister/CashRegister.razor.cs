@@ -572,7 +572,7 @@ namespace RalriVan.Components.Pages.CashRegister
             builder.AddMarkupContent(38, " ");
             RenderButton(builder, 39, "e-outline cash-btn", "e-icons e-circle-remove", Click(() => OpenMovementDialog(CashMovementType.Withdrawal)), "Sangria");
             builder.AddMarkupContent(40, " ");
-            RenderButton(builder, 41, "e-outline cash-btn", "e-icons e-export", Click(() => OpenMovementDialog(CashMovementType.Expense)), "Saída");
+            RenderButton(builder, 41, "e-outline cash-btn", "e-icons e-export", Click(() => OpenMovementDialog(CashMovementType.Outflow)), "Saída");
             builder.AddMarkupContent(42, " ");
             RenderButton(builder, 43, "e-primary cash-btn cash-btn-close", "e-icons e-lock", Click(OpenCloseDialog), "Fechar caixa");
             builder.CloseElement();
@@ -945,7 +945,7 @@ namespace RalriVan.Components.Pages.CashRegister
             builder.OpenComponent<SfSwitch<bool>>(7);
             // The switch updates the field through CheckedChanged and saves through ValueChange.
             // The save reads the field rather than the event argument.
-            builder.AddComponentParameter(8, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<bool>>(this, _ => onChange()));
+            builder.AddComponentParameter(8, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>>(this, _ => onChange()));
             builder.AddComponentParameter(9, "Disabled", disabled);
             builder.AddComponentParameter(10, "Checked", value);
             builder.AddComponentParameter(11, "CheckedChanged", EventCallback.Factory.Create(this, setter));

@@ -33,11 +33,11 @@ public class Couriers : ComponentBase
     private static readonly string[] Vehicles = ["Moto", "Bicicleta", "Carro", "A pé"];
     private static readonly PayOption[] PayOptions =
     [
-        new(CourierPayMode.FixedFee, "Valor fixo por entrega"),
-        new(CourierPayMode.RouteFee, "Frete do pedido (repasse)")
+        new(CourierPayMode.FixedPerDelivery, "Valor fixo por entrega"),
+        new(CourierPayMode.Freight, "Frete do pedido (repasse)")
     ];
 
-    private CourierPayMode formPayMode = CourierPayMode.FixedFee;
+    private CourierPayMode formPayMode = CourierPayMode.FixedPerDelivery;
     private decimal formPayAmount;
 
     private bool showStatement;
@@ -341,9 +341,9 @@ public class Couriers : ComponentBase
         builder.CloseComponent();
         builder.CloseElement();
 
-        // The amount field shows only for a fixed fee. With RouteFee the order's delivery fee is
+        // The amount field shows only for a fixed fee. With Freight the order's delivery fee is
         // passed on instead.
-        if (formPayMode == CourierPayMode.FixedFee)
+        if (formPayMode == CourierPayMode.FixedPerDelivery)
         {
             builder.OpenElement(158, "div");
             builder.AddAttribute(159, "class", "cg-field");
@@ -669,7 +669,7 @@ public class Couriers : ComponentBase
         formPlate = null;
         formPassword = null;
         formActive = true;
-        formPayMode = CourierPayMode.FixedFee;
+        formPayMode = CourierPayMode.FixedPerDelivery;
         formPayAmount = 0;
         fieldErrors = null;
         showModal = true;
@@ -826,7 +826,7 @@ public class Couriers : ComponentBase
     }
 
     private static string PayLabel(CourierPayMode mode, decimal amount) =>
-        mode == CourierPayMode.RouteFee ? "Frete do pedido" : $"R$ {amount:N2} por entrega";
+        mode == CourierPayMode.Freight ? "Frete do pedido" : $"R$ {amount:N2} por entrega";
 
     /// <summary>
     /// The phone is re-formatted from its digits. Eleven digits give "(11) 98765-4321" and ten give

@@ -55,10 +55,10 @@ public class Customers : ComponentBase
 
     private static readonly IReadOnlyList<(CustomerSegment Value, string Label)> segmentFilters =
     [
-        (CustomerSegment.Sumidos, "Sumidos"),
-        (CustomerSegment.AniversariantesMes, "Aniversariantes do mês"),
-        (CustomerSegment.MaisFrequentes, "Mais frequentes"),
-        (CustomerSegment.Novos, "Novos"),
+        (CustomerSegment.Inactive, "Sumidos"),
+        (CustomerSegment.Birthdays, "Aniversariantes do mês"),
+        (CustomerSegment.Frequent, "Mais frequentes"),
+        (CustomerSegment.New, "Novos"),
     ];
 
     /// <summary>
@@ -178,7 +178,7 @@ public class Customers : ComponentBase
 
             // The days filter is shown only for Sumidos, matching the only case where ApplySearch
             // sends inactiveDays.
-            if (segment == CustomerSegment.Sumidos)
+            if (segment == CustomerSegment.Inactive)
             {
                 builder.OpenComponent<PanelFilters<int>>(65);
                 builder.AddComponentParameter(66, "Items", inactiveFilters);
@@ -380,7 +380,7 @@ public class Customers : ComponentBase
 
         // The inactiveDays parameter is sent only for the Sumidos segment. Other segments never
         // carry it, even though inactiveDays keeps its last value.
-        if (segment == CustomerSegment.Sumidos)
+        if (segment == CustomerSegment.Inactive)
             query = query.AddParams("inactiveDays", inactiveDays ?? DefaultInactiveDays);
 
         _query = query;

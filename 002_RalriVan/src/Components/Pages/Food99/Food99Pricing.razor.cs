@@ -10,8 +10,6 @@ using RalriVan.Services.Product.Interfaces;
 using RalriVan.Shared.Enums;
 using RalriVan.Shared.Models.Category;
 using RalriVan.Shared.Models.Food99;
-using RalriVan.Shared.Models.Food99.Request;
-using RalriVan.Shared.Models.Food99.Response;
 using RalriVan.Shared.Models.Product;
 using RalriVan.Shared.Rules;
 using Microsoft.AspNetCore.Components;
@@ -65,9 +63,9 @@ public class Food99Pricing : ComponentBase
     private List<RuleRow> rules = [];
     private decimal marginPercent;
     /// <summary>
-    /// Ending90 is only the value shown before loading. Use replaces it with the stored setting.
+    /// Cents90 is only the value shown before loading. Use replaces it with the stored setting.
     /// </summary>
-    private PriceRounding rounding = PriceRounding.Ending90;
+    private PriceRounding rounding = PriceRounding.Cents90;
 
     // Nova exceção em edição: qual alvo, a margem dele e de que tipo é.
     private bool addProduct;
@@ -394,7 +392,7 @@ public class Food99Pricing : ComponentBase
             // one after another.
             var pricingTask = Food99Service.GetPricingAsync();
             var productsTask = ProductService.ListAllAsync();
-            var categoriesTask = CategoryService.GetAllAsync(activeOnly: true);
+            var categoriesTask = CategoryService.GetAllAsync();
 
             // A null list from a service becomes empty, so later LINQ over products and categories
             // never meets null.
@@ -435,7 +433,7 @@ public class Food99Pricing : ComponentBase
         if (rule.ProductId is { } productId)
             return products.FirstOrDefault(p => p.Id == productId)?.Name ?? "Produto removido";
 
-        // Categories are loaded with activeOnly, so a rule for an inactive category also shows as
+        // Only active categories are loaded, so a rule for an inactive category also shows as
         // removed.
         return categories.FirstOrDefault(c => c.Id == rule.CategoryId)?.Name ?? "Categoria removida";
     }

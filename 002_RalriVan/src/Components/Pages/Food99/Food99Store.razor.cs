@@ -39,11 +39,11 @@ public class Food99Store : ComponentBase
     private Food99StoreResponse? store;
 
     // Entradas dos formulários.
-    Food99PauseTime pauseTime = Food99PauseTime.UntilReopen;
-    Food99PauseReason pauseReason = Food99PauseReason.OutroMotivoOperacional;
+    Food99PauseTime pauseTime = Food99PauseTime.EndOfDay;
+    Food99PauseReason pauseReason = Food99PauseReason.Other;
     int busyMinutes = 60;
     int busyDelay = 15;
-    Food99ConfirmMethod confirmMethod = Food99ConfirmMethod.Manual;
+    Food99ConfirmMethod confirmMethod = Food99ConfirmMethod.AppAndApi;
 
     /// <summary>
     /// The option lists are built once per app from every enum value, in declaration order, with
@@ -161,7 +161,7 @@ public class Food99Store : ComponentBase
         // state gets Abrir, so the action sent always matches the current state.
         if (store.State == Food99StoreState.Closed)
         {
-            AddButton(builder, 8, "e-success", () => SetStatusAsync(Food99StoreAction.Reopen), "Reabrir", busy);
+            AddButton(builder, 8, "e-success", () => SetStatusAsync(Food99StoreAction.ReopenClosed), "Reabrir", busy);
         }
         else if (store.State != Food99StoreState.Open)
         {

@@ -1,5 +1,4 @@
 using RalriVan.Models;
-using RalriVan.Models.Dialog;
 using RalriVan.Services.Gateway.Interfaces;
 using RalriVan.Services.Notification.Interfaces;
 using RalriVan.Shared.Enums;
@@ -164,8 +163,7 @@ public partial class GatewayModal : ComponentBase
                     editingId.Value,
                     new UpdateGatewayRequest(
                         Name:               formName,
-                        Logo:               null,
-                        IsActive:           null,
+                        Active:             null,
                         AvailableOnline:    formAvailableOnline,
                         AvailableOnPos:     formAvailableOnPos,
                         Configurations:     cleanConfigs.Count > 0 ? cleanConfigs : null
@@ -177,8 +175,7 @@ public partial class GatewayModal : ComponentBase
                 result = await GatewayService.CreateAsync(new CreateGatewayRequest(
                     Type:           selectedDescriptor.Type,
                     Name:           formName,
-                    Logo:           null,
-                    IsActive:       true,
+                    Active:         true,
                     AvailableOnline: formAvailableOnline,
                     AvailableOnPos:  formAvailableOnPos,
                     Configurations:  cleanConfigs

@@ -274,10 +274,10 @@ public class Gateways : ComponentBase, IDisposable
 
         // Only the first page of 100 is fetched, so any gateways beyond 100 are not listed. The
         // same limit applies to links below.
-        var gatewaysPage = await GatewayService.GetAllAsync(page: 1, pageSize: 100);
+        var gatewaysPage = await GatewayService.GetAllAsync(pageIndex: 1, pageSize: 100);
         gateways = gatewaysPage?.Items?.ToList() ?? [];
 
-        var linksPage = await MethodGatewayService.GetAllAsync(page: 1, pageSize: 100);
+        var linksPage = await MethodGatewayService.GetAllAsync(pageIndex: 1, pageSize: 100);
         links = linksPage?.Items?.ToList() ?? [];
 
         // Assigned without a null check, so a failed status call here clears the banner, unlike

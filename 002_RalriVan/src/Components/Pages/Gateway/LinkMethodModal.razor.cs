@@ -54,7 +54,7 @@ public class LinkMethodModal : ComponentBase
     private bool isSaving;
     private Dictionary<string, string>? fieldErrors;
 
-    private PaymentMethod linkMethod = PaymentMethod.Boleto;
+    private PaymentMethod linkMethod = PaymentMethod.Pix;
     private Guid linkGatewayId;
     private int linkPriority = 1;
 
@@ -192,7 +192,7 @@ public class LinkMethodModal : ComponentBase
         }
 
         fieldErrors = null;
-        linkMethod = PaymentMethod.Boleto;
+        linkMethod = PaymentMethod.Pix;
         var candidates = GatewayOptionsFor(linkMethod);
         // Preselects the first compatible gateway. Guid.Empty marks "none available", which
         // SaveAsync rejects with a warning.
@@ -244,7 +244,7 @@ public class LinkMethodModal : ComponentBase
         try
         {
             var created = await MethodGatewayService.CreateAsync(new CreateMethodGatewayRequest(
-                linkMethod, linkGatewayId, IsActive: true, Priority: linkPriority < 1 ? 1 : linkPriority));
+                linkMethod, linkGatewayId, Active: true, Priority: linkPriority < 1 ? 1 : linkPriority));
 
             if (!created.Success)
             {

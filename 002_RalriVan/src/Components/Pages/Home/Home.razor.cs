@@ -44,9 +44,9 @@ public class Home : ComponentBase, IDisposable
     private static readonly OrderStatus[] ActiveStatuses =
     [
         OrderStatus.Pending,
-        OrderStatus.Accepted,
-        OrderStatus.Preparing,
-        OrderStatus.Corrected,
+        OrderStatus.InPreparation,
+        OrderStatus.ReadyForDelivery,
+        OrderStatus.OutForDelivery,
     ];
 
     // notificações de pedido vêm em rajada (kds + garçom movem o mesmo pedido), refazer

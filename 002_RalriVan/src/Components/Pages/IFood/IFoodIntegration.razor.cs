@@ -23,9 +23,9 @@ public partial class IFoodIntegration : ComponentBase
     // Canais que um item pode ter no iFood.
     private static readonly (IFoodSalesChannel Id, string Name)[] ItemChannels =
     [
-        (IFoodSalesChannel.Entrega, "Entrega"),
-        (IFoodSalesChannel.CardapioDigital, "Cardápio Digital"),
-        (IFoodSalesChannel.ConsumoNoLocal, "Consumo no local")
+        (IFoodSalesChannel.Delivery, "Entrega"),
+        (IFoodSalesChannel.DigitalMenu, "Cardápio Digital"),
+        (IFoodSalesChannel.DineIn, "Consumo no local")
     ];
 
     private IFoodSyncResponse? catalog;

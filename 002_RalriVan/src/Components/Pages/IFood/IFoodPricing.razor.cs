@@ -59,7 +59,7 @@ public partial class IFoodPricing : ComponentBase
     private decimal marginPercent;
     private decimal? digitalMenuMargin;
     private decimal? dineInMargin;
-    private PriceRounding rounding = PriceRounding.Nearest;
+    private PriceRounding rounding = MarketplacePriceRules.DefaultRounding;
 
     /// <summary>O que está sendo acrescentado: uma categoria ou um produto, e a margem dele.</summary>
     private bool addProduct;
@@ -174,7 +174,7 @@ public partial class IFoodPricing : ComponentBase
         // The four loads run together, and each null result becomes an empty list below.
         var pricingTask = IFoodService.GetPricingAsync();
         var productsTask = ProductService.ListAllAsync();
-        var categoriesTask = CategoryService.GetAllAsync(activeOnly: true);
+        var categoriesTask = CategoryService.GetAllAsync();
         var optionsTask = ItemService.GetAllAsync();
 
         await Task.WhenAll(pricingTask, productsTask, categoriesTask, optionsTask);

@@ -47,10 +47,9 @@ public class Kitchen : ComponentBase, IDisposable
 
     private static readonly OrderStatus[] KitchenStatuses =
     [
-        OrderStatus.Confirmada,
-        OrderStatus.InitiatedPreparation,
-        OrderStatus.ReadyToWork,
-        OrderStatus.Finalizada
+        OrderStatus.InPreparation,
+        OrderStatus.ReadyForDelivery,
+        OrderStatus.Finished
     ];
 
     /// <summary>
@@ -405,7 +404,7 @@ public class Kitchen : ComponentBase, IDisposable
     {
         // Users without the Chef role are redirected. No handlers are attached, so the
         // unsubscriptions in Dispose have nothing to remove.
-        if (!await RoleAccess.EnsureAsync(AuthService, Navigation, nameof(UserRole.Chef)))
+        if (!await RoleAccess.EnsureAsync(AuthService, Navigation, RoleAccess.Chef))
             return;
 
         NotificationHub.OnNewOrder += HandleRealtime;
@@ -663,7 +662,7 @@ public class Kitchen : ComponentBase, IDisposable
         var lines = pending.Select(op => new KitchenLine(
             Qty: $"{OrderDisplay.Qty(op.Quantity)}×",
             Name: op.Product.Name ?? "",
-            Highlights: OptionDisplay.HighlightTexts(op.Items, includeObservation: false),
+            Highlights: OptionDisplay.HighlightTexts(op.Items, withPrices: false),
             MoreOptions: OptionDisplay.Extras(op.Items).Sum(i => i.Quantity),
             Observation: string.IsNullOrWhiteSpace(op.Observation) ? null : op.Observation.Trim()
         )).ToList();

@@ -69,12 +69,12 @@ public class AppPrices : ComponentBase
         // All three conditions must hold: the table has been loaded, sync is enabled for the
         // product, and the product sells on the channel; if any fails, the button is left out.
         if (IFood is not null && Product.IFoodSynced
-            && SaleChannelRules.Sells(Product.SaleChannels, SaleChannel.Ifood))
+            && SaleChannelRules.Sells(Product.SaleChannels, SaleChannel.IFood))
         {
             // iFood is always listed before 99Food, so the order of the buttons stays fixed.
             yield return
             (
-                SaleChannel.Ifood,
+                SaleChannel.IFood,
                 IFood.ProductPrice(
                     Product.Price,
                     Product.Id,
@@ -84,11 +84,11 @@ public class AppPrices : ComponentBase
         }
 
         if (Food99 is not null && Product.Food99Synced
-            && SaleChannelRules.Sells(Product.SaleChannels, SaleChannel.Ninenine))
+            && SaleChannelRules.Sells(Product.SaleChannels, SaleChannel.Food99))
         {
             yield return
             (
-                SaleChannel.Ninenine,
+                SaleChannel.Food99,
                 Food99.ProductPrice(Product.Id, categoryId, Product.Price)
             );
         }

@@ -590,7 +590,7 @@ public class MenuPanelAppearance : ComponentBase, IDisposable
         // A missing company or a blank colour falls back to DefaultColor, which also hides the
         // "Restaurar padrão" button.
         primaryColor = string.IsNullOrWhiteSpace(company?.PrimaryColor) ? DefaultColor : company!.PrimaryColor;
-        productOrder = company?.MenuProductOrder ?? MenuProductOrder.Default;
+        productOrder = company?.MenuProductOrder ?? MenuProductOrder.Name;
         UseCover(company);
         notice = company?.MenuNotice;
         savedNotice = company?.MenuNotice;

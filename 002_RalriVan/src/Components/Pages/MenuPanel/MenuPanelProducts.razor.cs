@@ -69,7 +69,7 @@ public partial class MenuPanelProducts : ComponentBase
     private bool showPriceDialog;
     private CategoryResponse? priceCategory;
     private bool priceIncrease = true;
-    private PriceAdjustmentKind priceKind = PriceAdjustmentKind.Percentage;
+    private PriceAdjustmentKind priceKind = PriceAdjustmentKind.Percent;
     private decimal priceValue;
 
     private readonly static IReadOnlyList<(bool Increase, string Label)> PriceDirections =
@@ -80,11 +80,11 @@ public partial class MenuPanelProducts : ComponentBase
 
     private readonly static IReadOnlyList<(PriceAdjustmentKind Kind, string Label)> PriceKinds =
     [
-        (PriceAdjustmentKind.Percentage, "%"),
+        (PriceAdjustmentKind.Percent, "%"),
         (PriceAdjustmentKind.Amount, "R$")
     ];
 
-    private SaleChannel priceTarget = SaleChannel.App;
+    private SaleChannel priceTarget = SaleChannel.Delivery;
 
     /// <summary>
     /// The margin of the chosen marketplace for the category — null on the app's own prices,
@@ -101,6 +101,18 @@ public partial class MenuPanelProducts : ComponentBase
         SaleChannel.Food99 => food99Prices,
         _                  => null
     };
+
+    // Channels of the price dialog: the app's own prices, then each connected marketplace.
+    private IReadOnlyList<(SaleChannel Id, string Label)> PriceTargets
+    {
+        get
+        {
+            var targets = new List<(SaleChannel Id, string Label)> { (SaleChannel.Delivery, "Cardápio") };
+            if (showIFood) targets.Add((SaleChannel.IFood, SaleChannelRules.Name(SaleChannel.IFood)));
+            if (showFood99) targets.Add((SaleChannel.Food99, SaleChannelRules.Name(SaleChannel.Food99)));
+            return targets;
+        }
+    }
 
     private bool showIFood;
     private bool showFood99;
@@ -622,12 +634,12 @@ public partial class MenuPanelProducts : ComponentBase
                     content.AddComponentParameter(20, "Selected", (PriceAdjustmentKind?)priceKind);
                     content.AddComponentParameter(21, "AllLabel", (string?)null);
                     content.AddComponentParameter(22, "OnSelect",
-                        EventCallback.Factory.Create<PriceAdjustmentKind?>(this, value => priceKind = value ?? PriceAdjustmentKind.Percentage));
+                        EventCallback.Factory.Create<PriceAdjustmentKind?>(this, value => priceKind = value ?? PriceAdjustmentKind.Percent));
                     content.CloseComponent();
                     content.OpenComponent<SfNumericTextBox<decimal>>(23);
                     content.AddComponentParameter(24, "Min", 0m);
                     // The format follows the kind: N2 for a percentage and currency for an amount.
-                    content.AddComponentParameter(25, "Format", priceKind == PriceAdjustmentKind.Percentage ? "N2" : "c2");
+                    content.AddComponentParameter(25, "Format", priceKind == PriceAdjustmentKind.Percent ? "N2" : "c2");
                     content.AddComponentParameter(26, "Value", priceValue);
                     content.AddComponentParameter(27, "ValueChanged",
                         EventCallback.Factory.Create<decimal>(this, value => priceValue = value));
@@ -752,7 +764,7 @@ public partial class MenuPanelProducts : ComponentBase
     {
         // Only active categories are requested, so every category on this screen came from that
         // list or from a later save.
-        var items = await CategoryService.GetAllAsync(onlyActive: true);
+        var items = await CategoryService.GetAllAsync();
         categories = items ?? [];
     }
 
@@ -866,9 +878,9 @@ public partial class MenuPanelProducts : ComponentBase
         Description: product.Description ?? string.Empty,
         Price: product.Price,
         Active: product.Active,
-        Image: null,
+        ImageFile: null,
         CategoryId: product.Category?.Id ?? Guid.Empty,
-        SideDishIds: product.SideDishes?.Select(s => s.Id).ToList(),
+        SideDish: product.SideDishes?.Select(s => s.Id).ToList(),
         SendToKitchen: product.SendToKitchen,
         SaleChannels: product.SaleChannels);
 
@@ -1072,7 +1084,7 @@ public partial class MenuPanelProducts : ComponentBase
             // unit.
             var result = await StockService.SaveProductStockAsync(
                 product.Id,
-                new SaveProductStockRequest([], TracksStock: true));
+                new SaveProductStockRequest([], TrackResale: true));
 
             if (!result.Success)
             {
@@ -1127,11 +1139,11 @@ public partial class MenuPanelProducts : ComponentBase
     {
         priceCategory = category;
         priceIncrease = true;
-        priceKind = PriceAdjustmentKind.Percentage;
+        priceKind = PriceAdjustmentKind.Percent;
         priceValue = 0m;
         // Every opening starts on the App channel, so a marketplace chosen last time does not
         // carry over to another category.
-        SelectPriceTarget(SaleChannel.App);
+        SelectPriceTarget(SaleChannel.Delivery);
         showPriceDialog = true;
     }
 
@@ -1141,7 +1153,7 @@ public partial class MenuPanelProducts : ComponentBase
     /// </summary>
     private void SelectPriceTarget(SaleChannel? channel)
     {
-        priceTarget = channel ?? SaleChannel.App;
+        priceTarget = channel ?? SaleChannel.Delivery;
         // categoryMargin is null on the App channel, or when the chosen marketplace has no price
         // table. In that case the dialog shows the increase/decrease adjustment; otherwise it
         // shows the margin fields.
@@ -1160,7 +1172,7 @@ public partial class MenuPanelProducts : ComponentBase
         // Products with their own rule keep their margin when the category margin changes, so the
         // note counts them. For example, own = 2 gives "2 produtos têm margem própria e não
         // mudam."
-        var own = products.Count(p => p.Category?.Id == target.CategoryId && table.OwnRuleOf(p.Id) is not null);
+        var own = products.Count(p => p.Category?.Id == target.CategoryId && table.ProductMargin(p.Id) is not null);
         return own switch
         {
             0 => null,
@@ -1279,8 +1291,8 @@ public partial class MenuPanelProducts : ComponentBase
         {
             var result = await ProductService.AdjustPricesAsync(new AdjustPricesRequest(
                 CategoryId: priceCategory.Id,
-                PriceAdjustmentKind: priceKind,
-                PriceAdjustmentMargin: priceIncrease ? priceValue : -priceValue));
+                Kind: priceKind,
+                Value: priceIncrease ? priceValue : -priceValue));
 
             if (result is not { Success: true, Data: not null })
             {

@@ -87,7 +87,7 @@ namespace RalriVan.Components.Pages.MenuPanel
         /// </summary>
         private Guid? editingId;
         private string formName = string.Empty;
-        private PromotionKind formKind = PromotionKind.Percentage;
+        private PromotionKind formKind = PromotionKind.Percent;
         private decimal formValue;
         private List<Guid> formProductIds = [];
         private List<Guid> formCategoryIds = [];
@@ -105,13 +105,13 @@ namespace RalriVan.Components.Pages.MenuPanel
         private bool isSaving;
 
         /// <summary>
-        /// The meaning of formValue depends on the kind. Percentage is a percent, FixedDiscount is
+        /// The meaning of formValue depends on the kind. Percent is a percent, Amount is
         /// an amount off per unit, and any other kind is the promotional price itself.
         /// </summary>
         private string ValueLabel => formKind switch
         {
-            PromotionKind.Percentage => "Desconto (%)",
-            PromotionKind.FixedDiscount => "Desconto por unidade (R$)",
+            PromotionKind.Percent => "Desconto (%)",
+            PromotionKind.Amount => "Desconto por unidade (R$)",
             _ => "Preço promocional (R$)"
         };
 
@@ -331,7 +331,7 @@ namespace RalriVan.Components.Pages.MenuPanel
             builder.AddComponentParameter(32, "Min", 0m);
             // A percentage is shown as a plain number with up to two decimals. The other kinds are
             // shown as currency with two decimals.
-            builder.AddComponentParameter(33, "Format", formKind == PromotionKind.Percentage ? "0.##" : "c2");
+            builder.AddComponentParameter(33, "Format", formKind == PromotionKind.Percent ? "0.##" : "c2");
             builder.AddComponentParameter(34, "Value", formValue);
             builder.AddComponentParameter(35, "ValueChanged", EventCallback.Factory.Create<decimal>(this, value => formValue = value));
             builder.AddComponentParameter(36, "ValueExpression", (Expression<Func<decimal>>)(() => formValue));
@@ -586,7 +586,7 @@ namespace RalriVan.Components.Pages.MenuPanel
             editingId = null;
             editingActive = true;
             formName = string.Empty;
-            formKind = PromotionKind.Percentage;
+            formKind = PromotionKind.Percent;
             formValue = 0;
             formProductIds = [];
             formCategoryIds = [];

@@ -98,7 +98,7 @@ public partial class OrderManager
             var confirmed = await Toast.ConfirmAsync(
                 $"Cancelar a entrega com {o.CourierName}?",
                 "Cancelar entregador",
-                confirmText: "Cancelar entrega",
+                okText: "Cancelar entrega",
                 cancelText: "Voltar");
             if (!confirmed) return;
 
@@ -214,7 +214,7 @@ public partial class OrderManager
                 var confirmed = await Toast.ConfirmAsync(
                     $"Cancelar a entrega {partnerName} deste pedido?",
                     $"Cancelar {partnerName}",
-                    confirmText: "Cancelar entrega",
+                    okText: "Cancelar entrega",
                     cancelText: "Voltar");
 
                 if (!confirmed) return;

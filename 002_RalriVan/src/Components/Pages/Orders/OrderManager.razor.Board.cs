@@ -171,7 +171,7 @@ public partial class OrderManager
         // order stays but yesterday's delivered one drops.
         var startOfToday = new DateTimeOffset(DateTime.Today);
         var fallback = (await OfflineOrders.GetOfflineOrdersAsync())
-            .Where(o => o.Status is not (OrderStatus.Delivered or OrderStatus.Completed or OrderStatus.Cancelled)
+            .Where(o => o.Status is not (OrderStatus.Delivered or OrderStatus.Finished or OrderStatus.Cancelled)
                                 || o.CreatedAt >= startOfToday)
             .ToList();
 
@@ -240,7 +240,7 @@ public partial class OrderManager
     // Coluna selecionada; quando ela some do board, vale Em preparação.
     private OrderStatus CurrentStatus => selectedStatus is { } s && VisibleColumns.Any(c => c.Status == s)
         ? s
-        : OrderStatus.Preparing;
+        : OrderStatus.InPreparation;
 
     // Tela de uma coluna só com "Todos" selecionado: o board vira uma lista.
     private bool ListMode => singleColumn && allSelected;
@@ -274,7 +274,7 @@ public partial class OrderManager
 
     // Encerrados: cancelado e finalizado.
     private static bool IsClosed(OrderStatus status) =>
-        status is OrderStatus.Cancelled or OrderStatus.Completed;
+        status is OrderStatus.Cancelled or OrderStatus.Finished;
 
     // Colunas do board: as encerradas só aparecem com os encerrados ligados.
     private IEnumerable<Column> VisibleColumns => columns.Where(c => showClosed || !IsClosed(c.Status));

@@ -17,7 +17,7 @@ private static List<OrderStatus> QuickTargets(OrderResponse o)
     if (o.Status != OrderStatus.Pending || OrderDisplay.AwaitsIFoodCancellation(o))
         return [];
     // Only Em preparação and Cancelado are offered, and only if the status rules allow them.
-    return PickerTargets(o).Where(s => s is OrderStatus.Preparing or OrderStatus.Cancelled).ToList();
+    return PickerTargets(o).Where(s => s is OrderStatus.InPreparation or OrderStatus.Cancelled).ToList();
 }
 
 // Próximo status do card; pendente fica só com as ações rápidas

@@ -15,11 +15,11 @@ public partial class OrderManager
     private static readonly List<Column> columns =
     [
         new(OrderStatus.Pending, "Pendente"),
-        new(OrderStatus.Preparing, "Em preparação"),
-        new(OrderStatus.Ready, "Pronto"),
+        new(OrderStatus.InPreparation, "Em preparação"),
+        new(OrderStatus.ReadyForDelivery, "Pronto"),
         new(OrderStatus.OutForDelivery, "Saiu p/ entrega"),
         new(OrderStatus.Delivered, "Entregue"),
-        new(OrderStatus.Completed, "Finalizado"),
+        new(OrderStatus.Finished, "Finalizado"),
         new(OrderStatus.Cancelled, "Cancelado")
     ];
 
@@ -27,11 +27,11 @@ public partial class OrderManager
     private static readonly OrderStatus[] BoardStatuses =
     [
         OrderStatus.Pending,
-        OrderStatus.Preparing,
-        OrderStatus.Ready,
+        OrderStatus.InPreparation,
+        OrderStatus.ReadyForDelivery,
         OrderStatus.OutForDelivery,
         OrderStatus.Delivered,
-        OrderStatus.Completed,
+        OrderStatus.Finished,
         OrderStatus.Cancelled
     ];
 

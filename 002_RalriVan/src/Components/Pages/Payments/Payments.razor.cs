@@ -161,9 +161,9 @@ public partial class Payments : ComponentBase, IAsyncDisposable
             Status: filterStatus,
             Method: filterMethod,
             null,
-            Search: filterSearch?.Trim(),
-            From: from,
-            To: to));
+            SearchTerm: filterSearch?.Trim(),
+            DateFrom: from,
+            DateTo: to));
 
         // On failure the list is emptied rather than left showing stale rows, so the page shows
         // the empty state.
@@ -217,7 +217,7 @@ public partial class Payments : ComponentBase, IAsyncDisposable
         paymentBusy = true;
         try
         {
-            var confirmed = await Toast.ConfirmAsync("Cancelar este pagamento?", confirmText: "Confirmar", cancelText: "Cancelar");
+            var confirmed = await Toast.ConfirmAsync("Cancelar este pagamento?", okText: "Confirmar", cancelText: "Cancelar");
             if (!confirmed)
             {
                 return;
@@ -254,7 +254,7 @@ public partial class Payments : ComponentBase, IAsyncDisposable
         paymentBusy = true;
         try
         {
-            var confirmed = await Toast.ConfirmAsync(OrderDisplay.RefundConfirmText(payment), "Estornar", confirmText: "Estornar", cancelText: "Voltar");
+            var confirmed = await Toast.ConfirmAsync(OrderDisplay.RefundConfirmText(payment), "Estornar", okText: "Estornar", cancelText: "Voltar");
             if (!confirmed)
             {
                 return;

@@ -45,7 +45,7 @@ public partial class Settings : ComponentBase
     private OpeningHoursEditor.OpeningHoursForm hoursForm = OpeningHoursEditor.OpeningHoursForm.From(Array.Empty<OpeningShiftResponse>());
 
     // Formas de pagamento aceitas na entrega/retirada (multiselect via chips).
-    private readonly PaymentMethod[] deliveryMethodOptions = new[] { PaymentMethod.Pix, PaymentMethod.Cartao, PaymentMethod.Dinheiro };
+    private readonly PaymentMethod[] deliveryMethodOptions = new[] { PaymentMethod.Pix, PaymentMethod.CreditCard, PaymentMethod.Cash };
     private readonly HashSet<PaymentMethod> selectedDeliveryMethods = new();
 
     private string savedCompany = string.Empty;
@@ -480,7 +480,7 @@ public partial class Settings : ComponentBase
     private void Discard()
     {
         companyFieldErrors.Clear();
-        // Restores the company form from the last snapshot and clears field errors.
+        // Restores the company form and the hours from the last snapshot and clears field errors.
         if (companySnapshot is not null) MapCompanyToForm(companySnapshot);
     }
 
@@ -519,6 +519,45 @@ public partial class Settings : ComponentBase
         if (data is not null) MapCompanyToForm(data);
     }
 
+    /// <summary>
+    /// Fills the form, the masked fields, the delivery methods and the hours from the company, and
+    /// takes them as the saved baseline, so the save bar hides.
+    /// </summary>
+    private void MapCompanyToForm(CompanyResponse company)
+    {
+        companyForm = new CompanyForm
+        {
+            Name = company.Name,
+            TradeName = company.TradeName,
+            CGC = company.CGC,
+            Phone = company.Phone,
+            Email = company.Email,
+            Instagram = company.Instagram,
+            Facebook = company.Facebook,
+            Address = company.Address,
+            AddressNumber = company.AddressNumber,
+            AddressDistrict = company.AddressDistrict,
+            AddressComplement = company.AddressComplement,
+            ZipCode = company.ZipCode,
+            CityId = company.City?.Id,
+            DeliveryFee = company.DeliveryFee,
+            MinimumOrderValue = company.MinimumOrderValue,
+            EstimatedDeliveryTimeMinutes = company.EstimatedDeliveryTimeMinutes,
+            IsDeliveryEnabled = company.IsDeliveryEnabled,
+            UseFreeDeliveryAboveMinimum = company.UseFreeDeliveryAboveMinimum,
+            FreeDeliveryMinimumValue = company.FreeDeliveryMinimumValue,
+            PayOnDeliveryMethods = company.PayOnDeliveryMethods,
+        };
+        cgcMasked = FormatCGC(company.CGC);
+        phoneMasked = FormatPhone(company.Phone);
+        selectedDeliveryMethods.Clear();
+        selectedDeliveryMethods.UnionWith(company.PayOnDeliveryMethods ?? new List<PaymentMethod>());
+        hoursForm = OpeningHoursEditor.OpeningHoursForm.From(company.OpeningShifts ?? new List<OpeningShiftResponse>());
+
+        savedCompany = CompanySignature();
+        savedHours = HoursSignature();
+    }
+
     private async Task SaveCompanyAsync()
     {
         companyFieldErrors.Clear();
@@ -538,7 +577,7 @@ public partial class Settings : ComponentBase
         companyForm.PayOnDeliveryMethods = selectedDeliveryMethods.Count > 0 ? selectedDeliveryMethods.ToList() : null;
 
         var request = new UpdateCompanyRequest(
-            Image: null,
+            Logo: null,
             Name: companyForm.Name,
             TradeName: companyForm.TradeName,
             CGC: companyForm.CGC,
@@ -558,7 +597,9 @@ public partial class Settings : ComponentBase
             IsDeliveryEnabled: companyForm.IsDeliveryEnabled,
             UseFreeDeliveryAboveMinimum: companyForm.UseFreeDeliveryAboveMinimum,
             FreeDeliveryMinimumValue: companyForm.FreeDeliveryMinimumValue,
-            PayOnDeliveryMethods: companyForm.PayOnDeliveryMethods);
+            PayOnDeliveryMethods: companyForm.PayOnDeliveryMethods,
+            Closed: null,
+            PrimaryColor: companySnapshot?.PrimaryColor ?? string.Empty);
 
         isSavingCompany = true;
         var result = await ConfigService.UpdateCompanyAsync(request);

@@ -56,7 +56,7 @@ namespace RalriVan.Components.Pages.Stock
             .Where(s => view switch
             {
                 StockView.Inactive => !s.Active,
-                StockView.Empty => s.Active && StockDisplay.Level(s.Quantity, s.MinimumQuantity) == StockLevel.Zero,
+                StockView.Empty => s.Active && StockDisplay.Level(s.Quantity, s.MinimumQuantity) == StockLevel.Empty,
                 StockView.Low => s.Active && StockDisplay.Level(s.Quantity, s.MinimumQuantity) != StockLevel.Ok,
                 _ => true,
             });
@@ -64,14 +64,14 @@ namespace RalriVan.Components.Pages.Stock
         private static string LevelText(StockLevel level) => level switch
         {
             StockLevel.Low => "Baixo",
-            StockLevel.Zero => "Zerado",
+            StockLevel.Empty => "Zerado",
             _ => "OK",
         };
 
         private static string LevelCss(StockLevel level) => level switch
         {
             StockLevel.Low => "pn-tag-warn",
-            StockLevel.Zero => "pn-tag-danger",
+            StockLevel.Empty => "pn-tag-danger",
             _ => "pn-tag-ok",
         };
 
@@ -96,7 +96,7 @@ namespace RalriVan.Components.Pages.Stock
             try
             {
                 var result = await StockService.RegisterAsync(
-                    new StockEntryRequest(item.Id, StockMovementType.Count, quantity, null, null));
+                    new StockEntryRequest(item.Id, StockMovementType.Adjustment, quantity, null, null));
 
                 if (!result.Success)
                 {
@@ -109,7 +109,7 @@ namespace RalriVan.Components.Pages.Stock
                 // value, since a count records the difference. For example, counting 8 on a
                 // balance of 10 shows the signed change.
                 Toast.Success(
-                    $"{StockDisplay.Type(StockMovementType.Count)} lançada: "
+                    $"{StockDisplay.Type(StockMovementType.Adjustment)} lançada: "
                     + $"{StockDisplay.Signed(result.Data!.Quantity, item.Unit)}.");
                 // Reloads from the service so balances reflect what the server stored, not a local
                 // guess.
@@ -312,7 +312,7 @@ namespace RalriVan.Components.Pages.Stock
 
         private string QuantityLabel => movementType switch
         {
-            StockMovementType.Count => "Quantidade contada",
+            StockMovementType.Adjustment => "Quantidade contada",
             StockMovementType.Loss => "Quantidade perdida",
             _ => "Quantidade que entrou",
         };
@@ -347,7 +347,7 @@ namespace RalriVan.Components.Pages.Stock
                 // A zero purchase or loss would preview the current balance unchanged, so no
                 // preview is shown. A count of zero is still shown because it sets the balance to
                 // zero.
-                if (movementType != StockMovementType.Count && movementQuantity == 0)
+                if (movementType != StockMovementType.Adjustment && movementQuantity == 0)
                 {
                     return null;
                 }
@@ -362,7 +362,7 @@ namespace RalriVan.Components.Pages.Stock
             movementType = type;
             // A count starts at the current balance, clamped so a negative balance starts at 0 to
             // respect the input's Min of 0. For example, -2 becomes 0.
-            movementQuantity = type == StockMovementType.Count
+            movementQuantity = type == StockMovementType.Adjustment
                 ? Math.Max(0, item.Quantity)
                 : 0;
             // Prefills the purchase cost with the item's known cost only when that cost is

@@ -26,8 +26,8 @@ public class StockSettings : ComponentBase
     /// </summary>
     private static readonly ModeOption[] Options =
     {
-        new(StockMode.Off, "Não baixa nada nas vendas."),
-        new(StockMode.Alert, "Baixa nas vendas e avisa quando um insumo fica baixo. Nunca trava a venda."),
+        new(StockMode.Disabled, "Não baixa nada nas vendas."),
+        new(StockMode.WarnOnly, "Baixa nas vendas e avisa quando um insumo fica baixo. Nunca trava a venda."),
         new(StockMode.Block, "Baixa nas vendas e não deixa lançar pedido sem insumo suficiente.")
     };
 
@@ -86,7 +86,7 @@ public class StockSettings : ComponentBase
 
             // The low-stock notice is hidden in Off mode, since nothing is deducted there, and
             // hidden when the count is zero.
-            if (settings.Mode != StockMode.Off && settings.LowCount > 0)
+            if (settings.Mode != StockMode.Disabled && settings.LowCount > 0)
             {
                 builder.OpenElement(24, "p");
                 builder.AddAttribute(25, "class", "ss-low");
@@ -107,7 +107,7 @@ public class StockSettings : ComponentBase
         var data = await StockService.GetSettingsAsync();
         // A null response falls back to Off with zero low items, so the page still renders the
         // options instead of spinning forever.
-        settings = data ?? new StockSettingsResponse(StockMode.Off, 0);
+        settings = data ?? new StockSettingsResponse(StockMode.Disabled, 0);
     }
 
     private async Task SelectAsync(StockMode mode)

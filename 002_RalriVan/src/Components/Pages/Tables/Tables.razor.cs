@@ -109,7 +109,7 @@ public partial class Tables
         // that is three calls.
         while (true)
         {
-            var result = await TableService.SearchAsync(new TableFilterRequest(Page: page, PageSize: PageSize));
+            var result = await TableService.SearchAsync(new TableFilterRequest(PageIndex: page, PageSize: PageSize));
             var items = result?.Items;
             if (items == null || items.Count == 0)
                 break;

@@ -605,16 +605,16 @@ public class Waiter : ComponentBase, IDisposable
         // Fallback offline: pedidos guardados localmente, sem os cancelados
         // e os fechados.
         var orders = freshOrders ?? (await OfflineOrders.GetOfflineOrdersAsync())
-            .Where(o => o.Status is not (OrderStatus.Cancelled or OrderStatus.Closed)).ToList();
+            .Where(o => o.Status is not (OrderStatus.Cancelled or OrderStatus.Finished)).ToList();
 
         // Checked again because the cache reads above also await; a newer load may have begun and
         // finished in that gap, and this older result must not overwrite it.
         if (version != loadVersion) return;
 
         tables = tableList.OrderBy(t => t.Number).ToList();
-        // Pedido pago (Completed) só fica se tiver mesa: a mesa permanece
+        // Pedido entregue (Delivered) só fica se tiver mesa: a mesa permanece
         // ocupada até a comanda ser fechada.
-        activeOrders = orders.Where(o => o.Status != OrderStatus.Completed || o.Table is not null).ToList();
+        activeOrders = orders.Where(o => o.Status != OrderStatus.Delivered || o.Table is not null).ToList();
         isLoading = false;
         StateHasChanged();
     }
@@ -845,11 +845,11 @@ public class Waiter : ComponentBase, IDisposable
     /// A table counts as busy if it has an active order, even when its own status says free, so the
     /// header totals match the tile colours.
     /// </summary>
-    private int BusyCount => tables.Count(t => OrderForTable(t.Id) is not null || t.Status == TableStatus.Busy);
+    private int BusyCount => tables.Count(t => OrderForTable(t.Id) is not null || t.Status == TableStatus.Occupied);
 
     private static readonly OrderStatus[] ActiveStatuses =
     [
-        OrderStatus.Pending, OrderStatus.Confirmed, OrderStatus.Preparing, OrderStatus.Delivered, OrderStatus.Completed
+        OrderStatus.Pending, OrderStatus.InPreparation, OrderStatus.ReadyForDelivery, OrderStatus.Delivered
     ];
 
     // Mesa com pedido aparece sempre ocupada; sem pedido, pelo status da mesa
@@ -861,8 +861,8 @@ public class Waiter : ComponentBase, IDisposable
     /// </summary>
     private static string StatusClass(TableStatus status) => status switch
     {
-        TableStatus.Free => "free",
-        TableStatus.Busy => "busy",
+        TableStatus.Available => "free",
+        TableStatus.Occupied => "busy",
         TableStatus.Reserved => "reserved",
         _ => string.Empty
     };

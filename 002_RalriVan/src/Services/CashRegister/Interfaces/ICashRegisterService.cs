@@ -15,11 +15,18 @@ public record CashRegisterLookup(bool Reachable, CashRegisterResponse? Current);
 /// </summary>
 public interface ICashRegisterService
 {
+    /// <summary>
+    /// Returns a lookup wrapper, not an ApiResult, so the caller reads the current register from
+    /// it.
+    /// </summary>
     Task<CashRegisterLookup> GetCurrentAsync();
 
     Task<ApiResult<CashRegisterResponse>> OpenAsync(OpenCashRegisterRequest request);
     Task<ApiResult<CashRegisterResponse>> CloseAsync(CloseCashRegisterRequest request);
 
+    /// <summary>
+    /// Counting reuses the close request shape but targets a register by id.
+    /// </summary>
     Task<ApiResult<CashRegisterResponse>> CountAsync(Guid id, CloseCashRegisterRequest request);
 
     Task<ApiResult<CashMovementResponse>> AddMovementAsync(CashMovementRequest request);

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using RalriVan.Shared.Models.Notifications;
 
 namespace RalriVan.Services.Notification.Interfaces;
 

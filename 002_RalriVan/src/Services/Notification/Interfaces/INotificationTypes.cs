@@ -1,4 +1,3 @@
-using RalriVan.Services.Notification.Models;
 using Syncfusion.Blazor.Notifications;
 using System;
 using System.Collections.Generic;

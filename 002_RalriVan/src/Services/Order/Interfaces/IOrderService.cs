@@ -17,7 +17,7 @@ public interface IOrderService
     /// <summary>
     /// Pedidos cujo status bate com algum dos <paramref name="statuses"/> dados, em uma só consulta.
     /// </summary>
-    Task<List<OrderResponse>> GetByStatusAsync(DateTimeOffset? terminalFrom, params OrderStatus[] statuses);
+    Task<List<OrderResponse>> GetByStatusAsync(DateTimeOffset? terminalFrom = null, params OrderStatus[] statuses);
 
     /// <summary>
     /// Needs the network; when offline, orders go through IOfflineOrderService.CreateOfflineAsync.

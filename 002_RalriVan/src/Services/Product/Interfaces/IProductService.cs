@@ -18,7 +18,7 @@ public interface IProductService
     /// call.
     /// </summary>
     Task<ApiResult<ProductResponse>> CreateAsync(CreateProductRequest request, IBrowserFile imageFile);
-    Task<ApiResult<ProductResponse>> UpdateAsync(Guid id, UpdateProductRequest request, IBrowserFile imageFile);
+    Task<ApiResult<ProductResponse>> UpdateAsync(Guid id, UpdateProductRequest request, IBrowserFile? imageFile = null);
     /// <summary>
     /// Result is true when the delete worked.
     /// </summary>

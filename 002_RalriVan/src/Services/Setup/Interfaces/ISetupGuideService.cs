@@ -3,9 +3,12 @@ namespace RalriVan.Services.Setup.Interfaces;
 /// <summary>Passos do checklist do guia de primeiro sucesso.</summary>
 public enum SetupStepKind
 {
-    NegocioBasico,
-    Horario,
-    Produto,
+    /// <summary>
+    /// The order here is the order the guide shows the steps in.
+    /// </summary>
+    StoreData,
+    OpeningHours,
+    Menu,
     Delivery,
     Branding,
     ShareMenu
@@ -22,7 +25,8 @@ public sealed record SetupStep(SetupStepKind Kind, bool Done);
 public interface ISetupGuideService
 {
     /// <summary>
-    /// One step per SetupStepKind, in enum order.
+    /// One step per SetupStepKind, in enum order. Checks each step again on every call, so the
+    /// result follows the current state of the store.
     /// </summary>
     Task<IReadOnlyList<SetupStep>> GetStepsAsync();
 
@@ -33,6 +37,10 @@ public interface ISetupGuideService
     /// Stored locally per active server, so switching servers can show the guide again.
     /// </summary>
     bool Dismissed { get; }
+
+    /// <summary>
+    /// Hides the guide; Dismissed then reads true.
+    /// </summary>
     void Dismiss();
 
     /// <summary>Disparado ao concluir/dispensar.</summary>

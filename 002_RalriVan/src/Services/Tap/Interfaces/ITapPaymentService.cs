@@ -21,3 +21,9 @@ public interface ITapPaymentService
     /// <summary>Chamado quando o gateway devolve o resultado da cobrança.</summary>
     void HandleResult(Uri uri);
 }
+
+/// <summary>
+/// Resultado da cobrança no app do gateway. Warning traz o motivo quando não foi concluída; Nsu
+/// identifica a transação aprovada.
+/// </summary>
+public sealed record TapResult(bool Success, string? Warning, string? Nsu);

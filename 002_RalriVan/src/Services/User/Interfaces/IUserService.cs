@@ -6,7 +6,7 @@ namespace RalriVan.Services.User.Interfaces;
 
 public interface IUserService
 {
-    Task<PaginationResult<ApplicationUserResponse>> SearchAsync(ApplicationUserFilterRequest filter);
+    Task<PaginationResult<ApplicationUserResponse>?> SearchAsync(ApplicationUserFilterRequest filter);
     Task<ApiResult<bool>> RegisterAsync(RegisterRequest request);
     Task<ApiResult<bool>> UpdateAsync(ApplicationUserUpdateRequest request);
     /// <summary>

@@ -2,7 +2,9 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using RalriVan.Components.Pages.Auth;
+using RalriVan.Services.Auth;
 using RalriVan.Services.Auth.Interfaces;
+using RalriVan.Services.City.Interfaces;
 using RalriVan.Services.Notification.Interfaces;
 using RalriVan.Shared.Models.Auth;
 
@@ -74,5 +76,37 @@ public class SignInTests(AppFixture app) : IAsyncLifetime
 
         Assert.False(await auth.IsAuthenticatedAsync());
         Assert.DoesNotContain(app.Store.Read(s => s.Sessions), s => s.RefreshTokenHash == RalriVan.Shared.Security.TokenHash.Of(login.Data!.RefreshToken));
+    }
+
+    [Fact]
+    public async Task ExpiredTokenIsRefreshedOnceAndTheCallGoesOn()
+    {
+        using var scope = app.Services.CreateScope();
+        var auth = scope.ServiceProvider.GetRequiredService<IAuthService>();
+        Assert.True((await auth.LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        var token = await auth.GetTokenAsync();
+        app.Store.Write(s => s.Sessions.ForEach(x => x.AccessExpiresAt = DateTimeOffset.UtcNow.AddMinutes(-1)));
+
+        var cities = await scope.ServiceProvider.GetRequiredService<ICityService>().GetAllAsync();
+
+        Assert.NotNull(cities);
+        Assert.NotEqual(token, await auth.GetTokenAsync());
+        Assert.True(await auth.IsAuthenticatedAsync());
+    }
+
+    [Fact]
+    public async Task RefusedRefreshEndsTheSession()
+    {
+        using var scope = app.Services.CreateScope();
+        var auth = scope.ServiceProvider.GetRequiredService<IAuthService>();
+        Assert.True((await auth.LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        var expired = false;
+        app.Services.GetRequiredService<ISessionGate>().Expired += () => expired = true;
+        app.Store.Write(s => s.Sessions.ForEach(x => (x.AccessExpiresAt, x.RefreshExpiresAt) = (DateTimeOffset.UtcNow.AddMinutes(-1), DateTimeOffset.UtcNow.AddMinutes(-1))));
+
+        await scope.ServiceProvider.GetRequiredService<ICityService>().GetAllAsync();
+
+        Assert.True(expired);
+        Assert.False(await auth.IsAuthenticatedAsync());
     }
 }

@@ -58,6 +58,7 @@ public static class DegustApiApp
             app.Services.GetRequiredService<TimeProvider>());
 
         app.UseMiddleware<ErrorHandling>();
+        app.UseMiddleware<CompanyBlock>();
         app.UseAuthentication();
         app.UseAuthorization();
 
@@ -65,6 +66,39 @@ public static class DegustApiApp
         app.MapAuthEndpoints();
         app.MapMenuEndpoints();
         app.MapStubEndpoints();
+        app.MapFileEndpoints();
+        app.MapCategoryEndpoints();
+        app.MapProductEndpoints();
+        app.MapSideDishEndpoints();
+        app.MapItemEndpoints();
+        app.MapStockEndpoints();
+        app.MapPromotionEndpoints();
+        app.MapCouponEndpoints();
+        app.MapMenuAppearanceEndpoints();
+        app.MapBannerEndpoints();
+        app.MapDeviceEndpoints();
+        app.MapCashRegisterEndpoints();
+        app.MapOrderEndpoints();
+        app.MapOrderSyncEndpoints();
+        app.MapPaymentEndpoints();
+        app.MapDeliveryEndpoints();
+        app.MapMarketplaceOrderEndpoints();
+        app.MapReportEndpoints();
+        app.MapCartEndpoints();
+        app.MapCityEndpoints();
+        app.MapCompanyEndpoints();
+        app.MapNeighborhoodEndpoints();
+        app.MapTableEndpoints();
+        app.MapUserEndpoints();
+        app.MapCourierEndpoints();
+        app.MapCustomerEndpoints();
+        app.MapGatewayEndpoints();
+        app.MapMethodGatewayEndpoints();
+        app.MapPixEndpoints();
+        app.MapBillingEndpoints();
+        app.MapUberEndpoints();
+        app.MapIFoodEndpoints();
+        app.MapFood99Endpoints();
         app.MapHub<NotificationHub>("/hubs/notifications");
 
         return app;

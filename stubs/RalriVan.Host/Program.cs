@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.WebView.Maui;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
+using System.Globalization;
 using System.Security.Cryptography;
 using RalriVan.Host;
 
@@ -14,6 +15,11 @@ string Option(string name, string fallback)
 var data = Directory.CreateDirectory(Option("--data",
     Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".ralrivan"))).FullName;
 var url = Option("--urls", "http://127.0.0.1:5080");
+
+// The app is written for a Brazilian Windows, whose culture formats money and dates; a machine
+// with no locale set runs with the invariant culture.
+if (CultureInfo.CurrentCulture.Equals(CultureInfo.InvariantCulture))
+    CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
 
 ProtectedData.KeyDirectory = Path.Combine(data, "keys");
 var loop = new MainLoop();

@@ -29,6 +29,13 @@ public class SfDialog : ComponentBase
     internal DialogEvents Events { get; set; }
     private ElementReference _box;
     private bool _shown;
+    // Like Syncfusion's, a dialog opened later stacks above the ones already open (a confirmation
+    // asked from inside a dialog shows on top of it), whatever their order in the page.
+    private static int _opened;
+    private int _layer;
+
+    protected override void OnParametersSet() =>
+        _layer = !Visible ? 0 : _layer == 0 ? Interlocked.Increment(ref _opened) : _layer;
 
     private Task Hide() => VisibleChanged.InvokeAsync(false);
 
@@ -37,6 +44,7 @@ public class SfDialog : ComponentBase
         if (!Visible) return;
         b.OpenElement(0, "div");
         b.AddAttribute(1, "class", "e-dlg-container");
+        b.AddAttribute(1, "style", $"z-index:{1000 + _layer}");
         if (IsModal)
         {
             b.OpenElement(2, "div");

@@ -1,5 +1,6 @@
 // Stand-in for the backend API, written for RalriVan: /api/v1/menu (the public menu's reads).
 using DegustApi.Store;
+using RalriVan.Shared.Models.Menu;
 
 namespace DegustApi.Endpoints;
 
@@ -11,7 +12,8 @@ public static class MenuEndpoints
         var menu = app.MapGroup("/api/v1/menu").AllowAnonymous();
 
         menu.MapGet("/company", (DataStore store) =>
-            store.Read(s => s.Company.ToMenuResponse(null)));
+            store.Read(s => s.Company.ToMenuResponse(
+                s.FindCity(s.Company.CityId) is { } city ? new MenuCityResponse(city.Name, city.State) : null)));
 
         return app;
     }

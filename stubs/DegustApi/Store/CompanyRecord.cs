@@ -1,6 +1,7 @@
 // Stand-in for the backend API, written for RalriVan: the store's own data (settings section
 // "Company" seeds it).
 using RalriVan.Shared.Enums;
+using RalriVan.Shared.Models.City;
 using RalriVan.Shared.Models.Company;
 using RalriVan.Shared.Models.Menu;
 
@@ -24,6 +25,7 @@ public sealed class CompanyRecord
     public string AddressDistrict { get; set; } = "";
     public string AddressComplement { get; set; } = "";
     public string ZipCode { get; set; } = "";
+    public Guid? CityId { get; set; }
     public decimal DeliveryFee { get; set; }
     public decimal MinimumOrderValue { get; set; }
     public int EstimatedDeliveryTimeMinutes { get; set; }
@@ -38,14 +40,23 @@ public sealed class CompanyRecord
     public bool CashAutoOpen { get; set; }
     public string? LogoUrl { get; set; }
     public string? CoverUrl { get; set; }
-    public decimal CoverFocusX { get; set; } = 0.5m;
-    public decimal CoverFocusY { get; set; } = 0.5m;
-    public decimal CoverZoom { get; set; } = 1m;
+    public decimal CoverFocusX { get; set; } = RalriVan.Shared.Rules.MenuCoverRules.DefaultFocus;
+    public decimal CoverFocusY { get; set; } = RalriVan.Shared.Rules.MenuCoverRules.DefaultFocus;
+    public decimal CoverZoom { get; set; } = RalriVan.Shared.Rules.MenuCoverRules.DefaultZoom;
     public string? MenuNotice { get; set; }
     public string? PrimaryColor { get; set; }
     public MenuProductOrder MenuProductOrder { get; set; }
     public DateTimeOffset CreatedAt { get; set; }
     public DateTimeOffset? UpdatedAt { get; set; }
+
+    /// <summary>The company as the settings pages read it, with its city as it is now.</summary>
+    public CompanyResponse ToResponse(CityResponse? city) => new(
+        Id, Name, TradeName, CGC, Phone, Email, Instagram, Facebook, Address, AddressNumber,
+        AddressDistrict, AddressComplement, ZipCode, DeliveryFee, MinimumOrderValue,
+        EstimatedDeliveryTimeMinutes, IsDeliveryEnabled, UseFreeDeliveryAboveMinimum,
+        FreeDeliveryMinimumValue, [.. OpeningShifts], [.. PayOnDeliveryMethods], Closed, AutoAcceptOrders,
+        CashAutoCloseTime, CashAutoOpen, LogoUrl, CoverUrl, CoverFocusX, CoverFocusY, CoverZoom,
+        MenuNotice, PrimaryColor, MenuProductOrder, city!, CreatedAt, UpdatedAt);
 
     /// <summary>What the public menu (and the login page) sees; no city until one is stored.</summary>
     public MenuCompanyResponse ToMenuResponse(MenuCityResponse? city) => new(

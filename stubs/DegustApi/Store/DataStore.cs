@@ -13,6 +13,42 @@ public sealed class DataStore
     public CompanyRecord Company { get; set; } = new();
     public List<UserRecord> Users { get; } = [];
     public List<SessionRecord> Sessions { get; } = [];
+    public List<RalriVan.Shared.Models.City.CityResponse> Cities { get; } = [];
+    public List<NeighborhoodRecord> Neighborhoods { get; } = [];
+    public List<TableRecord> Tables { get; } = [];
+    public List<CustomerRecord> Customers { get; } = [];
+    public List<CourierRecord> Couriers { get; } = [];
+    public List<CourierSettlementRecord> CourierSettlements { get; } = [];
+    public List<PushDeviceRecord> PushDevices { get; } = [];
+    public List<FileRecord> Files { get; } = [];
+    public List<RalriVan.Shared.Models.Category.CategoryResponse> Categories { get; } = [];
+    public List<ProductRecord> Products { get; } = [];
+    public List<SideDishRecord> SideDishes { get; } = [];
+    public List<RalriVan.Shared.Models.Item.ItemResponse> Items { get; } = [];
+    public List<RalriVan.Shared.Models.Promotion.PromotionResponse> Promotions { get; } = [];
+    public List<RalriVan.Shared.Models.Coupon.CouponResponse> Coupons { get; } = [];
+    public List<RalriVan.Shared.Models.Banner.BannerResponse> Banners { get; } = [];
+    public List<StockItemRecord> StockItems { get; } = [];
+    public List<StockMovementRecord> StockMovements { get; } = [];
+    public RalriVan.Shared.Enums.StockMode StockMode { get; set; }
+    /// <summary>Recipes by product id (ProductRecipes) and by option item id (OptionRecipes).</summary>
+    public Dictionary<Guid, List<RalriVan.Shared.Models.Stock.RecipeLineRequest>> ProductRecipes { get; } = [];
+    public Dictionary<Guid, List<RalriVan.Shared.Models.Stock.RecipeLineRequest>> OptionRecipes { get; } = [];
+    /// <summary>Shifts of the drawer, the open one among them (CashRegisterStore.OpenCashRegister).</summary>
+    public List<CashRegisterRecord> CashRegisters { get; } = [];
+    /// <summary>The public web menu's carts (CartEndpoints; played through /stub/cart).</summary>
+    public List<CartRecord> Carts { get; } = [];
+    public List<OrderRecord> Orders { get; } = [];
+    public List<PaymentRecord> Payments { get; } = [];
+    public List<IFoodDisputeRecord> IFoodDisputes { get; } = [];
+    public List<GatewayRecord> Gateways { get; } = [];
+    public List<MethodGatewayRecord> MethodGateways { get; } = [];
+    public MercadoPagoLink MercadoPago { get; } = new();
+    public RalriVan.Shared.Models.Company.CompanyPixResponse Pix { get; set; } = new(null, null, null);
+    public BillingRecord Billing { get; } = new();
+    public UberRecord Uber { get; set; } = new();
+    public IFoodRecord IFood { get; } = new();
+    public Food99Record Food99 { get; } = new();
 
     public T Read<T>(Func<DataStore, T> read)
     {

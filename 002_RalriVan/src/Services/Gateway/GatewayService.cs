@@ -35,7 +35,7 @@ public class GatewayService : BaseService, IGatewayService
         var httpClient = _httpClientFactory.CreateClient(ClientName);
         // The search endpoint takes paging in a POST body rather than the query string; the
         // default is page 1 with up to 100 items.
-        var request = new { Page = pageIndex, PageSize = pageSize };
+        var request = new { PageIndex = pageIndex, PageSize = pageSize };
         var content = new StringContent(JsonSerializer.Serialize(request, Utilities.JsonConfiguration.DefaultOptions), Encoding.UTF8, "application/json");
         var response = await httpClient.PostAsync($"{BaseUrl}/search", content);
         // A non-success status gives null, just as an empty body would, so callers cannot tell the

@@ -138,10 +138,9 @@ namespace RalriVan.Services.Order
 
                 if (!response.IsSuccessStatusCode)
                 {
-                    // Validation errors with per-field detail go back through FailWithFields so
-                    // the form can mark each field; without fields only the message is returned.
-                    var (detail, fields) = await ExtractErrorDetailAsync(response);
-                    return fields is { Count: > 0 } ? ApiResult<OrderResponse>.FailWithFields(detail, fields) : ApiResult<OrderResponse>.Fail(detail);
+                    // The message, the per-field detail for the form and the error code (a taken
+                    // table, mesa_indisponivel, makes the form reload the tables) all go back.
+                    return ApiResult<OrderResponse>.From(await ExtractErrorAsync(response));
                 }
 
                 var json = await response.Content.ReadAsStringAsync();

@@ -36,15 +36,15 @@ public partial class Payments : ComponentBase, IAsyncDisposable
 
     private bool paymentBusy;
 
-    private int pageIndex;
+    private int pageIndex = 1;
     private int totalPages;
     private List<PaymentResponse> payments = [];
 
     private PaymentStatus? filterStatus;
     private PaymentMethod? filterMethod;
     private string? filterSearch;
-    private DateTime? filterFrom;
-    private DateTime? filterTo;
+    private DateTime? filterFrom = ReportPeriod.MonthStart;
+    private DateTime? filterTo = ReportPeriod.Today;
 
     /// <summary>
     /// Built once per page instance from every enum value, so a new PaymentMethod shows up in the

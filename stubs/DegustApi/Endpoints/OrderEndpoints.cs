@@ -19,7 +19,8 @@ namespace DegustApi.Endpoints;
 /// Orders are numbered, priced and totalled here (<see cref="OrderBook"/>); a table order holds its
 /// table until it is finished or cancelled; stock is taken by <see cref="StockLedger"/> and given
 /// back on cancellation. Every change raises the hub event the app listens for (NewOrder,
-/// OrderChanged, OrderStatusChanged, KitchenItemsAdded, OrderReady, OrderItemsUnavailable).
+/// OrderChanged, OrderStatusChanged, KitchenItemsAdded, OrderReady, OrderItemsUnavailable; the
+/// table menu's calls WaiterCalled and WaiterItemsAdded).
 /// </summary>
 public static class OrderEndpoints
 {
@@ -27,13 +28,15 @@ public static class OrderEndpoints
     {
         var order = app.MapGroup("/api/v1/order");
 
-        // Term: customer name or phone, address, or the order number (its digits). Newest first.
+        // Term: customer name or phone, address, or the order number. Newest first.
         order.MapPost("/search", (OrderFilterRequest filter, DataStore store) => store.Read(s =>
         {
             var status = Parse<OrderStatus>(filter.Status);
             var source = Parse<OrderSource>(filter.Source);
             var term = filter.SearchTerm?.Trim();
             var digits = new string((term ?? "").Where(char.IsDigit).ToArray());
+            // Typed as a number ("#123"), the term's digits find the order number.
+            var numeric = (term ?? "").All(ch => char.IsDigit(ch) || ch is ' ' or '#');
             return Paging.Page(s.Orders
                 .Where(o => status is null || o.Status == status)
                 .Where(o => source is null || o.Source == source)
@@ -49,9 +52,8 @@ public static class OrderEndpoints
                 .Where(o => string.IsNullOrEmpty(term)
                     || (o.CustomerName ?? o.Customer?.Name ?? "").Contains(term, StringComparison.OrdinalIgnoreCase)
                     || (o.Customer?.Phone.Contains(term) ?? false)
-                    || (digits.Length > 0 && (o.Customer?.Phone.Contains(digits) ?? false))
                     || (o.DeliveryAddress?.Contains(term, StringComparison.OrdinalIgnoreCase) ?? false)
-                    || (digits.Length > 0 && o.OrderNumber.ToString() == digits))
+                    || (numeric && digits.Length > 0 && o.OrderNumber.ToString() == digits))
                 .OrderByDescending(o => o.CreatedAt), filter.PageIndex, filter.PageSize);
         }));
 

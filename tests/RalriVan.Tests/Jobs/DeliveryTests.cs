@@ -15,6 +15,7 @@ using RalriVan.Shared.Models.Auth;
 using RalriVan.Shared.Models.Courier;
 using RalriVan.Shared.Models.Delivery;
 using RalriVan.Shared.Models.Order;
+using RalriVan.Shared.Models.Uber;
 using static RalriVan.Tests.Jobs.OrderTests;
 
 namespace RalriVan.Tests.Jobs;
@@ -31,6 +32,7 @@ public class DeliveryTests(AppFixture app) : IAsyncLifetime
         toast.OnToast += t => _toasts.Add(t.Content);
         toast.OnConfirm += c => c.Completion.TrySetResult(true);
         Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        await OnlineAsync(app);
     }
 
     public async Task DisposeAsync()
@@ -118,9 +120,13 @@ public class DeliveryTests(AppFixture app) : IAsyncLifetime
             Assert.Equal("Avenida " + c.Tag, Stored(order.Id).DeliveryAddress);
             Assert.False((await partners.AnswerAddressChangeAsync(order.Id, accept: false)).Success);
 
+            Assert.Equal((5m, "Portão azul"), ((await uber.EditDeliveryAsync(order.Id, new(" Portão azul ", 5m))).Data!.Tip, (await partners.GetAsync(order.Id))!.CourierNotes));
             Assert.Empty((await partners.GetCancelReasonsAsync(order.Id)).Data!);
             var cancelled = await partners.CancelAsync(order.Id, "");
             Assert.Equal(PartnerDeliveryStatus.Cancelled, cancelled.Data!.PartnerDeliveryStatus);
+            // Once it ended, Uber takes one refund request and no more changes.
+            Assert.True((await uber.RequestRefundAsync(order.Id, new("NOT_DELIVERED", 7m, ""))).Data!.RefundSubmitted);
+            Assert.False((await uber.EditDeliveryAsync(order.Id, new(null, 1m))).Success);
         }
         finally
         {

@@ -34,6 +34,7 @@ public class OrderBoardTests(AppFixture app) : IAsyncLifetime
         toast.OnToast += t => _toasts.Add(t.Content);
         toast.OnConfirm += c => c.Completion.TrySetResult(true);
         Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        await OnlineAsync(app);
     }
 
     public async Task DisposeAsync()
@@ -56,7 +57,7 @@ public class OrderBoardTests(AppFixture app) : IAsyncLifetime
         AngleSharp.Dom.IElement Card() => page.FindAll(".om-card").Single(e => e.TextContent.Contains("Cliente " + c.Tag));
         page.WaitForAssertion(() => Card(), Wait);
 
-        await Card().QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Aceitar").ClickAsync(new());
+        await Click(() => Card().QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Aceitar"));
         page.WaitForAssertion(() => Assert.Equal(OrderStatus.InPreparation, Stored(order.Id).Status), Wait);
         // The burger is still in the kitchen: "ready" is refused with the reason; so is a step the flow lacks.
         Assert.Equal("Há itens em preparo na cozinha. Marque-os como prontos antes de avançar este pedido.",
@@ -69,13 +70,13 @@ public class OrderBoardTests(AppFixture app) : IAsyncLifetime
         Assert.StartsWith("https://wa.me/5511987654321?text=", link.Data.WhatsAppUrl);
 
         page.WaitForAssertion(() => Card().QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Cancelar"), Wait);
-        await Card().QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Cancelar").ClickAsync(new());
+        await Click(() => Card().QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Cancelar"));
         page.WaitForAssertion(() => Assert.Equal(OrderStatus.Cancelled, Stored(order.Id).Status), Wait);
 
         // "Closed today" is saved on the server.
-        await page.FindAll(".om-auto").First(e => e.TextContent.Contains("Fechado hoje")).QuerySelector("input")!.ClickAsync(new());
+        await Click(() => page.FindAll(".om-auto").First(e => e.TextContent.Contains("Fechado hoje")).QuerySelector("input")!);
         page.WaitForAssertion(() => Assert.True(app.Store.Read(s => s.Company.Closed)), Wait);
-        await page.FindAll(".om-auto").First(e => e.TextContent.Contains("Fechado hoje")).QuerySelector("input")!.ClickAsync(new());
+        await Click(() => page.FindAll(".om-auto").First(e => e.TextContent.Contains("Fechado hoje")).QuerySelector("input")!);
         page.WaitForAssertion(() => Assert.False(app.Store.Read(s => s.Company.Closed)), Wait);
     }
 
@@ -94,7 +95,7 @@ public class OrderBoardTests(AppFixture app) : IAsyncLifetime
         // The soda does not go to the kitchen.
         Assert.DoesNotContain(c.Soda.Name, Card().TextContent);
 
-        await Card().QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Pronto").ClickAsync(new());
+        await Click(() => Card().QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Pronto"));
         kitchen.WaitForAssertion(() => Assert.True(Stored(order.Id).OrderProducts!.Single(l => l.Product.Id == c.Burger.Id).Prepared), Wait);
         // All kitchen lines ready: OrderReady reaches this user as a toast.
         await Eventually(() => Assert.Contains($"Pedido da Mesa {c.Table.Number} está pronto!", _toasts));

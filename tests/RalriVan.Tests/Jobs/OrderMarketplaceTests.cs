@@ -34,6 +34,7 @@ public class OrderMarketplaceTests(AppFixture app) : IAsyncLifetime
     {
         app.Services.GetRequiredService<IToastService>().OnToast += t => _toasts.Add(t.Content);
         Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        await OnlineAsync(app);
     }
 
     public async Task DisposeAsync()

@@ -9,6 +9,7 @@ using RalriVan.Services.City.Interfaces;
 using RalriVan.Services.Item.Interfaces;
 using RalriVan.Services.Neighborhood.Interfaces;
 using RalriVan.Services.Notification.Interfaces;
+using RalriVan.Services.Offline;
 using RalriVan.Services.Order.Interfaces;
 using RalriVan.Services.Product.Interfaces;
 using RalriVan.Services.Promotion.Interfaces;
@@ -68,6 +69,7 @@ public class OrderTests(AppFixture app) : IAsyncLifetime
     {
         app.Services.GetRequiredService<IToastService>().OnToast += t => _toasts.Add(t.Content);
         Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        await OnlineAsync(app);
     }
 
     public async Task DisposeAsync()
@@ -96,6 +98,10 @@ public class OrderTests(AppFixture app) : IAsyncLifetime
             }
     }
 
+    /// <summary>The server reached: a job test must not start while the app still counts itself offline after another test.</summary>
+    internal static Task OnlineAsync(AppFixture app) =>
+        Eventually(() => Assert.True(app.Services.GetRequiredService<IConnectivityService>().IsOnline));
+
     /// <summary>Waits for what another render tree or the hub brings (a toast): no render of the page tells when.</summary>
     internal static async Task Eventually(Action assertion)
     {
@@ -121,27 +127,27 @@ public class OrderTests(AppFixture app) : IAsyncLifetime
         using var context = app.Render();
         IRenderedComponent<IComponent> page = context.Render<OrderManager>();
         page.WaitForAssertion(() => Assert.NotNull(page.Find("#kanban-board")), Wait);
-        await page.Find("button.om-new").ClickAsync(new());
+        await Click(() => page.Find("button.om-new"));
         page.WaitForAssertion(() => Assert.Contains("Novo Pedido", page.Markup), Wait);
 
-        await Button(page, "Delivery").ClickAsync(new());
-        await Button(page, "Selecionar produto").ClickAsync(new());
+        await Click(() => Button(page, "Delivery"));
+        await Click(() => Button(page, "Selecionar produto"));
         for (var i = 0; i < 2; i++)
-            await page.FindAll(".pp-card").First(e => e.TextContent.Contains(c.Soda.Name)).ClickAsync(new());
+            await Click(() => page.FindAll(".pp-card").First(e => e.TextContent.Contains(c.Soda.Name)));
         // Forgotten name: the form says so and sends nothing.
-        await Button(page, "Finalizar Pedido").ClickAsync(new());
+        await Click(() => Button(page, "Finalizar Pedido"));
         Assert.Contains("Informe o nome do cliente.", _toasts);
 
         await Field(page, "Nome do Cliente").QuerySelector("input")!.ChangeAsync(new ChangeEventArgs { Value = "Cliente " + c.Tag });
         await Field(page, "Telefone").QuerySelector("input")!.ChangeAsync(new ChangeEventArgs { Value = "11987654321" });
         await Field(page, "Endereço de Entrega").QuerySelector("textarea")!.ChangeAsync(new ChangeEventArgs { Value = "Rua " + c.Tag });
         await Field(page, "Número").QuerySelector("input")!.ChangeAsync(new ChangeEventArgs { Value = "12" });
-        await Field(page, "Bairro").QuerySelector(".e-ddl-value")!.ClickAsync(new());
-        await page.FindAll(".e-list-item").First(e => e.TextContent.Contains(c.Neighborhood.Name)).ClickAsync(new());
-        await Field(page, "Pagamento na entrega").QuerySelector(".e-ddl-value")!.ClickAsync(new());
-        await page.FindAll(".e-list-item").First(e => e.TextContent.Trim() == "Dinheiro").ClickAsync(new());
+        await Click(() => Field(page, "Bairro").QuerySelector(".e-ddl-value")!);
+        await Click(() => page.FindAll(".e-list-item").First(e => e.TextContent.Contains(c.Neighborhood.Name)));
+        await Click(() => Field(page, "Pagamento na entrega").QuerySelector(".e-ddl-value")!);
+        await Click(() => page.FindAll(".e-list-item").First(e => e.TextContent.Trim() == "Dinheiro"));
         await Field(page, "Troco para").QuerySelector("input")!.ChangeAsync(new ChangeEventArgs { Value = "50" });
-        await Button(page, "Finalizar Pedido").ClickAsync(new());
+        await Click(() => Button(page, "Finalizar Pedido"));
         page.WaitForAssertion(() => Assert.Contains("Pedido criado com sucesso!", _toasts), Wait);
 
         // 2 × 6,00 + the neighborhood's 7,00; paid on delivery in cash, change for 50.
@@ -202,8 +208,9 @@ public class OrderTests(AppFixture app) : IAsyncLifetime
     public async Task HistoryFindsOrdersByTermAndPaymentAndPages()
     {
         var c = await OrderCatalog.CreateAsync(app.Services);
+        var numbers = new List<int>();
         for (var i = 0; i < 3; i++)
-            Assert.True((await Orders.CreateAsync(c.Counter(c.Line(c.Soda, i + 1)))).Success);
+            numbers.Add((await Orders.CreateAsync(c.Counter(c.Line(c.Soda, i + 1)))).Data!.OrderNumber);
 
         using var context = app.Render();
         IRenderedComponent<IComponent> page = context.Render<Orders>();
@@ -214,5 +221,6 @@ public class OrderTests(AppFixture app) : IAsyncLifetime
         var paged = await Orders.GetAllAsync(2, 2, new OrderFilterRequest(SearchTerm: "Cliente " + c.Tag, Payment: "Pending"));
         Assert.Equal((3, 2, 2, 1), (paged!.TotalCount, paged.TotalPages, paged.CurrentPage, paged.Items.Count));
         Assert.Equal(0, (await Orders.GetAllAsync(1, 10, new OrderFilterRequest(SearchTerm: "Cliente " + c.Tag, Payment: "Paid")))!.TotalCount);
+        Assert.Equal(numbers[1], Assert.Single((await Orders.GetAllAsync(1, 10, new OrderFilterRequest(SearchTerm: "#" + numbers[1])))!.Items).OrderNumber);
     }
 }

@@ -31,6 +31,7 @@ public class PaymentTests(AppFixture app) : IAsyncLifetime
         toast.OnToast += t => _toasts.Add(t.Content);
         toast.OnConfirm += c => c.Completion.TrySetResult(true);
         Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        await OnlineAsync(app);
     }
 
     public async Task DisposeAsync()

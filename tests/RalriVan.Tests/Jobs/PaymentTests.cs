@@ -156,7 +156,6 @@ public class PaymentTests(AppFixture app) : IAsyncLifetime
 
         await page.FindAll(".rp-field").Single(f => f.TextContent.Contains("Referência")).QuerySelector("input")!.ChangeAsync(new ChangeEventArgs { Value = "espera-" + c.Tag });
         await Click(() => Button(page, "Filtrar"));
-        await Task.Delay(1500); File.WriteAllText("/tmp/h7/pay.html", page.Markup);
         page.WaitForAssertion(() => Assert.Single(page.FindAll(".pn-item")), Wait);
 
         // Only an approved payment is refunded.

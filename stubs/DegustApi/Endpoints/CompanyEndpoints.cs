@@ -110,7 +110,8 @@ public static class CompanyEndpoints
     }
 
     /// <summary>The company as GET /company gives it; other company endpoints answer with it too.</summary>
-    public static CompanyResponse Response(DataStore s) => s.Company.ToResponse(s.FindCity(s.Company.CityId));
+    public static CompanyResponse Response(DataStore s) => s.Company.ToResponse(
+        s.FindCity(s.Company.CityId), s.IFood.Status == IFoodConnectionStatus.Connected, s.Food99.Enabled);
 
     private static async Task<IResult> ChangeAsync(DataStore store, TimeProvider clock, HubNotifier hub, Action<CompanyRecord> change)
     {

@@ -1,5 +1,5 @@
 // Stand-in for the backend API, written for RalriVan: /api/v1/courier (the store's own couriers,
-// their statement and settlement).
+// their statement and settlement; the courier app's availability, POST /stub/courier/{courierId}/availability).
 using DegustApi.Security;
 using DegustApi.Store;
 using RalriVan.Shared.Constants;
@@ -106,6 +106,15 @@ public static class CourierEndpoints
             s.CourierSettlements.Add(settlement);
             return new CourierSettlementResponse(settlement.Id, c.Name, pending.Count, fees, cash, settlement.Balance, now);
         }));
+
+        // The courier app: the courier goes on or off duty there (SetCourierAvailabilityRequest).
+        app.MapGroup("/stub").AllowAnonymous().MapPost("/courier/{courierId:guid}/availability",
+            (Guid courierId, SetCourierAvailabilityRequest request, DataStore store) => store.Write(s =>
+            {
+                var c = Find(s, courierId);
+                c.Available = request.Available;
+                return Response(s, c);
+            }));
 
         return app;
     }

@@ -1,7 +1,8 @@
 // Stand-in for the backend API, written for RalriVan: sending an order out — to one of the store's
 // couriers (/api/v1/courier/assign, /api/v1/courier/order/{orderId}/cancel) or to a delivery
 // partner (/api/v1/delivery/..., Uber's tip, notes and refund under /api/v1/uber/order) — and what the courier app and the partner answer
-// (POST /stub/courier/{orderId}/{status}, /stub/delivery/{orderId}, /stub/delivery/{orderId}/address-change).
+// (POST /stub/courier/{orderId}/{status}, /stub/delivery/{orderId}, /stub/delivery/{orderId}/address-change,
+// /stub/delivery/{orderId}/cancel-reasons).
 using DegustApi.Hubs;
 using DegustApi.Store;
 using RalriVan.Shared.Enums;
@@ -96,18 +97,16 @@ public static class DeliveryEndpoints
         delivery.MapGet("/order/{orderId:guid}", (Guid orderId, DataStore store) => store.Read(s =>
             s.Order(orderId).Partner?.ToResponse() ?? throw DeliveryException.ThrowNotRequested()));
 
-        // The partner gives no reasons to choose from here: the app then cancels after a plain confirmation.
+        // With no reasons from the partner the app cancels after a plain confirmation.
         delivery.MapGet("/order/{orderId:guid}/cancel-reasons", (Guid orderId, DataStore store) => store.Read(s =>
-        {
-            s.Order(orderId);
-            return new List<DeliveryCancelReasonResponse>();
-        }));
+            s.Order(orderId).Partner?.CancelReasons ?? []));
 
         delivery.MapPost("/order/{orderId:guid}/cancel", (Guid orderId, CancelPartnerDeliveryRequest request, DataStore store, TimeProvider clock, HubNotifier hub) =>
             ChangeAsync(orderId, store, clock, hub, (_, o, _) =>
             {
                 if (o.Partner is not { } partner || !PartnerDeliveryRules.IsActive(partner.Status))
                     throw DeliveryException.ThrowNotRequested();
+                partner.CheckCancelReason(request.ReasonCode);
                 partner.Status = PartnerDeliveryStatus.Cancelled;
                 partner.CancelRequested = true;
                 return null;
@@ -120,8 +119,9 @@ public static class DeliveryEndpoints
                     throw DeliveryException.ThrowNoAddressChange();
                 if (change.AnswerUntil < now)
                     DeliveryException.ThrowAddressChangeExpired();
+                // The partner sends one whole address line: it stands alone once accepted.
                 if (answer == "accept")
-                    o.DeliveryAddress = change.Address;
+                    (o.DeliveryAddress, o.DeliveryNumber, o.DeliveryAddressComplement) = (change.Address, null, null);
                 o.Partner.AddressChange = null;
                 return null;
             }));
@@ -192,6 +192,14 @@ public static class DeliveryEndpoints
                 };
                 return step is null ? null : new CourierUpdatedNotification(o.Id, o.OrderNumber, name, step, newDropCode ? partner.DropCode : update.ProviderStatus);
             }));
+
+        // The reasons the partner takes to cancel this delivery.
+        stub.MapPost("/delivery/{orderId:guid}/cancel-reasons", (Guid orderId, List<DeliveryCancelReasonResponse> reasons, DataStore store) => store.Write(s =>
+        {
+            var partner = s.Order(orderId).Partner ?? throw DeliveryException.ThrowNotRequested();
+            partner.CancelReasons = reasons;
+            return reasons;
+        }));
 
         // The customer asked the partner for another address; the store answers until AnswerUntil.
         stub.MapPost("/delivery/{orderId:guid}/address-change", (Guid orderId, DeliveryAddressChangeResponse change, DataStore store, TimeProvider clock, HubNotifier hub) =>

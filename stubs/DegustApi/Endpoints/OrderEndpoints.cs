@@ -495,6 +495,8 @@ public static class OrderEndpoints
         List<PaymentRecord> changed = [];
         if (to == OrderStatus.Cancelled)
         {
+            if (o.Partner is { } active && PartnerDeliveryRules.IsActive(active.Status))
+                active.CheckCancelReason(r.DeliveryCancelReasonCode);
             foreach (var p in s.Payments.Where(p => p.OrderId == o.Id && p.Status == PaymentStatus.Approved).ToList())
             {
                 s.Refund(p, o, now);

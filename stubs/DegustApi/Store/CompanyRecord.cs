@@ -49,14 +49,17 @@ public sealed class CompanyRecord
     public DateTimeOffset CreatedAt { get; set; }
     public DateTimeOffset? UpdatedAt { get; set; }
 
-    /// <summary>The company as the settings pages read it, with its city as it is now.</summary>
-    public CompanyResponse ToResponse(CityResponse? city) => new(
+    /// <summary>
+    /// The company as the settings pages read it, with its city as it is now and whether iFood and
+    /// 99Food are linked.
+    /// </summary>
+    public CompanyResponse ToResponse(CityResponse? city, bool iFoodEnabled, bool food99Enabled) => new(
         Id, Name, TradeName, CGC, Phone, Email, Instagram, Facebook, Address, AddressNumber,
         AddressDistrict, AddressComplement, ZipCode, DeliveryFee, MinimumOrderValue,
         EstimatedDeliveryTimeMinutes, IsDeliveryEnabled, UseFreeDeliveryAboveMinimum,
         FreeDeliveryMinimumValue, [.. OpeningShifts], [.. PayOnDeliveryMethods], Closed, AutoAcceptOrders,
         CashAutoCloseTime, CashAutoOpen, LogoUrl, CoverUrl, CoverFocusX, CoverFocusY, CoverZoom,
-        MenuNotice, PrimaryColor, MenuProductOrder, city!, CreatedAt, UpdatedAt);
+        MenuNotice, PrimaryColor, MenuProductOrder, city!, CreatedAt, UpdatedAt, iFoodEnabled, food99Enabled);
 
     /// <summary>What the public menu (and the login page) sees; no city until one is stored.</summary>
     public MenuCompanyResponse ToMenuResponse(MenuCityResponse? city) => new(

@@ -126,8 +126,22 @@ public sealed class PartnerDeliveryRecord
     public string? CourierNotes { get; set; }
     /// <summary>A refund asked of Uber (its answer would come later as Refund).</summary>
     public bool RefundSubmitted { get; set; }
+    /// <summary>The reasons the partner takes to cancel this delivery (POST /stub/delivery/{orderId}/cancel-reasons).</summary>
+    public List<DeliveryCancelReasonResponse> CancelReasons { get; set; } = [];
     public string? CourierName => Details?.CourierName;
     public string? DropCode => Details?.DropCode;
+
+    /// <summary>A cancel names one of CancelReasons, or none when the partner lists none.</summary>
+    public void CheckCancelReason(string? reasonCode)
+    {
+        if (string.IsNullOrWhiteSpace(reasonCode))
+        {
+            if (CancelReasons.Count > 0)
+                DeliveryException.ThrowCancelReasonRequired();
+        }
+        else if (CancelReasons.All(r => r.Code != reasonCode))
+            DeliveryException.ThrowInvalidCancelReason();
+    }
 
     /// <summary>Uber takes a tip and notes while the delivery runs, and a refund request once it ended.</summary>
     public bool CanEdit => Partner == DeliveryPartner.Uber && PartnerDeliveryRules.IsActive(Status);

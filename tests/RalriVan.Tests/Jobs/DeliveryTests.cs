@@ -117,13 +117,28 @@ public class DeliveryTests(AppFixture app) : IAsyncLifetime
 
             await StubAsync($"/stub/delivery/{order.Id}/address-change", new DeliveryAddressChangeResponse("Avenida " + c.Tag, DateTimeOffset.UtcNow.AddMinutes(5)));
             Assert.True((await partners.AnswerAddressChangeAsync(order.Id, accept: true)).Success);
-            Assert.Equal("Avenida " + c.Tag, Stored(order.Id).DeliveryAddress);
+            // The partner's line stands alone: nothing of the old number is left.
+            Assert.Equal(("Avenida " + c.Tag, (string?)null), (Stored(order.Id).DeliveryAddress, Stored(order.Id).DeliveryNumber));
             Assert.False((await partners.AnswerAddressChangeAsync(order.Id, accept: false)).Success);
 
             Assert.Equal((5m, "Portão azul"), ((await uber.EditDeliveryAsync(order.Id, new(" Portão azul ", 5m))).Data!.Tip, (await partners.GetAsync(order.Id))!.CourierNotes));
-            Assert.Empty((await partners.GetCancelReasonsAsync(order.Id)).Data!);
-            var cancelled = await partners.CancelAsync(order.Id, "");
-            Assert.Equal(PartnerDeliveryStatus.Cancelled, cancelled.Data!.PartnerDeliveryStatus);
+
+            // Uber lists its reasons: a code not among them is refused, and the card's cancel asks for one of them.
+            await StubAsync($"/stub/delivery/{order.Id}/cancel-reasons", new[] { new DeliveryCancelReasonResponse("LATE", "Entregador atrasado"), new DeliveryCancelReasonResponse("OTHER", "Outro") });
+            Assert.Equal("Motivo de cancelamento inválido.", (await partners.CancelAsync(order.Id, "NOPE")).ErrorMessage);
+            using var context = app.Render();
+            context.Render<MainLayout>(p => p.Add(l => l.Body, b => b.AddContent(0, "")));
+            IRenderedComponent<IComponent> page = context.Render<OrderManager>();
+            AngleSharp.Dom.IElement Card() => page.FindAll(".om-card").Single(e => e.TextContent.Contains("Cliente " + c.Tag));
+            page.WaitForAssertion(() => Card(), Wait);
+            // The card's handler waits for the dialog's answer.
+            var cancelling = Card().QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Cancelar entrega").ClickAsync(new());
+            page.WaitForAssertion(() => Assert.Equal(["Entregador atrasado", "Outro"], page.FindAll(".e-dialog .cg-option").Select(e => e.TextContent)), Wait);
+            await Click(() => page.FindAll(".e-dialog .cg-option").First(e => e.TextContent == "Entregador atrasado"));
+            await Click(() => page.FindAll(".e-dialog button").Last(b => b.TextContent.Trim() == "Cancelar entrega"));
+            await cancelling;
+            page.WaitForAssertion(() => Assert.Equal(PartnerDeliveryStatus.Cancelled, Stored(order.Id).PartnerDeliveryStatus), Wait);
+            Assert.Contains("Cancelamento da entrega enviado.", _toasts);
             // Once it ended, Uber takes one refund request and no more changes.
             Assert.True((await uber.RequestRefundAsync(order.Id, new("NOT_DELIVERED", 7m, ""))).Data!.RefundSubmitted);
             Assert.False((await uber.EditDeliveryAsync(order.Id, new(null, 1m))).Success);

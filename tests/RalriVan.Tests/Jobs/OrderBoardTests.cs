@@ -53,7 +53,20 @@ public class OrderBoardTests(AppFixture app) : IAsyncLifetime
         var c = await OrderCatalog.CreateAsync(app.Services);
         var order = (await Orders.CreateAsync(c.Counter(c.Line(c.Burger, 1)) with { CustomerPhone = "11987654321" })).Data!;
         using var context = app.Render();
-        IRenderedComponent<IComponent> page = context.Render<OrderManager>();
+        // 99Food linked: its origin chip shows; iFood, not linked, gets none.
+        using var platform = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
+        (await platform.PostAsJsonAsync("/stub/food99/connection", new { enabled = true })).EnsureSuccessStatusCode();
+        IRenderedComponent<IComponent> page;
+        try
+        {
+            page = context.Render<OrderManager>();
+            page.WaitForAssertion(() => Assert.Equal(["99Food"], page.FindAll(".om-filter")
+                .Select(e => e.FirstChild!.TextContent.Trim()).Where(t => t is "iFood" or "99Food")), Wait);
+        }
+        finally
+        {
+            (await platform.PostAsJsonAsync("/stub/food99/connection", new { enabled = false })).EnsureSuccessStatusCode();
+        }
         AngleSharp.Dom.IElement Card() => page.FindAll(".om-card").Single(e => e.TextContent.Contains("Cliente " + c.Tag));
         page.WaitForAssertion(() => Card(), Wait);
 

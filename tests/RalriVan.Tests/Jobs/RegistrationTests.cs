@@ -1,4 +1,5 @@
 using IElement = AngleSharp.Dom.IElement;
+using System.Net.Http.Json;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -26,6 +27,7 @@ using RalriVan.Shared.Models.Auth;
 using RalriVan.Shared.Models.CashRegister;
 using RalriVan.Shared.Models.Category;
 using RalriVan.Shared.Models.City;
+using RalriVan.Shared.Models.Courier;
 using RalriVan.Shared.Models.Customer;
 using RalriVan.Shared.Models.Neighborhood;
 using RalriVan.Shared.Models.Order;
@@ -350,5 +352,13 @@ public class RegistrationTests(AppFixture app) : IAsyncLifetime
         Assert.Equal((0, 0m), (statement!.Deliveries, statement.Balance));
         Assert.Equal("Não há entregas pendentes de acerto para este entregador.",
             (await app.Services.GetRequiredService<ICourierService>().SettleAsync(courier.Id, false)).ErrorMessage);
+
+        // Off duty in the courier app: the list says so and "Disponíveis" leaves the courier out.
+        using (var http = new HttpClient())
+            (await http.PostAsJsonAsync($"{app.ApiUrl}/stub/courier/{courier.Id}/availability", new SetCourierAvailabilityRequest(false))).EnsureSuccessStatusCode();
+        IRenderedComponent<IComponent> list = context.Render<Couriers>();
+        list.WaitForAssertion(() => Assert.Contains("Indisponível", list.FindAll(".cr-item").Single(e => e.TextContent.Contains(name)).TextContent), Wait);
+        await Button(list, "Disponíveis").ClickAsync(new());
+        list.WaitForAssertion(() => Assert.DoesNotContain(list.FindAll(".cr-item"), e => e.TextContent.Contains(name)), Wait);
     }
 }

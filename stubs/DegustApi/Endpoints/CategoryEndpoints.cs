@@ -98,4 +98,19 @@ public static class CategoryEndpoints
         : null;
 
     internal static bool SameName(string? a, string b) => string.Equals(a?.Trim(), b, StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>
+    /// The category of an iFood or 99Food menu import by name: made at its first product, in the
+    /// order met, marked as synced with that platform.
+    /// </summary>
+    internal static CategoryResponse Imported(DataStore s, Dictionary<string, CategoryResponse> made, string name, DateTimeOffset now, bool iFood)
+    {
+        if (!made.TryGetValue(name, out var category))
+        {
+            category = new CategoryResponse(Guid.NewGuid(), name, true, now, null, IFoodSynced: iFood, Food99Synced: !iFood, DisplayOrder: made.Count + 1);
+            made[name] = category;
+            s.Categories.Add(category);
+        }
+        return category;
+    }
 }

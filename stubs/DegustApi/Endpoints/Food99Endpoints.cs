@@ -170,12 +170,7 @@ public static class Food99Endpoints
                 s.Food99.Menu.Clear();
                 foreach (var item in menu)
                 {
-                    if (!categories.TryGetValue(item.Category, out var category))
-                    {
-                        category = new CategoryResponse(Guid.NewGuid(), item.Category, true, now, null, Food99Synced: true, DisplayOrder: categories.Count + 1);
-                        categories[item.Category] = category;
-                        s.Categories.Add(category);
-                    }
+                    var category = CategoryEndpoints.Imported(s, categories, item.Category, now, iFood: false);
                     // The PDV price is 99Food's: the import sets the 99Food margin to 0%.
                     var product = new ProductRecord { Name = item.Name, Price = item.Price, CategoryId = category.Id, CreatedAt = now };
                     s.Products.Add(product);

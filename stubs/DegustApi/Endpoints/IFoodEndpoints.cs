@@ -131,12 +131,7 @@ public static class IFoodEndpoints
                 s.IFood.Catalog.Clear();
                 foreach (var entry in imported)
                 {
-                    if (!categories.TryGetValue(entry.Category, out var category))
-                    {
-                        category = new CategoryResponse(Guid.NewGuid(), entry.Category, true, now, null, IFoodSynced: true, DisplayOrder: categories.Count + 1);
-                        categories[entry.Category] = category;
-                        s.Categories.Add(category);
-                    }
+                    var category = CategoryEndpoints.Imported(s, categories, entry.Category, now, iFood: true);
                     // The PDV price is iFood's: the import sets the iFood margin to 0%.
                     var product = new ProductRecord
                     {

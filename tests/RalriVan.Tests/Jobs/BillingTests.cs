@@ -18,31 +18,24 @@ namespace RalriVan.Tests.Jobs;
 /// services; the billing platform (invoices, payment, block) is played by /stub calls.
 /// </summary>
 [Collection(AppCollection.Name)]
-public class BillingTests(AppFixture app) : IAsyncLifetime
+public class BillingTests(AppFixture fixture) : JobTest(fixture)
 {
     private ICompanyService Company => app.Services.GetRequiredService<ICompanyService>();
     private ICompanyGate Gate => app.Services.GetRequiredService<ICompanyGate>();
 
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        await base.InitializeAsync();
         // Shared server: start from nothing pending (the stand-in issues the month's fee unpaid).
         while ((await Company.GetBillingAsync()).Data?.Invoice is { } pending)
             await PayAsync(pending.Id);
     }
 
-    public async Task DisposeAsync()
+    public override async Task DisposeAsync()
     {
         (await StubAsync("/stub/company/unblock", new { })).EnsureSuccessStatusCode();
         await Company.GetBillingAsync();
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
-    }
-
-    private async Task<HttpResponseMessage> StubAsync(string path, object body)
-    {
-        using var http = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        return await http.PostAsJsonAsync(path, body);
+        await base.DisposeAsync();
     }
 
     private async Task PayAsync(Guid invoice) =>

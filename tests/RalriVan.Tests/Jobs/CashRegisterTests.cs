@@ -19,33 +19,17 @@ namespace RalriVan.Tests.Jobs;
 
 /// <summary>Cash register (J16) and its report (J17), through the pages and the app's CashRegisterService.</summary>
 [Collection(AppCollection.Name)]
-public class CashRegisterTests(AppFixture app) : IAsyncLifetime
+public class CashRegisterTests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        app.Services.GetRequiredService<IToastService>().OnToast += t => _toasts.Add(t.Content);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        await base.InitializeAsync();
         // Shared server: start from no open register.
         if ((await Cash.GetCurrentAsync()).Current is not null)
             Assert.True((await Cash.CloseAsync(new CloseCashRegisterRequest(0, "fim de outro teste"))).Success);
     }
 
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
-    }
-
     private ICashRegisterService Cash => app.Services.GetRequiredService<ICashRegisterService>();
-
-    private static IElement Button(IRenderedComponent<IComponent> page, string text) =>
-        page.FindAll("button").Last(b => b.TextContent.Trim() == text);
-
-    private static async Task TypeAsync(IElement input, string text) =>
-        await input.ChangeAsync(new ChangeEventArgs { Value = text });
 
     [Fact]
     public async Task OpenMoveAndCloseShowsTheDifferenceTheServerComputed()

@@ -34,30 +34,12 @@ namespace RalriVan.Tests.Jobs;
 /// the app's own services against DegustApi.
 /// </summary>
 [Collection(AppCollection.Name)]
-public class CatalogTests(AppFixture app) : IAsyncLifetime
+public class CatalogTests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-    private readonly string _tag = Guid.NewGuid().ToString("N")[..6];
-
-    public async Task InitializeAsync()
-    {
-        app.Services.GetRequiredService<IToastService>().OnToast += t => _toasts.Add(t.Content);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-    }
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
-    }
-
     private T Get<T>() where T : notnull => app.Services.GetRequiredService<T>();
 
     private static IElement Button(IRenderedComponent<IComponent> page, string scope, string text) =>
         page.FindAll(scope + " button").Last(b => b.TextContent.Trim() == text);
-
-    private static Task TypeAsync(IElement input, string text) => input.ChangeAsync(new ChangeEventArgs { Value = text });
 
     private async Task<Guid> CategoryAsync(string name) => (await Get<ICategoryService>().CreateAsync(new(name))).Data!.Id;
 

@@ -16,29 +16,17 @@ using RalriVan.Shared.Models.Courier;
 using RalriVan.Shared.Models.Delivery;
 using RalriVan.Shared.Models.Order;
 using RalriVan.Shared.Models.Uber;
-using static RalriVan.Tests.Jobs.OrderTests;
 
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>Sending a ready delivery order out (J14): with one of the store's couriers from the order manager, or with a partner (Uber).</summary>
 [Collection(AppCollection.Name)]
-public class DeliveryTests(AppFixture app) : IAsyncLifetime
+public class DeliveryTests(AppFixture fixture) : JobTest(fixture)
 {
-    private readonly List<string> _toasts = [];
-
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        var toast = app.Services.GetRequiredService<IToastService>();
-        toast.OnToast += t => _toasts.Add(t.Content);
-        toast.OnConfirm += c => c.Completion.TrySetResult(true);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-        await OnlineAsync(app);
-    }
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
+        await base.InitializeAsync();
+        await OnlineAsync();
     }
 
     private IOrderService Orders => app.Services.GetRequiredService<IOrderService>();
@@ -55,12 +43,6 @@ public class DeliveryTests(AppFixture app) : IAsyncLifetime
         })).Data!;
         Assert.True((await Orders.UpdateStatusAsync(order.Id, OrderStatus.ReadyForDelivery)).Success);
         return (c, order);
-    }
-
-    private async Task StubAsync(string path, object? body = null)
-    {
-        using var platform = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        (await platform.PostAsJsonAsync(path, body)).EnsureSuccessStatusCode();
     }
 
     [Fact]
@@ -84,7 +66,7 @@ public class DeliveryTests(AppFixture app) : IAsyncLifetime
             (await app.Services.GetRequiredService<ICourierService>().AssignAsync(order.Id, courier.Id)).ErrorMessage);
 
         // The courier accepts in the courier app: this user hears of it.
-        await StubAsync($"/stub/courier/{order.Id}/Accepted");
+        (await StubAsync($"/stub/courier/{order.Id}/Accepted")).EnsureSuccessStatusCode();
         await Eventually(() => Assert.Contains(_toasts, t => t.StartsWith($"{courier.Name} aceitou")));
         page.WaitForAssertion(() => Assert.Contains(courier.Name, Card().TextContent), Wait);
 
@@ -110,12 +92,12 @@ public class DeliveryTests(AppFixture app) : IAsyncLifetime
             var requested = (await partners.RequestAsync(order.Id, DeliveryPartner.Uber, quote.QuoteId)).Data!;
             Assert.Equal((DeliveryPartner.Uber, PartnerDeliveryStatus.Searching, 7m), (requested.DeliveryPartner, requested.PartnerDeliveryStatus, requested.PartnerDeliveryFee));
 
-            await StubAsync($"/stub/delivery/{order.Id}", new PartnerDeliveryUpdate("d-" + c.Tag, PartnerDeliveryStatus.GoingToPickup, "pickup",
-                Details: new PartnerDeliveryDetails(CourierName: "Ana Uber")));
+            (await StubAsync($"/stub/delivery/{order.Id}", new PartnerDeliveryUpdate("d-" + c.Tag, PartnerDeliveryStatus.GoingToPickup, "pickup",
+                Details: new PartnerDeliveryDetails(CourierName: "Ana Uber")))).EnsureSuccessStatusCode();
             var delivery = await partners.GetAsync(order.Id);
             Assert.Equal(("Ana Uber", PartnerDeliveryStatus.GoingToPickup, true), (delivery!.CourierName, delivery.Status, delivery.CanEdit));
 
-            await StubAsync($"/stub/delivery/{order.Id}/address-change", new DeliveryAddressChangeResponse("Avenida " + c.Tag, DateTimeOffset.UtcNow.AddMinutes(5)));
+            (await StubAsync($"/stub/delivery/{order.Id}/address-change", new DeliveryAddressChangeResponse("Avenida " + c.Tag, DateTimeOffset.UtcNow.AddMinutes(5)))).EnsureSuccessStatusCode();
             Assert.True((await partners.AnswerAddressChangeAsync(order.Id, accept: true)).Success);
             // The partner's line stands alone: nothing of the old number is left.
             Assert.Equal(("Avenida " + c.Tag, (string?)null), (Stored(order.Id).DeliveryAddress, Stored(order.Id).DeliveryNumber));
@@ -124,7 +106,7 @@ public class DeliveryTests(AppFixture app) : IAsyncLifetime
             Assert.Equal((5m, "Portão azul"), ((await uber.EditDeliveryAsync(order.Id, new(" Portão azul ", 5m))).Data!.Tip, (await partners.GetAsync(order.Id))!.CourierNotes));
 
             // Uber lists its reasons: a code not among them is refused, and the card's cancel asks for one of them.
-            await StubAsync($"/stub/delivery/{order.Id}/cancel-reasons", new[] { new DeliveryCancelReasonResponse("LATE", "Entregador atrasado"), new DeliveryCancelReasonResponse("OTHER", "Outro") });
+            (await StubAsync($"/stub/delivery/{order.Id}/cancel-reasons", new[] { new DeliveryCancelReasonResponse("LATE", "Entregador atrasado"), new DeliveryCancelReasonResponse("OTHER", "Outro") })).EnsureSuccessStatusCode();
             Assert.Equal("Motivo de cancelamento inválido.", (await partners.CancelAsync(order.Id, "NOPE")).ErrorMessage);
             using var context = app.Render();
             context.Render<MainLayout>(p => p.Add(l => l.Body, b => b.AddContent(0, "")));

@@ -26,43 +26,21 @@ namespace RalriVan.Tests.Jobs;
 /// confirm method, the margins and the menu sent (the link is made by a /stub call, as support would).
 /// </summary>
 [Collection(AppCollection.Name)]
-public class IntegrationFood99Tests(AppFixture app) : IAsyncLifetime
+public class IntegrationFood99Tests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-    private readonly string _tag = Guid.NewGuid().ToString("N")[..6];
-
-    private IToastService Toast => app.Services.GetRequiredService<IToastService>();
     private IFood99ApiService Food99 => app.Services.GetRequiredService<IFood99ApiService>();
 
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        Toast.OnToast += OnToast;
-        Toast.OnConfirm += Yes;
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        await base.InitializeAsync();
         (await StubAsync("/stub/food99/connection", new { enabled = true })).EnsureSuccessStatusCode();
     }
 
-    public async Task DisposeAsync()
+    public override async Task DisposeAsync()
     {
-        Toast.OnToast -= OnToast;
-        Toast.OnConfirm -= Yes;
         (await StubAsync("/stub/food99/connection", new { enabled = false })).EnsureSuccessStatusCode();
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
+        await base.DisposeAsync();
     }
-
-    private void OnToast(ToastMessage t) => _toasts.Add(t.Content);
-    private static void Yes(ConfirmRequest r) => r.Completion.TrySetResult(true);
-
-    private async Task<HttpResponseMessage> StubAsync(string path, object body)
-    {
-        using var http = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        return await http.PostAsJsonAsync(path, body);
-    }
-
-    private static IElement Button(IRenderedComponent<IComponent> page, string text) =>
-        page.FindAll("button").Last(b => b.TextContent.Trim() == text);
 
     [Fact]
     public async Task StoreOpensPausesGoesBusyAndTakesTheConfirmMethod()

@@ -23,43 +23,21 @@ namespace RalriVan.Tests.Jobs;
 /// catalog sent at iFood prices and the reviews iFood sent (played by /stub calls).
 /// </summary>
 [Collection(AppCollection.Name)]
-public class IntegrationIFoodTests(AppFixture app) : IAsyncLifetime
+public class IntegrationIFoodTests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-    private readonly string _tag = Guid.NewGuid().ToString("N")[..6];
-
-    private IToastService Toast => app.Services.GetRequiredService<IToastService>();
     private IIFoodApiService IFood => app.Services.GetRequiredService<IIFoodApiService>();
 
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        Toast.OnToast += OnToast;
-        Toast.OnConfirm += Yes;
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
+        await base.InitializeAsync();
         (await StubAsync("/stub/ifood/connection", new { merchantId = "loja-" + _tag, status = "connected" })).EnsureSuccessStatusCode();
     }
 
-    public async Task DisposeAsync()
+    public override async Task DisposeAsync()
     {
-        Toast.OnToast -= OnToast;
-        Toast.OnConfirm -= Yes;
         (await StubAsync("/stub/ifood/connection", new { status = "notLinked" })).EnsureSuccessStatusCode();
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
+        await base.DisposeAsync();
     }
-
-    private void OnToast(ToastMessage t) => _toasts.Add(t.Content);
-    private static void Yes(ConfirmRequest r) => r.Completion.TrySetResult(true);
-
-    private async Task<HttpResponseMessage> StubAsync(string path, object body)
-    {
-        using var http = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        return await http.PostAsJsonAsync(path, body);
-    }
-
-    private static IElement Button(IRenderedComponent<IComponent> page, string text) =>
-        page.FindAll("button").Last(b => b.TextContent.Trim() == text);
 
     private async Task<ProductResponse> ProductAsync(string name, decimal price)
     {

@@ -22,44 +22,10 @@ namespace RalriVan.Tests.Jobs;
 /// the app's services; the outside platforms' side is played by /stub calls.
 /// </summary>
 [Collection(AppCollection.Name)]
-public class IntegrationTests(AppFixture app) : IAsyncLifetime
+public class IntegrationTests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-    private readonly string _tag = Guid.NewGuid().ToString("N")[..6];
-
-    private IToastService Toast => app.Services.GetRequiredService<IToastService>();
     private IGatewayService Gateways => app.Services.GetRequiredService<IGatewayService>();
     private IMethodGatewayService Links => app.Services.GetRequiredService<IMethodGatewayService>();
-
-    public async Task InitializeAsync()
-    {
-        Toast.OnToast += OnToast;
-        Toast.OnConfirm += Yes;
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-    }
-
-    public async Task DisposeAsync()
-    {
-        Toast.OnToast -= OnToast;
-        Toast.OnConfirm -= Yes;
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
-    }
-
-    private void OnToast(ToastMessage t) => _toasts.Add(t.Content);
-    private static void Yes(ConfirmRequest r) => r.Completion.TrySetResult(true);
-
-    private async Task<HttpResponseMessage> StubAsync(string path, object body)
-    {
-        using var http = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        return await http.PostAsJsonAsync(path, body);
-    }
-
-    private static IElement Button(IRenderedComponent<IComponent> page, string text) =>
-        page.FindAll("button").Last(b => b.TextContent.Trim() == text);
-
-    private static Task TypeAsync(IElement input, string text) => input.ChangeAsync(new ChangeEventArgs { Value = text });
 
     [Fact]
     public async Task OverviewCardsShowTheStoredState()

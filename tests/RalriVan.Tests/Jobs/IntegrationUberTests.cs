@@ -21,37 +21,15 @@ namespace RalriVan.Tests.Jobs;
 
 /// <summary>The Uber Direct page (J39) through the app's UberApiService: the account and the delivery settings.</summary>
 [Collection(AppCollection.Name)]
-public class IntegrationUberTests(AppFixture app) : IAsyncLifetime
+public class IntegrationUberTests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-
-    private IToastService Toast => app.Services.GetRequiredService<IToastService>();
     private IUberApiService Uber => app.Services.GetRequiredService<IUberApiService>();
 
-    public async Task InitializeAsync()
+    public override async Task DisposeAsync()
     {
-        Toast.OnToast += OnToast;
-        Toast.OnConfirm += Yes;
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-    }
-
-    public async Task DisposeAsync()
-    {
-        Toast.OnToast -= OnToast;
-        Toast.OnConfirm -= Yes;
         await Uber.RemoveCredentialsAsync();
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
+        await base.DisposeAsync();
     }
-
-    private void OnToast(ToastMessage t) => _toasts.Add(t.Content);
-    private static void Yes(ConfirmRequest r) => r.Completion.TrySetResult(true);
-
-    private static IElement Button(IRenderedComponent<IComponent> page, string text) =>
-        page.FindAll("button").Last(b => b.TextContent.Trim() == text);
-
-    private static Task TypeAsync(IElement input, string text) => input.ChangeAsync(new ChangeEventArgs { Value = text });
 
     [Fact]
     public async Task AccountIsSavedSettingsFollowAndDisconnectClearsIt()
@@ -132,8 +110,7 @@ public class IntegrationUberTests(AppFixture app) : IAsyncLifetime
 
     private async Task UberUpdateAsync(Guid orderId, PartnerDeliveryStatus status)
     {
-        using var uber = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        (await uber.PostAsJsonAsync($"/stub/delivery/{orderId}", new PartnerDeliveryUpdate("uber-" + orderId, status, status.ToString(),
+        (await StubAsync($"/stub/delivery/{orderId}", new PartnerDeliveryUpdate("uber-" + orderId, status, status.ToString(),
             Details: new PartnerDeliveryDetails(CourierName: "Ana Uber")))).EnsureSuccessStatusCode();
     }
 

@@ -153,17 +153,17 @@ public class OfflineTests(AppFixture app) : IAsyncLifetime
             }
             outbox.NotifyBacklogChanged();
             bar.WaitForAssertion(() => Assert.Contains("1 lançamento não foi enviado ao servidor.", bar.Find(".sync-bar-failed").TextContent));
-            await OrderTests.Click(() => bar.Find(".sync-bar-failed"));
+            await JobTest.Click(() => bar.Find(".sync-bar-failed"));
             bar.WaitForAssertion(() => Assert.Contains($"Alteração do pedido #{order.OrderNumber}", bar.Markup));
             Assert.Contains("O pedido foi alterado em outro aparelho enquanto este estava offline.", bar.Find(".sync-error").TextContent);
         }
 
         await FailAsync();
-        await OrderTests.Click(() => bar.FindAll(".sync-actions button").Single(b => b.TextContent == "Tentar de novo"));
+        await JobTest.Click(() => bar.FindAll(".sync-actions button").Single(b => b.TextContent == "Tentar de novo"));
         bar.WaitForAssertion(() => Assert.Empty(bar.FindAll(".sync-bar-failed")));
 
         await FailAsync();
-        await OrderTests.Click(() => bar.FindAll(".sync-actions button").Single(b => b.TextContent == "Descartar"));
+        await JobTest.Click(() => bar.FindAll(".sync-actions button").Single(b => b.TextContent == "Descartar"));
         toast.OnConfirm -= Confirm;
         bar.WaitForAssertion(() => Assert.Empty(bar.FindAll(".sync-bar-failed")));
         Assert.Contains(confirms, m => m.StartsWith($"Descartar \"Alteração do pedido #{order.OrderNumber}\""));

@@ -15,7 +15,6 @@ using RalriVan.Shared.Enums;
 using RalriVan.Shared.Models.Auth;
 using RalriVan.Shared.Models.CashRegister;
 using RalriVan.Shared.Models.Order;
-using static RalriVan.Tests.Jobs.OrderTests;
 
 namespace RalriVan.Tests.Jobs;
 
@@ -24,23 +23,12 @@ namespace RalriVan.Tests.Jobs;
 /// hub events another user's changes send this one (J42).
 /// </summary>
 [Collection(AppCollection.Name)]
-public class OrderBoardTests(AppFixture app) : IAsyncLifetime
+public class OrderBoardTests(AppFixture fixture) : JobTest(fixture)
 {
-    private readonly List<string> _toasts = [];
-
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        var toast = app.Services.GetRequiredService<IToastService>();
-        toast.OnToast += t => _toasts.Add(t.Content);
-        toast.OnConfirm += c => c.Completion.TrySetResult(true);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-        await OnlineAsync(app);
-    }
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
+        await base.InitializeAsync();
+        await OnlineAsync();
     }
 
     private IOrderService Orders => app.Services.GetRequiredService<IOrderService>();
@@ -54,8 +42,7 @@ public class OrderBoardTests(AppFixture app) : IAsyncLifetime
         var order = (await Orders.CreateAsync(c.Counter(c.Line(c.Burger, 1)) with { CustomerPhone = "11987654321" })).Data!;
         using var context = app.Render();
         // 99Food linked: its origin chip shows; iFood, not linked, gets none.
-        using var platform = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        (await platform.PostAsJsonAsync("/stub/food99/connection", new { enabled = true })).EnsureSuccessStatusCode();
+        (await StubAsync("/stub/food99/connection", new { enabled = true })).EnsureSuccessStatusCode();
         IRenderedComponent<IComponent> page;
         try
         {
@@ -65,7 +52,7 @@ public class OrderBoardTests(AppFixture app) : IAsyncLifetime
         }
         finally
         {
-            (await platform.PostAsJsonAsync("/stub/food99/connection", new { enabled = false })).EnsureSuccessStatusCode();
+            (await StubAsync("/stub/food99/connection", new { enabled = false })).EnsureSuccessStatusCode();
         }
         AngleSharp.Dom.IElement Card() => page.FindAll(".om-card").Single(e => e.TextContent.Contains("Cliente " + c.Tag));
         page.WaitForAssertion(() => Card(), Wait);
@@ -168,10 +155,9 @@ public class OrderBoardTests(AppFixture app) : IAsyncLifetime
         await Eventually(() => Assert.Contains(_toasts, t => t.Contains($"Mesa {c.Table.Number}") && t.Contains(c.Burger.Name)));
 
         // The customer, from the table's menu: calls the waiter, then asks for one more soda.
-        using var customer = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        (await customer.PostAsync($"/stub/table/{c.Table.QrToken}/call-waiter", null)).EnsureSuccessStatusCode();
+        (await StubAsync($"/stub/table/{c.Table.QrToken}/call-waiter")).EnsureSuccessStatusCode();
         await Eventually(() => Assert.Contains($"A Mesa {c.Table.Number} está chamando o garçom.", _toasts));
-        (await customer.PostAsJsonAsync($"/stub/table/{c.Table.QrToken}/items", new[] { c.Line(c.Soda, 1) })).EnsureSuccessStatusCode();
+        (await StubAsync($"/stub/table/{c.Table.QrToken}/items", new[] { c.Line(c.Soda, 1) })).EnsureSuccessStatusCode();
         await Eventually(() => Assert.Contains(_toasts, t => t.Contains($"Mesa {c.Table.Number}") && t.Contains(c.Soda.Name)));
         Assert.False(app.Store.Read(s => s.Orders.Single(o => o.Id == table.Data.Id).Lines.Last().Confirmed));
     }

@@ -17,7 +17,6 @@ using RalriVan.Shared.Models.CashRegister;
 using RalriVan.Shared.Models.Delivery;
 using RalriVan.Shared.Models.IFood;
 using RalriVan.Shared.Models.Order;
-using static RalriVan.Tests.Jobs.OrderTests;
 
 namespace RalriVan.Tests.Jobs;
 
@@ -26,29 +25,19 @@ namespace RalriVan.Tests.Jobs;
 /// and the store's answers on them through the app's IFood and 99Food services.
 /// </summary>
 [Collection(AppCollection.Name)]
-public class OrderMarketplaceTests(AppFixture app) : IAsyncLifetime
+public class OrderMarketplaceTests(AppFixture fixture) : JobTest(fixture)
 {
-    private readonly List<string> _toasts = [];
-
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        app.Services.GetRequiredService<IToastService>().OnToast += t => _toasts.Add(t.Content);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-        await OnlineAsync(app);
-    }
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
+        await base.InitializeAsync();
+        await OnlineAsync();
     }
 
     private OrderResponse Stored(Guid id) => app.Store.Read(s => s.Orders.Single(o => o.Id == id).ToResponse(s));
 
     private async Task<T> PlatformAsync<T>(string path, object body)
     {
-        using var platform = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        var response = await platform.PostAsJsonAsync(path, body);
+        var response = await StubAsync(path, body);
         response.EnsureSuccessStatusCode();
         return (await response.Content.ReadFromJsonAsync<T>(new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web)))!;
     }
@@ -82,10 +71,9 @@ public class OrderMarketplaceTests(AppFixture app) : IAsyncLifetime
         // A cancellation dispute on another order, accepted: the order is cancelled and the dispute closed.
         var disputed = await PlatformAsync<OrderResponse>("/stub/ifood/orders", new IFoodOrderStub(c.Counter(c.Line(c.Soda, 1)), "8" + c.Tag[..3]));
         var disputeId = "d-" + c.Tag;
-        using (var platform = new HttpClient { BaseAddress = new Uri(app.ApiUrl) })
-            (await platform.PostAsJsonAsync("/stub/ifood/disputes", new IFoodDisputeStub(new IFoodDisputeResponse(disputeId, disputed.Id, "CANCELLATION",
-                "DISPUTE", "Pedido não chegou", DateTimeOffset.UtcNow.AddMinutes(5), "ACCEPT", ["Pedido atrasado"], null, null, [], [], [],
-                Evidences: [new("e1", "text/plain")]), new() { ["e1"] = Convert.ToBase64String("foto"u8.ToArray()) }))).EnsureSuccessStatusCode();
+        (await StubAsync("/stub/ifood/disputes", new IFoodDisputeStub(new IFoodDisputeResponse(disputeId, disputed.Id, "CANCELLATION",
+            "DISPUTE", "Pedido não chegou", DateTimeOffset.UtcNow.AddMinutes(5), "ACCEPT", ["Pedido atrasado"], null, null, [], [], [],
+            Evidences: [new("e1", "text/plain")]), new() { ["e1"] = Convert.ToBase64String("foto"u8.ToArray()) }))).EnsureSuccessStatusCode();
         var dispute = Assert.Single(await ifood.GetOpenDisputesAsync(), d => d.DisputeId == disputeId);
         Assert.Equal(disputed.OrderNumber, dispute.OrderNumber);
         Assert.Equal("text/plain", (await ifood.GetDisputeEvidenceAsync(disputeId, "e1")).Data!.ContentType);

@@ -60,62 +60,15 @@ internal sealed record OrderCatalog(ProductResponse Burger, ProductResponse Soda
 
 /// <summary>Taking and editing orders (J07) and the order history (J09), through the pages and the app's OrderService.</summary>
 [Collection(AppCollection.Name)]
-public class OrderTests(AppFixture app) : IAsyncLifetime
+public class OrderTests(AppFixture fixture) : JobTest(fixture)
 {
-    internal static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        app.Services.GetRequiredService<IToastService>().OnToast += t => _toasts.Add(t.Content);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-        await OnlineAsync(app);
-    }
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
+        await base.InitializeAsync();
+        await OnlineAsync();
     }
 
     private IOrderService Orders => app.Services.GetRequiredService<IOrderService>();
-
-    internal static IElement Button(IRenderedComponent<IComponent> page, string text) =>
-        page.FindAll("button").Last(b => b.TextContent.Trim() == text);
-
-    /// <summary>A click on what <paramref name="find"/> finds now; a hub reload may redraw it between finding and clicking.</summary>
-    internal static async Task Click(Func<IElement> find)
-    {
-        for (var i = 0; ; i++)
-            try
-            {
-                await find().ClickAsync(new());
-                return;
-            }
-            catch (UnknownEventHandlerIdException) when (i < 5)
-            {
-                await Task.Delay(200);
-            }
-    }
-
-    /// <summary>The server reached: a job test must not start while the app still counts itself offline after another test.</summary>
-    internal static Task OnlineAsync(AppFixture app) =>
-        Eventually(() => Assert.True(app.Services.GetRequiredService<IConnectivityService>().IsOnline));
-
-    /// <summary>Waits for what another render tree or the hub brings (a toast): no render of the page tells when.</summary>
-    internal static async Task Eventually(Action assertion)
-    {
-        for (var waited = TimeSpan.Zero; ; waited += TimeSpan.FromMilliseconds(100))
-            try
-            {
-                assertion();
-                return;
-            }
-            catch (Exception) when (waited < Wait)
-            {
-                await Task.Delay(100);
-            }
-    }
 
     internal static IElement Field(IRenderedComponent<IComponent> page, string label) =>
         page.FindAll(".form-group").Last(g => g.QuerySelector("label")?.TextContent.Trim().StartsWith(label) == true);

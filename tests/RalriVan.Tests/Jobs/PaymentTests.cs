@@ -15,29 +15,17 @@ using RalriVan.Shared.Models.Auth;
 using RalriVan.Shared.Models.CashRegister;
 using RalriVan.Shared.Models.Order;
 using RalriVan.Shared.Models.Payment;
-using static RalriVan.Tests.Jobs.OrderTests;
 
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>Taking payments (J12), refunding and cancelling them and the payments list (J13), through the PaymentModal, the /payment page and the app's PaymentService.</summary>
 [Collection(AppCollection.Name)]
-public class PaymentTests(AppFixture app) : IAsyncLifetime
+public class PaymentTests(AppFixture fixture) : JobTest(fixture)
 {
-    private readonly List<string> _toasts = [];
-
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        var toast = app.Services.GetRequiredService<IToastService>();
-        toast.OnToast += t => _toasts.Add(t.Content);
-        toast.OnConfirm += c => c.Completion.TrySetResult(true);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-        await OnlineAsync(app);
-    }
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
+        await base.InitializeAsync();
+        await OnlineAsync();
     }
 
     private IOrderService Orders => app.Services.GetRequiredService<IOrderService>();
@@ -97,8 +85,7 @@ public class PaymentTests(AppFixture app) : IAsyncLifetime
         var pix = Stored(order.Id).Payments.Single(p => p.Method == PaymentMethod.Pix);
         Assert.Equal((20m, PaymentStatus.Pending, gateway.Id), (pix.Amount, pix.Status, pix.Gateway.Id));
 
-        using var platform = new HttpClient { BaseAddress = new Uri(app.ApiUrl) };
-        (await platform.PostAsync($"/stub/pix/{pix.Id}/paid", null)).EnsureSuccessStatusCode();
+        (await StubAsync($"/stub/pix/{pix.Id}/paid")).EnsureSuccessStatusCode();
         page.WaitForAssertion(() => Assert.Contains("Pagamento efetuado com sucesso!", page.Markup), Wait);
         Assert.All(Stored(order.Id).Payments, p => Assert.Equal(PaymentStatus.Approved, p.Status));
     }

@@ -43,30 +43,9 @@ namespace RalriVan.Tests.Jobs;
 /// and users (J33), through their pages and the app's services against DegustApi.
 /// </summary>
 [Collection(AppCollection.Name)]
-public class RegistrationTests(AppFixture app) : IAsyncLifetime
+public class RegistrationTests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-
-    public async Task InitializeAsync()
-    {
-        app.Services.GetRequiredService<IToastService>().OnToast += t => _toasts.Add(t.Content);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-    }
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
-    }
-
     private static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N")[..6];
-
-    private static IElement Button(IRenderedComponent<IComponent> page, string text) =>
-        page.FindAll("button").Last(b => b.TextContent.Trim() == text);
-
-    private static Task TypeAsync(IElement input, object text) =>
-        input.ChangeAsync(new ChangeEventArgs { Value = text.ToString() });
 
     private static async Task PickAsync(IRenderedComponent<IComponent> page, IElement combo, string option)
     {
@@ -326,8 +305,7 @@ public class RegistrationTests(AppFixture app) : IAsyncLifetime
             Assert.True(order.Success, order.ErrorMessage);
             Assert.True((await app.Services.GetRequiredService<IOrderService>().UpdateStatusAsync(order.Data!.Id, OrderStatus.ReadyForDelivery)).Success);
             Assert.True((await app.Services.GetRequiredService<ICourierService>().AssignAsync(order.Data.Id, courier.Id)).Success);
-            using var http = new HttpClient();
-            (await http.PostAsync($"{app.ApiUrl}/stub/courier/{order.Data.Id}/Delivered", null)).EnsureSuccessStatusCode();
+            (await StubAsync($"/stub/courier/{order.Data.Id}/Delivered")).EnsureSuccessStatusCode();
             cash += method == PaymentMethod.Cash ? order.Data.TotalAmount : 0;
         }
 
@@ -354,8 +332,7 @@ public class RegistrationTests(AppFixture app) : IAsyncLifetime
             (await app.Services.GetRequiredService<ICourierService>().SettleAsync(courier.Id, false)).ErrorMessage);
 
         // Off duty in the courier app: the list says so and "Disponíveis" leaves the courier out.
-        using (var http = new HttpClient())
-            (await http.PostAsJsonAsync($"{app.ApiUrl}/stub/courier/{courier.Id}/availability", new SetCourierAvailabilityRequest(false))).EnsureSuccessStatusCode();
+        (await StubAsync($"/stub/courier/{courier.Id}/availability", new SetCourierAvailabilityRequest(false))).EnsureSuccessStatusCode();
         IRenderedComponent<IComponent> list = context.Render<Couriers>();
         list.WaitForAssertion(() => Assert.Contains("Indisponível", list.FindAll(".cr-item").Single(e => e.TextContent.Contains(name)).TextContent), Wait);
         await Button(list, "Disponíveis").ClickAsync(new());

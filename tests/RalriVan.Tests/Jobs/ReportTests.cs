@@ -30,22 +30,8 @@ namespace RalriVan.Tests.Jobs;
 
 /// <summary>Reports (J18, J19, J21) and the home dashboard (J04), through the pages and the app's services.</summary>
 [Collection(AppCollection.Name)]
-public class ReportTests(AppFixture app) : IAsyncLifetime
+public class ReportTests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    public async Task InitializeAsync() =>
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
-    }
-
-    private static IElement Button(IRenderedComponent<IComponent> page, string text) =>
-        page.FindAll("button").Last(b => b.TextContent.Trim() == text);
-
     private static string Suffix() => Guid.NewGuid().ToString("N")[..6];
 
     private async Task EnsureRegisterOpenAsync()

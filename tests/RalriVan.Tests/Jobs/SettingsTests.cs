@@ -24,34 +24,13 @@ namespace RalriVan.Tests.Jobs;
 /// search (J03), through their components and the app's services against DegustApi.
 /// </summary>
 [Collection(AppCollection.Name)]
-public class SettingsTests(AppFixture app) : IAsyncLifetime
+public class SettingsTests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-
-    public async Task InitializeAsync()
-    {
-        app.Services.GetRequiredService<IToastService>().OnToast += t => _toasts.Add(t.Content);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-    }
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
-    }
-
     private ICompanyService Company => app.Services.GetRequiredService<ICompanyService>();
-
-    private static IElement Button(IRenderedComponent<IComponent> page, string text) =>
-        page.FindAll("button").Last(b => b.TextContent.Trim() == text);
 
     /// <summary>The input of the settings field with this label.</summary>
     private static IElement Field(IRenderedComponent<IComponent> page, string label) =>
         page.FindAll(".field").First(f => f.QuerySelector(".field-label")!.TextContent == label).QuerySelector("input")!;
-
-    private static Task TypeAsync(IElement input, object text) =>
-        input.ChangeAsync(new ChangeEventArgs { Value = text.ToString() });
 
     [Fact]
     public async Task StoreDataCityFeesAndHoursAreSavedFromTheSettingsPage()

@@ -19,30 +19,12 @@ namespace RalriVan.Tests.Jobs;
 /// every balance out from the movements.
 /// </summary>
 [Collection(AppCollection.Name)]
-public class StockTests(AppFixture app) : IAsyncLifetime
+public class StockTests(AppFixture fixture) : JobTest(fixture)
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private readonly List<string> _toasts = [];
-    private readonly string _tag = Guid.NewGuid().ToString("N")[..6];
-
-    public async Task InitializeAsync()
-    {
-        app.Services.GetRequiredService<IToastService>().OnToast += t => _toasts.Add(t.Content);
-        Assert.True((await app.Services.GetRequiredService<IAuthService>().LoginAsync(new LoginRequest("admin", AppFixture.AdminPassword))).Success);
-    }
-
-    public async Task DisposeAsync()
-    {
-        using var scope = app.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISessionService>().LogoutAsync();
-    }
-
     private IStockService Stock => app.Services.GetRequiredService<IStockService>();
 
     private static IElement Button(IRenderedComponent<IComponent> page, string scope, string text) =>
         page.FindAll(scope + " button").Last(b => b.TextContent.Trim() == text);
-
-    private static Task TypeAsync(IElement input, string text) => input.ChangeAsync(new ChangeEventArgs { Value = text });
 
     private async Task<StockItemResponse> ItemAsync(string name, StockUnit unit, decimal minimum, decimal initial) =>
         (await Stock.CreateItemAsync(new(name + " " + _tag, unit, minimum, 1m, initial))).Data!;

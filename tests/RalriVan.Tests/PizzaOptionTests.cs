@@ -194,8 +194,10 @@ public class PizzaOptionTests
         var required = Group(201, "Ponto", null, 1, 2, a1, a2, a3, off);
         var repeatable = Group(202, "Molhos", null, 0, 0, Bacon) with { RepeatOptions = true };
         var inactive = Group(203, "Antigo", null, 0, 0, Item(55, "Velho")) with { Active = false };
+        // Required, but every item is off: hidden from the menu, so it asks for no choice.
+        var emptied = Group(204, "Tempero", null, 1, 1, Item(56, "Sal", active: false));
         var product = new MenuProductResponse(G(901), "Picanha", "", 60m, "", null,
-            [required, repeatable, inactive], SaleChannel.All);
+            [required, repeatable, inactive, emptied], SaleChannel.All);
 
         var ok = OptionDisplay.Current(product, [In(required, a2 with { Price = 0m, Name = "x" }), In(repeatable, Bacon, 5)]);
         Assert.NotNull(ok);

@@ -154,7 +154,7 @@ namespace RalriVan.Shared.Rules
         private static List<ItemResponse>? Current(
             IEnumerable<SideDishResponse>? sideDishes, PizzaResponse? pizza, IEnumerable<ItemResponse> chosen)
         {
-            var groups = (sideDishes ?? []).Where(g => g.Active).ToList();
+            var groups = (sideDishes ?? []).Where(g => g.Active && MenuItems(g).Count != 0).ToList();
             var options = new List<ItemResponse>();
             foreach (var option in chosen)
             {

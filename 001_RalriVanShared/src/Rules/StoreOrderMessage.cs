@@ -28,9 +28,9 @@ public static class StoreOrderMessage
             text.Append(" · ").Append(storeName.Trim());
         }
 
-        // Uses the server's local zone, not the Brazil zone from the store rules.
+        // Shown in Brazil time, whatever the server's local zone.
         text.AppendLine()
-            .AppendLine(order.CreatedAt.ToLocalTime().ToString("dd/MM/yyyy 'às' HH:mm", Culture));
+            .AppendLine(StoreRules.ToBrazil(order.CreatedAt).ToString("dd/MM/yyyy 'às' HH:mm", Culture));
 
         if (!string.IsNullOrWhiteSpace(order.Fulfillment))
         {

@@ -340,6 +340,12 @@ public partial class IFoodPricing : ComponentBase
             }
             else
             {
+                saved = BuildRequestAsResponse() with
+                {
+                    Pauses = pauses.Select(p => new IFoodChannelPauseResponse(p.ProductId, p.OptionId, p.Paused()))
+                        .Where(p => p.Channels.Count > 0)
+                        .ToList()
+                };
                 savedSignature = Signature();
             }
 

@@ -239,6 +239,9 @@ public class CatalogTests(AppFixture fixture) : JobTest(fixture)
         Assert.Equal("A data de término deve ser posterior à data de início.", (await company.CreateBannerAsync(banner)).ErrorMessage);
         (banner.EndDate, banner.ImageStream) = (null, new MemoryStream([9, 9, 9]));
         var created = (await company.CreateBannerAsync(banner)).Data!;
+        // Six more after it, so one of them stands alone on the second page of six.
+        for (var i = 0; i < 6; i++)
+            await company.CreateBannerAsync(new CreateBannerRequest { Title = $"Extra {i} {_tag}", Order = 9, StartDate = banner.StartDate, ImageStream = new MemoryStream([9]) });
 
         using var context = app.Render();
         IRenderedComponent<IComponent> page = context.Render<MenuPanelAppearance>();
@@ -247,6 +250,15 @@ public class CatalogTests(AppFixture fixture) : JobTest(fixture)
         Assert.Equal("Sem entrega no Centro " + _tag, (await company.GetCompanyAsync()).MenuNotice);
         page.WaitForAssertion(() => Assert.Contains("Combo " + _tag, page.Markup), Wait);
         Assert.Contains("active", page.FindAll(".pn-filter").Single(f => f.TextContent == "Menor preço").ClassName);
+
+        // Deleting the last page's only banner goes back to the page before, pager and all.
+        await page.Find(".pn-pager button[aria-label='Próxima página']").ClickAsync(new());
+        page.WaitForAssertion(() => Assert.Contains("Página 2 de 2", page.Find(".pn-pager").TextContent), Wait);
+        await page.Find(".ap-banner button[title='Excluir']").ClickAsync(new());
+        page.WaitForAssertion(() => Assert.Contains("Página 1 de 1", page.Find(".pn-pager").TextContent), Wait);
+        Assert.Equal(6, page.FindAll(".ap-banner").Count);
+        foreach (var extra in (await company.GetBannersAsync()).Items.Where(b => b.Title.StartsWith("Extra ")))
+            await company.DeleteBannerAsync(extra.Id);
 
         Assert.True((await company.UpdateBannerAsync(created.Id, new UpdateBannerRequest
         { Title = created.Title, Order = 2, Active = false, StartDate = created.StartDate })).Success);

@@ -1107,63 +1107,68 @@ public class MenuPanelAppearance : ComponentBase, IDisposable
         isSavingBanner = true;
 
         ApiResult<BannerResponse> result;
-        // An edit needs both the flag and the id. Otherwise the branch falls through to create,
-        // where bannerFile is not null because the check above already ensured it.
-        if (isEditingBanner && editingBannerId is not null)
+        try
         {
-            // The optional stream is declared outside the try so it can be disposed in finally
-            // whether the update succeeds or throws.
-            Stream? imageStream = null;
-            try
+            // An edit needs both the flag and the id. Otherwise the branch falls through to create,
+            // where bannerFile is not null because the check above already ensured it.
+            if (isEditingBanner && editingBannerId is not null)
             {
-                if (bannerFile is not null)
+                // The optional stream is declared outside the try so it can be disposed in finally
+                // whether the update succeeds or throws.
+                Stream? imageStream = null;
+                try
                 {
-                    imageStream = bannerFile.OpenReadStream(4 * 1024 * 1024);
-                }
+                    if (bannerFile is not null)
+                    {
+                        imageStream = bannerFile.OpenReadStream(4 * 1024 * 1024);
+                    }
 
-                var request = new UpdateBannerRequest
+                    var request = new UpdateBannerRequest
+                    {
+                        Title = bannerTitle,
+                        Subtitle = bannerSubtitle,
+                        Order = bannerOrder,
+                        Active = bannerActive,
+                        ImageStream = imageStream,
+                        FileName = bannerFile?.Name,
+                        ContentType = bannerFile?.ContentType,
+                        StartDate = DateOnly.FromDateTime(bannerStartDate),
+                        EndDate = bannerEndDate is { } end ? DateOnly.FromDateTime(end) : null,
+                        ShowCaption = bannerShowCaption,
+                        LinkedProductId = bannerLinkedProductId
+                    };
+                    result = await ConfigService.UpdateBannerAsync(editingBannerId.Value, request);
+                }
+                finally
+                {
+                    imageStream?.Dispose();
+                }
+            }
+            else
+            {
+                await using var imageStream = bannerFile!.OpenReadStream(4 * 1024 * 1024);
+                var request = new CreateBannerRequest
                 {
                     Title = bannerTitle,
                     Subtitle = bannerSubtitle,
                     Order = bannerOrder,
-                    Active = bannerActive,
                     ImageStream = imageStream,
-                    FileName = bannerFile?.Name,
-                    ContentType = bannerFile?.ContentType,
+                    FileName = bannerFile.Name,
+                    ContentType = bannerFile.ContentType,
                     StartDate = DateOnly.FromDateTime(bannerStartDate),
                     EndDate = bannerEndDate is { } end ? DateOnly.FromDateTime(end) : null,
                     ShowCaption = bannerShowCaption,
                     LinkedProductId = bannerLinkedProductId
                 };
-                result = await ConfigService.UpdateBannerAsync(editingBannerId.Value, request);
-            }
-            finally
-            {
-                imageStream?.Dispose();
+                result = await ConfigService.CreateBannerAsync(request);
             }
         }
-        else
+        finally
         {
-            await using var imageStream = bannerFile!.OpenReadStream(4 * 1024 * 1024);
-            var request = new CreateBannerRequest
-            {
-                Title = bannerTitle,
-                Subtitle = bannerSubtitle,
-                Order = bannerOrder,
-                ImageStream = imageStream,
-                FileName = bannerFile.Name,
-                ContentType = bannerFile.ContentType,
-                StartDate = DateOnly.FromDateTime(bannerStartDate),
-                EndDate = bannerEndDate is { } end ? DateOnly.FromDateTime(end) : null,
-                ShowCaption = bannerShowCaption,
-                LinkedProductId = bannerLinkedProductId
-            };
-            result = await ConfigService.CreateBannerAsync(request);
+            // Reset on every path, so a call above that throws does not leave the button disabled
+            // on "Salvando...".
+            isSavingBanner = false;
         }
-
-        // Reset only on the normal path. If a call above throws, the button stays disabled on
-        // "Salvando...".
-        isSavingBanner = false;
 
         if (!result.Success)
         {
@@ -1196,6 +1201,12 @@ public class MenuPanelAppearance : ComponentBase, IDisposable
         // The list is reloaded before the menu link is notified, so the page shown is already up
         // to date.
         await LoadBannersAsync();
+        if (banners.Count == 0 && bannerPageIndex > 1)
+        {
+            bannerPageIndex--;
+            await LoadBannersAsync();
+        }
+
         MenuLink.NotifyUpdated("Banner excluído.");
     }
 

@@ -254,7 +254,7 @@ public partial class OrderManager
     // Lista da coluna única: mais recente primeiro.
     private List<OrderResponse> ListOrders =>
         orders
-            .Where(o => (showClosed || o.Status != OrderStatus.Cancelled) && MatchesFilter(o))
+            .Where(o => (showClosed || !IsClosed(o.Status)) && MatchesFilter(o))
             .OrderByDescending(o => o.CreatedAt)
             .ToList();
 

@@ -639,9 +639,13 @@ namespace RalriVan.Components.Pages.Orders
             StateHasChanged();
             try
             {
-                // Unlike the page 1 path, this request carries no version check. Its result is
-                // always applied, even if the filters changed while it was in flight.
+                // Like the page 1 path, this request is checked against the version when it
+                // returns, so a result for filters that changed while it was in flight is dropped.
                 var result = await OrderService.GetAllAsync(pageIndex, pageSize, BuildFilters());
+                if (version != loadVersion)
+                {
+                    return;
+                }
                 // A null result shows a toast and leaves orders and totalPages unchanged. An
                 // exception is swallowed with no message. In both cases the spinner is still
                 // cleared below.

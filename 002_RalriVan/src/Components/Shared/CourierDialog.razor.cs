@@ -416,7 +416,11 @@ public class CourierDialog : ComponentBase
         busy = true;
         try
         {
-            var result = await PartnerDeliveryService.QuoteAsync(order.Id, readyInMinutes);
+            var target = order;
+            var result = await PartnerDeliveryService.QuoteAsync(target.Id, readyInMinutes);
+            // The dialog may have been reopened for another order while quoting; these quotes
+            // belong to the earlier order and are dropped.
+            if (order?.Id != target.Id) return;
             if (!result.Success || result.Data is null)
             {
                 Toast.Error(result.ErrorMessage ?? "Não foi possível cotar a entrega.");

@@ -24,6 +24,7 @@ public class NotificationHost : ComponentBase, IDisposable
     private SfToast toast = null!;
     private ConfirmRequest? confirm;
     private bool confirmVisible;
+    private bool confirmClosing;
     private ToastMessage? actionToast;
     private CancellationTokenSource? actionToastCts;
 
@@ -249,7 +250,7 @@ public class NotificationHost : ComponentBase, IDisposable
             // `OnDialogClosed` que chama `ShowNextConfirm` quando o atual
             // termina — assim a fila drena-se sem sobrepor diálogos.
             //
-            if (confirm == null && !confirmVisible)
+            if (confirm == null && !confirmVisible && !confirmClosing)
                 ShowNextConfirm();
         });
     }
@@ -271,6 +272,7 @@ public class NotificationHost : ComponentBase, IDisposable
     private void Ok()
     {
         confirmVisible = false;
+        confirmClosing = true;
         // TrySetResult, so a request already resolved here is not resolved again by OnDialogClosed
         // or Dispose.
         confirm?.Completion.TrySetResult(true);
@@ -280,6 +282,7 @@ public class NotificationHost : ComponentBase, IDisposable
     private void Cancel()
     {
         confirmVisible = false;
+        confirmClosing = true;
         confirm?.Completion.TrySetResult(false);
         confirm = null;
     }
@@ -293,6 +296,7 @@ public class NotificationHost : ComponentBase, IDisposable
         // Fechar pelo X resolve como cancelamento.
         confirm?.Completion.TrySetResult(false);
         confirm = null;
+        confirmClosing = false;
         ShowNextConfirm();
     }
 

@@ -412,7 +412,7 @@ public class AuthenticationDelegatingHandler : DelegatingHandler
             _logger.LogWarning("Refresh falhou com status transitório {StatusCode} — sessão mantida.", response.StatusCode);
             return RefreshOutcome.Transient;
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
         {
             // Cancelamento do chamador — o erro fica com quem abortou a
             // chamada, sem gastar uma nova tentativa de refresh.

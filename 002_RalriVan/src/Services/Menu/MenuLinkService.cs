@@ -49,11 +49,12 @@ namespace RalriVan.Services.Menu
             // The code is normalized once so the link, the title and the message all show the same
             // form.
             var normalized = CouponRules.Normalize(code);
+            var detail = description is null ? "" : $" ({description.ToLowerInvariant()})";
 
             return ShareLinkAsync(
                 url => CouponRules.LinkFor(url, normalized),
                 $"Cupom {normalized}",
-                $"Use o cupom {normalized} ({description.ToLowerInvariant()}) no nosso cardápio digital:");
+                $"Use o cupom {normalized}{detail} no nosso cardápio digital:");
         }
 
         /// <summary>

@@ -270,9 +270,11 @@ public class NotificationHubService : INotificationHubService, IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        _stopped = true;
         if (_hubConnection is not null)
         {
             await _hubConnection.DisposeAsync();
+            _hubConnection = null;
         }
     }
 }

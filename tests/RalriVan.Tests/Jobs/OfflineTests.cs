@@ -2,11 +2,13 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using System.Text;
 using Bunit;
 using DegustApi.Store;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using RalriVan.Components.Layout;
+using RalriVan.Models;
 using RalriVan.Components.Shared;
 using RalriVan.Services.Auth.Interfaces;
 using RalriVan.Services.CashRegister.Interfaces;
@@ -15,6 +17,7 @@ using RalriVan.Services.Notification.Interfaces;
 using RalriVan.Services.Offline;
 using RalriVan.Services.Order.Interfaces;
 using RalriVan.Services.Payment.Interfaces;
+using RalriVan.Services.Printing;
 using RalriVan.Shared.Enums;
 using RalriVan.Shared.Models.Auth;
 using RalriVan.Shared.Models.CashRegister;
@@ -35,6 +38,7 @@ public class OfflineTests(AppFixture app) : IAsyncLifetime
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
 
     private readonly ServerLink _link = new(new Uri(app.ApiUrl));
+    private readonly PrintingTests.PrinterListener _printer = new();
     private IServiceScope _scope = null!;
 
     private IServiceProvider Services => _scope.ServiceProvider;
@@ -56,7 +60,13 @@ public class OfflineTests(AppFixture app) : IAsyncLifetime
         _scope.Dispose();
         app.Services.GetRequiredService<IServerEndpoint>().Save(app.ApiUrl);
         _link.Dispose();
+        app.Services.GetRequiredService<IPrinterStore>().Remove(ReceiptPrinter.Id);
+        _printer.Dispose();
     }
+
+    /// <summary>A receipt printer set to print cancellations only: no trigger of its own matches a new order.</summary>
+    private PrinterConfig ReceiptPrinter => field ??= new PrinterConfig
+    { Name = "Caixa off", ConnectionType = PrinterConnectionType.Network, Host = "127.0.0.1", Port = _printer.Port, PrintCancelled = true };
 
     private async Task WaitOnlineAsync(bool online = true)
     {
@@ -81,9 +91,12 @@ public class OfflineTests(AppFixture app) : IAsyncLifetime
         layout.WaitForAssertion(() => Assert.Contains("Sem conexão com o servidor", layout.Find(".app-offline-bar").TextContent), Wait);
 
         // The order screen prices from the cached menu; the order and its cash payment wait on the device.
+        app.Services.GetRequiredService<IPrinterStore>().Save(ReceiptPrinter);
         var taken = await Services.GetRequiredService<IOrderService>().CreateAsync(new CreateOrderRequest(
             "Paulo Offline", null, null, null, null, null, null, OrderSource.Counter, [new CreateOrderProductRequest(burger.Id, 2, [])]));
         Assert.True(taken.Success, taken.ErrorMessage);
+        // An order taken offline is always printed.
+        Assert.Contains(burger.Name, Encoding.ASCII.GetString(await _printer.JobWithAsync("Cliente: Paulo Offline")));
         var local = taken.Data!;
         Assert.Equal((0, 37.8m), (local.OrderNumber, local.TotalAmount));
         var paid = await Services.GetRequiredService<IPaymentService>().CreateAsync(new CreatePaymentRequest(local.Id, PaymentMethod.Cash, 37.8m));

@@ -43,7 +43,7 @@ public class PrintingTests(AppFixture app) : IAsyncLifetime
     private static readonly byte[] FeedAndCut = [0x0A, 0x0A, 0x0A, 0x1D, 0x56, 0x01];
 
     /// <summary>A thermal printer on the network: keeps the bytes of each connection.</summary>
-    private sealed class PrinterListener : IDisposable
+    internal sealed class PrinterListener : IDisposable
     {
         private readonly TcpListener _listener = new(IPAddress.Loopback, 0);
 

@@ -227,6 +227,7 @@ public class AutoPrintService : IAutoPrintService
         }
 
         var errors = new List<string>();
+        var attempted = false;
 
         // O recibo completo já traz os itens de cozinha, então marca aqui os itens que o
         // recibo já trouxe: o ciclo não manda um segundo ticket logo depois.
@@ -249,6 +250,7 @@ public class AutoPrintService : IAutoPrintService
                 if (keys.Count > 0)
                 {
                     var (ok, error) = await _print.PrintOrderToAsync(order, printer);
+                    attempted = true;
 
                     if (ok)
                     {
@@ -267,6 +269,7 @@ public class AutoPrintService : IAutoPrintService
                 if (!printedFull && printer.PrintKitchenItems && pendingKitchen.Count > 0)
                 {
                     var (ok, error) = await _print.PrintKitchenItemsToAsync(order, pendingKitchen, printer);
+                    attempted = true;
 
                     if (ok)
                     {
@@ -283,6 +286,12 @@ public class AutoPrintService : IAutoPrintService
         finally
         {
             _gate.Release();
+        }
+
+        if (!attempted)
+        {
+            var (ok, error) = await _print.PrintOrderAsync(order, unattended: true);
+            return ok ? null : error;
         }
 
         return errors.Count == 0 ? null : string.Join(" | ", errors);
@@ -551,6 +560,7 @@ public class AutoPrintService : IAutoPrintService
         }
         catch (Exception ex)
         {
+            failed = true;
             _logger.LogWarning(ex, "[AutoPrint] Falha ao imprimir");
         }
         finally

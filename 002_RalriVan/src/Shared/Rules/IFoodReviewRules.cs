@@ -57,7 +57,8 @@ public static class IFoodReviewRules
     public static bool CanAnswer(IFoodReviewResponse review, DateTimeOffset now)
     {
         return string.Equals(review.Visibility, PublicVisibility, StringComparison.OrdinalIgnoreCase)
-            && string.Equals(review.Status, ValidReview, StringComparison.OrdinalIgnoreCase)
+            && (string.Equals(review.Status, ValidReview, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(review.Status, "EVALUATION.STATUS." + ValidReview, StringComparison.OrdinalIgnoreCase))
             && now <= AnswerDeadline(review)
             && StoreReply(review) is null;
     }

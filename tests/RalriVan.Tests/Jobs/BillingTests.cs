@@ -14,7 +14,7 @@ using RalriVan.Shared.Rules;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// The monthly fee notice, its Pix and the company block (J46), through BillingNotice and the app's
+/// The monthly fee notice, its Pix and the company block, through BillingNotice and the app's
 /// services; the billing platform (invoices, payment, block) is played by /stub calls.
 /// </summary>
 [Collection(AppCollection.Name)]

@@ -17,7 +17,7 @@ using RalriVan.Shared.Rules;
 
 namespace RalriVan.Tests.Jobs;
 
-/// <summary>Cash register (J16) and its report (J17), through the pages and the app's CashRegisterService.</summary>
+/// <summary>Cash register and its report, through the pages and the app's CashRegisterService.</summary>
 [Collection(AppCollection.Name)]
 public class CashRegisterTests(AppFixture fixture) : JobTest(fixture)
 {

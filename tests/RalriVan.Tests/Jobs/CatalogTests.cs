@@ -29,8 +29,8 @@ using IElement = AngleSharp.Dom.IElement;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// The menu admin (/cardapio): products and categories (J23), option groups (J24), promotions and
-/// coupons (J25), appearance and banners (J26) and the public menu link (J27), through its tabs and
+/// The menu admin (/cardapio): products and categories, option groups, promotions and
+/// coupons, appearance and banners and the public menu link, through its tabs and
 /// the app's own services against DegustApi.
 /// </summary>
 [Collection(AppCollection.Name)]

@@ -19,7 +19,7 @@ using RalriVan.Shared.Models.Uber;
 
 namespace RalriVan.Tests.Jobs;
 
-/// <summary>Sending a ready delivery order out (J14): with one of the store's couriers from the order manager, or with a partner (Uber).</summary>
+/// <summary>Sending a ready delivery order out: with one of the store's couriers from the order manager, or with a partner (Uber).</summary>
 [Collection(AppCollection.Name)]
 public class DeliveryTests(AppFixture fixture) : JobTest(fixture)
 {

@@ -10,7 +10,7 @@ using RalriVan.Shared.Models.Auth;
 
 namespace RalriVan.Tests.Jobs;
 
-/// <summary>Push registration (J43), updates (J44) and log sharing (J45), through the app's own services.</summary>
+/// <summary>Push registration, updates and log sharing, through the app's own services.</summary>
 [Collection(AppCollection.Name)]
 public class DeviceTests(AppFixture app) : IAsyncLifetime
 {

@@ -22,7 +22,7 @@ using RalriVan.Shared.Rules;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// The 99Food page (J38) through the app's Food99ApiService: the store's state, busy mode and
+/// The 99Food page through the app's Food99ApiService: the store's state, busy mode and
 /// confirm method, the margins and the menu sent (the link is made by a /stub call, as support would).
 /// </summary>
 [Collection(AppCollection.Name)]

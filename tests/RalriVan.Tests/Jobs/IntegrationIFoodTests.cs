@@ -19,7 +19,7 @@ using RalriVan.Shared.Rules;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// The iFood page (J37) through the app's IFoodApiService: the link, the store's pauses, the
+/// The iFood page through the app's IFoodApiService: the link, the store's pauses, the
 /// catalog sent at iFood prices and the reviews iFood sent (played by /stub calls).
 /// </summary>
 [Collection(AppCollection.Name)]

@@ -18,7 +18,7 @@ using RalriVan.Shared.Rules;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// Integrations overview (J35) and payment gateways with the Pix key (J36), through the pages and
+/// Integrations overview and payment gateways with the Pix key, through the pages and
 /// the app's services; the outside platforms' side is played by /stub calls.
 /// </summary>
 [Collection(AppCollection.Name)]

@@ -19,7 +19,7 @@ using RalriVan.Shared.Models.Uber;
 
 namespace RalriVan.Tests.Jobs;
 
-/// <summary>The Uber Direct page (J39) through the app's UberApiService: the account and the delivery settings.</summary>
+/// <summary>The Uber Direct page through the app's UberApiService: the account and the delivery settings.</summary>
 [Collection(AppCollection.Name)]
 public class IntegrationUberTests(AppFixture fixture) : JobTest(fixture)
 {

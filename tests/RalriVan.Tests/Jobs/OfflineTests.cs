@@ -29,7 +29,7 @@ using RalriVan.Utilities;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// Offline mode (J41): the app reaches DegustApi through a link the test cuts and restores, so the
+/// Offline mode: the app reaches DegustApi through a link the test cuts and restores, so the
 /// server is unreachable (connection refused, as when it is stopped) and comes back with its data.
 /// </summary>
 [Collection(AppCollection.Name)]

@@ -19,8 +19,8 @@ using RalriVan.Shared.Models.Order;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// The live boards over the same orders: order manager (J08), waiter (J10), kitchen (J11) and the
-/// hub events another user's changes send this one (J42).
+/// The live boards over the same orders: order manager, waiter, kitchen and the
+/// hub events another user's changes send this one.
 /// </summary>
 [Collection(AppCollection.Name)]
 public class OrderBoardTests(AppFixture fixture) : JobTest(fixture)

@@ -21,7 +21,7 @@ using RalriVan.Shared.Models.Order;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// Marketplace orders (J15): iFood and 99Food orders brought in by the platforms (the /stub calls)
+/// Marketplace orders: iFood and 99Food orders brought in by the platforms (the /stub calls)
 /// and the store's answers on them through the app's IFood and 99Food services.
 /// </summary>
 [Collection(AppCollection.Name)]

@@ -58,7 +58,7 @@ internal sealed record OrderCatalog(ProductResponse Burger, ProductResponse Soda
         new("Cliente " + Tag, null, null, null, null, null, null, OrderSource.Counter, [.. lines]);
 }
 
-/// <summary>Taking and editing orders (J07) and the order history (J09), through the pages and the app's OrderService.</summary>
+/// <summary>Taking and editing orders and the order history, through the pages and the app's OrderService.</summary>
 [Collection(AppCollection.Name)]
 public class OrderTests(AppFixture fixture) : JobTest(fixture)
 {

@@ -18,7 +18,7 @@ using RalriVan.Shared.Models.Payment;
 
 namespace RalriVan.Tests.Jobs;
 
-/// <summary>Taking payments (J12), refunding and cancelling them and the payments list (J13), through the PaymentModal, the /payment page and the app's PaymentService.</summary>
+/// <summary>Taking payments, refunding and cancelling them and the payments list, through the PaymentModal, the /payment page and the app's PaymentService.</summary>
 [Collection(AppCollection.Name)]
 public class PaymentTests(AppFixture fixture) : JobTest(fixture)
 {

@@ -20,7 +20,7 @@ using RalriVan.Utilities;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// Printers and printing (J40): a Network printer at 127.0.0.1 on a port where a small listener
+/// Printers and printing: a Network printer at 127.0.0.1 on a port where a small listener
 /// keeps what arrives, so the test reads the ESC/POS bytes the app's EscPosBuilder made.
 /// </summary>
 [Collection(AppCollection.Name)]

@@ -39,8 +39,8 @@ using RalriVan.Shared.Rules;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// Registrations: cities (J31), neighborhoods (J32), tables (J30), customers (J28), couriers (J29)
-/// and users (J33), through their pages and the app's services against DegustApi.
+/// Registrations: cities, neighborhoods, tables, customers, couriers
+/// and users, through their pages and the app's services against DegustApi.
 /// </summary>
 [Collection(AppCollection.Name)]
 public class RegistrationTests(AppFixture fixture) : JobTest(fixture)

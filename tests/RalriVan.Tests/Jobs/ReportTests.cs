@@ -28,7 +28,7 @@ using IElement = AngleSharp.Dom.IElement;
 
 namespace RalriVan.Tests.Jobs;
 
-/// <summary>Reports (J18, J19, J21) and the home dashboard (J04), through the pages and the app's services.</summary>
+/// <summary>Reports and the home dashboard, through the pages and the app's services.</summary>
 [Collection(AppCollection.Name)]
 public class ReportTests(AppFixture fixture) : JobTest(fixture)
 {

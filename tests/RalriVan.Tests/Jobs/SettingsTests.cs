@@ -20,8 +20,8 @@ using RalriVan.Shared.Models.Company;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// Company settings (J34), getting started (J05), help (J06) and the shell's drawer and quick
-/// search (J03), through their components and the app's services against DegustApi.
+/// Company settings, getting started, help and the shell's drawer and quick
+/// search, through their components and the app's services against DegustApi.
 /// </summary>
 [Collection(AppCollection.Name)]
 public class SettingsTests(AppFixture fixture) : JobTest(fixture)

@@ -14,7 +14,7 @@ using IElement = AngleSharp.Dom.IElement;
 namespace RalriVan.Tests.Jobs;
 
 /// <summary>
-/// Stock items and movements (J20) and the stock mode with recipes that orders consume (J22),
+/// Stock items and movements and the stock mode with recipes that orders consume,
 /// through the stock pages and the app's StockService/OrderService against DegustApi, which works
 /// every balance out from the movements.
 /// </summary>

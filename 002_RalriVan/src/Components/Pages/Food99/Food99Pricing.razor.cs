@@ -487,11 +487,11 @@ public class Food99Pricing : ComponentBase
             }
 
             // When the server returns the stored pricing, that becomes the baseline. Otherwise
-            // only the signature moves to the current state, and saved keeps its earlier value.
+            // the current state does, so Discard goes back to what was just saved.
             if (result.Data is not null)
                 Use(result.Data);
             else
-                savedSignature = Signature();
+                Use(new Food99PricingResponse(marginPercent, rounding, Rules()));
 
             Toast.Success("Preços da 99Food salvos.");
         }

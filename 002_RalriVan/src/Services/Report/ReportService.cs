@@ -8,7 +8,7 @@ using RalriVan.Utilities;
 namespace RalriVan.Services.Report
 {
     /// <summary>
-    /// CNT-023. Envelopes dos relatórios vêm prontos do servidor — o cliente só baixa, exibe
+    /// Envelopes dos relatórios vêm prontos do servidor — o cliente só baixa, exibe
     /// e repassa o filtro; nenhum total ou fórmula é recalculado aqui.
     /// </summary>
     public class ReportService : BaseService, IReportService
@@ -36,7 +36,7 @@ namespace RalriVan.Services.Report
             return JsonSerializer.Deserialize<SalesSummaryResponse>(json, JsonConfiguration.DefaultOptions);
         }
 
-        // ---- PDFs (CNT-023) ----
+        // ---- PDFs ----
         // Cada um baixa o PDF pronto do servidor.
         public Task<ApiResult<byte[]>> GetSalesSummaryPdfAsync(DateTimeOffset from, DateTimeOffset to) =>
             GetPdfAsync("sales-summary/pdf", ("from", from), ("to", to));

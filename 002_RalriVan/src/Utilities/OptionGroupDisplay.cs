@@ -12,8 +12,7 @@ public static class OptionGroupDisplay
     public static string SelectionText(SideDishResponse group)
     {
         // The repeat flag only appends a suffix, e.g. "Obrigatório · 1 a 2 · repete".
-        var limits = Limits(group);
-        return limits + (group.RepeatOptions ? " · repete" : "");
+        return Limits(group) + (group.RepeatOptions ? " · repete" : "");
     }
 
     private static string Limits(SideDishResponse group)

@@ -8,20 +8,20 @@ namespace RalriVan.Services.Auth;
 /// </summary>
 public class AuthService : BaseService, RalriVan.Services.Auth.Interfaces.IAuthService
 {
-    private readonly IHttpClientFactory _httpClient;
+    private readonly IHttpClientFactory _httpClientFactory;
     private readonly RalriVan.Services.Auth.Interfaces.ITokenStorage _tokenStorage;
     private readonly RalriVan.Services.Offline.IOfflineCredentialStore _offlineCreds;
     private readonly RalriVan.Services.Notification.IDevicePushRegistration _devicePush;
     private const string BaseUrl = "/api/v1/auth";
 
     public AuthService(
-        IHttpClientFactory httpClient,
+        IHttpClientFactory httpClientFactory,
         RalriVan.Services.Auth.Interfaces.ITokenStorage tokenStorage,
         RalriVan.Services.Offline.IOfflineCredentialStore offlineCreds,
         RalriVan.Services.Notification.IDevicePushRegistration devicePush)
     {
         _devicePush = devicePush;
-        _httpClient = httpClient;
+        _httpClientFactory = httpClientFactory;
         _tokenStorage = tokenStorage;
         _offlineCreds = offlineCreds;
     }
@@ -35,7 +35,7 @@ public class AuthService : BaseService, RalriVan.Services.Auth.Interfaces.IAuthS
         {
             // Disposing the client from IHttpClientFactory does not close the pooled handler, so a
             // fresh client per call is fine.
-            using var client = _httpClient.CreateClient(ClientName);
+            using var client = _httpClientFactory.CreateClient(ClientName);
             var response = await client.PostAsJsonAsync($"{BaseUrl}/login", request, Utilities.JsonConfiguration.DefaultOptions);
 
             // 503 = o servidor não conseguiu autenticar agora.
@@ -106,7 +106,7 @@ public class AuthService : BaseService, RalriVan.Services.Auth.Interfaces.IAuthS
             // Without a refresh token there is nothing to revoke on the server, so the call is
             // skipped and only local state is cleared.
             if (!string.IsNullOrWhiteSpace(token?.RefreshToken)) {
-                using var client = _httpClient.CreateClient(ClientName);
+                using var client = _httpClientFactory.CreateClient(ClientName);
                 await client.PostAsJsonAsync($"{BaseUrl}/logout",
                     new RalriVan.Shared.Models.Auth.RefreshTokenRequest(token.RefreshToken),
                     Utilities.JsonConfiguration.DefaultOptions);

@@ -37,11 +37,11 @@ namespace RalriVan.Services.Connection
 
         public void Save(string codeOrUrl)
         {
-            string code = Normalize(codeOrUrl);
+            string url = Normalize(codeOrUrl);
             // Blank input leaves the saved address as it was; only Clear removes it.
-            if (code.Length == 0) return;
+            if (url.Length == 0) return;
 
-            Preferences.Set(Key, code);
+            Preferences.Set(Key, url);
         }
 
         public string Normalize(string codeOrUrl)

@@ -154,7 +154,7 @@ public class NotificationHubService : INotificationHubService, IAsyncDisposable
                 }
                 catch (Exception ex) when (attempt < maxAttempts)
                 {
-                    logger.LogInformation(ex, "[SignalR] Não conectou (tentativa {Attempt}/5)", attempt);
+                    logger.LogInformation(ex, "[SignalR] Não conectou (tentativa {Attempt}/{Max})", attempt, maxAttempts);
                     await Task.Delay(TimeSpan.FromSeconds(2));
                 }
             }

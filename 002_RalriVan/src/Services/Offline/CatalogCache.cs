@@ -84,7 +84,7 @@ namespace RalriVan.Services.Offline
                 // download keeps the previous snapshot instead of wiping what offline orders need.
                 if (products is { Count: > 0 })
                 {
-                    await _store.SaveCatalogAsync(KProducts, Ser(products));
+                    await _store.SaveCatalogAsync(KProducts, Serialize(products));
                 }
 
                 var neighborhoods = await _neighborhoods.GetAllAsync();
@@ -95,7 +95,7 @@ namespace RalriVan.Services.Offline
                 var tables = await _tables.ListAllAsync();
                 if (tables is { Count: > 0 })
                 {
-                    await _store.SaveCatalogAsync(KTables, Ser(tables));
+                    await _store.SaveCatalogAsync(KTables, Serialize(tables));
                 }
 
                 var promotions = await _promotions.GetActiveAsync();
@@ -192,9 +192,9 @@ namespace RalriVan.Services.Offline
                 return;
             }
 
-            await _store.SaveCatalogAsync(kind, Ser(data));
+            await _store.SaveCatalogAsync(kind, Serialize(data));
         }
 
-        private static string Ser<T>(List<T> data) => JsonSerializer.Serialize(data, JsonConfiguration.DefaultOptions);
+        private static string Serialize<T>(List<T> data) => JsonSerializer.Serialize(data, JsonConfiguration.DefaultOptions);
     }
 }

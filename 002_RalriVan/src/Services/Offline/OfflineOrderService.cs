@@ -309,7 +309,7 @@ public class OfflineOrderService : IOfflineOrderService
                 TotalAmount = OrderTotals.Total(subTotal, o.Freight, discount),
                 UpdatedAt = now
             };
-        })).Item1;
+        })).Order;
 
         return result is null
             ? ApiResult<OrderResponse>.Fail("Pedido não encontrado no cache offline.")
@@ -350,12 +350,12 @@ public class OfflineOrderService : IOfflineOrderService
         // Aparece no resumo do pedido na hora, como em um pedido salvo online.
         await ApplyAsync(request.OrderId, false, o =>
         {
-            var pays = new List<PaymentResponse>(o.Payments ?? new List<PaymentResponse>())
+            var payments = new List<PaymentResponse>(o.Payments ?? new List<PaymentResponse>())
             {
                 new(clientRequestId, request.Method, request.Amount, PaymentStatus.Pending, null, null, now, null,
                     null, request.ChangeFor, null, null, false)
             };
-            return o with { Payments = pays, UpdatedAt = now };
+            return o with { Payments = payments, UpdatedAt = now };
         });
 
         await _store.EnqueuePaymentAsync(new OutboxPayment
@@ -421,12 +421,12 @@ public class OfflineOrderService : IOfflineOrderService
             var line = op;
             if (edit.RemoveSideItemIds is { Count: > 0 })
             {
-                var @remove = edit.RemoveSideItemIds.ToHashSet();
-                var kept = line.Items?.Where(i => !@remove.Contains(i.Id)).ToList();
+                var removedIds = edit.RemoveSideItemIds.ToHashSet();
+                var kept = line.Items?.Where(i => !removedIds.Contains(i.Id)).ToList();
                 // The unit price drops by the total of the removed side items. For example, 30.00
                 // minus a 5.00 side item gives 25.00. The price never goes below 0, and the unit
                 // discount is clamped to the new price.
-                var removed = line.Items?.Where(i => @remove.Contains(i.Id)).Sum(OptionDisplay.Total) ?? 0m;
+                var removed = line.Items?.Where(i => removedIds.Contains(i.Id)).Sum(OptionDisplay.Total) ?? 0m;
                 var price = Math.Max(0m, line.Price - removed);
                 line = line with { Items = kept, Price = price, UnitDiscount = OrderTotals.ClampUnitDiscount(line.UnitDiscount, price) };
             }

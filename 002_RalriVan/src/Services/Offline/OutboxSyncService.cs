@@ -143,7 +143,7 @@ public class OutboxSyncService(
             var user = await CurrentUserAsync();
 
             // Pedidos que não chegaram ao servidor: os pagamentos deles esperam.
-            var editedOrders = new HashSet<string>();
+            var paymentsHeldFor = new HashSet<string>();
 
             foreach (var order in await _store.GetPendingOrdersAsync())
             {
@@ -161,7 +161,7 @@ public class OutboxSyncService(
                     // An order from another operator is not sent, but its payments must wait too.
                     // Its key goes into the set that holds payments back, just as with a rejected
                     // order.
-                    editedOrders.Add(order.LocalExternalId ?? "");
+                    paymentsHeldFor.Add(order.LocalExternalId ?? "");
                     continue;
                 }
 
@@ -189,7 +189,7 @@ public class OutboxSyncService(
                 // before the attempt limit turns it into Error.
                 if (outcome != Outcome.Ok)
                 {
-                    editedOrders.Add(order.LocalExternalId ?? "");
+                    paymentsHeldFor.Add(order.LocalExternalId ?? "");
                 }
 
                 if (outcome == Outcome.Ok)
@@ -315,7 +315,7 @@ public class OutboxSyncService(
             {
                 // This runs even when deferred is true, so the set is complete. Orders already in
                 // Error keep their payments back until the user retries or discards them.
-                editedOrders.Add(failed.LocalExternalId ?? "");
+                paymentsHeldFor.Add(failed.LocalExternalId ?? "");
             }
 
             var awaitingCash = 0;
@@ -335,7 +335,7 @@ public class OutboxSyncService(
                     continue;
                 }
 
-                if (editedOrders.Contains(payment.OrderExternalId))
+                if (paymentsHeldFor.Contains(payment.OrderExternalId))
                 {
                     continue; // espera o pedido chegar no servidor primeiro
                 }

@@ -63,9 +63,7 @@ namespace RalriVan.Services.Order
             }
 
             var json = await response.Content.ReadAsStringAsync();
-            var result = JsonSerializer.Deserialize<PaginationResult<OrderResponse>>(json, JsonConfiguration.DefaultOptions);
-
-            return result;
+            return JsonSerializer.Deserialize<PaginationResult<OrderResponse>>(json, JsonConfiguration.DefaultOptions);
         }
 
         /// <summary>

@@ -38,8 +38,8 @@ public partial class PaymentService : BaseService, IPaymentService
     public async Task<PaginationResult<PaymentResponse>?> SearchAsync(PaymentFilterRequest filter)
     {
         var client = _httpClientFactory.CreateClient(ClientName);
-        var json = new StringContent(JsonSerializer.Serialize(filter, JsonConfiguration.DefaultOptions), System.Text.Encoding.UTF8, "application/json");
-        var resp = await client.PostAsync($"{BaseUrl}/search", json);
+        var content = new StringContent(JsonSerializer.Serialize(filter, JsonConfiguration.DefaultOptions), System.Text.Encoding.UTF8, "application/json");
+        var resp = await client.PostAsync($"{BaseUrl}/search", content);
 
         // A failed search returns null with no error detail; transport exceptions are not caught
         // here and reach the caller.

@@ -328,13 +328,13 @@ public class AutoPrintService : IAutoPrintService
         {
             // Pedido esperando aceite que chegou pouco antes do início da sessão não vira
             // semente: sai na impressora, a não ser que já tenha saído numa execução anterior.
-            var ifoodConfirmed = o.Status == OrderStatus.Pending &&
+            var recentPending = o.Status == OrderStatus.Pending &&
                 (o.IFoodScheduledFor ?? o.CreatedAt) >= _startedAt - PendingCatchUp;
 
             // A pending order from the catch-up window is left unseeded so the normal cycle prints
             // it, unless the persisted record for this order and printer shows it already came out
             // in an earlier run.
-            if (ifoodConfirmed && !_persistedOrders.ContainsKey(OrderKey(o.Id, p.Id)))
+            if (recentPending && !_persistedOrders.ContainsKey(OrderKey(o.Id, p.Id)))
                 return;
 
             _printedFull.Add(NewKey(o.Id, p.Id));
@@ -472,7 +472,7 @@ public class AutoPrintService : IAutoPrintService
                     // one cycle, since they use different keys.
                     if (printer.PrintNewOrder && !IsPrinted(_printedFull, newKey))
                     {
-                        var printed = await Full(order, printer, newKey, "pedido novo");
+                        var printed = await PrintFullAsync(order, printer, newKey, "pedido novo");
                         printedFull |= printed;
                         failed |= !printed;
                     }
@@ -483,7 +483,7 @@ public class AutoPrintService : IAutoPrintService
                     // prints once per printer.
                     if (printer.AutoPrintStatuses.Contains(order.Status) && !IsPrinted(_printedFull, statusKey))
                     {
-                        var printed = await Full(order, printer, statusKey, order.Status.ToString());
+                        var printed = await PrintFullAsync(order, printer, statusKey, order.Status.ToString());
                         printedFull |= printed;
                         failed |= !printed;
                     }
@@ -502,7 +502,7 @@ public class AutoPrintService : IAutoPrintService
                         if (previous is not null && previous != addr)
                         {
                             // Muda a chave junto com o endereço, senão só o primeiro ajuste seria impresso.
-                            var printed = await Full(order, printer, $"addr:{order.Id}:{printer.Id}:{addr}", "endereco atualizado");
+                            var printed = await PrintFullAsync(order, printer, $"addr:{order.Id}:{printer.Id}:{addr}", "endereco atualizado");
                             printedFull |= printed;
                             failed |= !printed;
 
@@ -636,7 +636,7 @@ public class AutoPrintService : IAutoPrintService
         });
     }
 
-    private async Task<bool> Full(OrderResponse order, PrinterConfig printer, string key, string reason)
+    private async Task<bool> PrintFullAsync(OrderResponse order, PrinterConfig printer, string key, string reason)
     {
         var (ok, error) = await _print.PrintOrderToAsync(order, printer);
 

@@ -143,28 +143,28 @@ public static class EscPosBuilder
 
         // Decompor acentos (NFD + Mn) e descartar o resto que não for ASCII.
         var nfd = text.Normalize(NormalizationForm.FormD);
-        var sb2 = new StringBuilder(nfd.Length);
+        var sb = new StringBuilder(nfd.Length);
         foreach (var ch in nfd)
         {
             var cat = System.Globalization.CharUnicodeInfo.GetUnicodeCategory(ch);
             if (cat == System.Globalization.UnicodeCategory.NonSpacingMark) continue; // acento combinante
             if (char.IsControl(ch))
             {
-                if (ch is '\t' or '\n' or '\r') sb2.Append(' ');
+                if (ch is '\t' or '\n' or '\r') sb.Append(' ');
                 continue;
             }
             switch (ch)
             {
-                case '·': case '–': case '—': sb2.Append('-'); continue;
-                case '“': case '”': sb2.Append('"'); continue;
-                case '‘': case '’': sb2.Append('\''); continue;
-                case '…': sb2.Append('.'); continue;
-                case '°': case 'º': sb2.Append('o'); continue;
-                case 'ª': sb2.Append('a'); continue;
-                case '\u00A0': sb2.Append(' '); continue;
+                case '·': case '–': case '—': sb.Append('-'); continue;
+                case '“': case '”': sb.Append('"'); continue;
+                case '‘': case '’': sb.Append('\''); continue;
+                case '…': sb.Append('.'); continue;
+                case '°': case 'º': sb.Append('o'); continue;
+                case 'ª': sb.Append('a'); continue;
+                case '\u00A0': sb.Append(' '); continue;
             }
-            if (ch <= 127) sb2.Append(ch); // só ASCII sobra
+            if (ch <= 127) sb.Append(ch); // só ASCII sobra
         }
-        return sb2.ToString().Normalize(NormalizationForm.FormC);
+        return sb.ToString().Normalize(NormalizationForm.FormC);
     }
 }

@@ -97,9 +97,9 @@ public class PrintService(IPrinterStore store,
         // Impressora comum: o QR vai pelo driver do Windows.
         if (printer.ConnectionType == PrinterConnectionType.SystemPrinter)
         {
-            var (ok0, err0) = await SystemPrinterHelper.PrintQrAsync(printer.PrinterName, job, "QR " + job.Title);
-            if (!ok0) logger.LogWarning("[Print] Falha ao imprimir QR na impressora comum '{Name}': {Err}", printer.PrinterName ?? printer.Name, err0);
-            return (ok0, err0);
+            var (ok, err) = await SystemPrinterHelper.PrintQrAsync(printer.PrinterName, job, "QR " + job.Title);
+            if (!ok) logger.LogWarning("[Print] Falha ao imprimir QR na impressora comum '{Name}': {Err}", printer.PrinterName ?? printer.Name, err);
+            return (ok, err);
         }
 
         // A logo da empresa é pedida num tamanho pensado para sair dentro da largura do cupom.

@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using RalriVan.Utilities;
-using QC = RalriVan.Utilities.QrCodeHelper;
 using Font = System.Drawing.Font;
 using Image = System.Drawing.Image;
 
@@ -47,7 +46,7 @@ public static class SystemPrinterHelper
             + "h1{font-size:28pt;margin:0 0 8mm}img{width:110mm;height:110mm;image-rendering:pixelated}"
             + "p{font-size:14pt;margin:8mm 0 0}</style></head><body><h1>"
             + System.Net.WebUtility.HtmlEncode(job.Title)
-            + "</h1><img src=\"" + RalriVan.Utilities.QrCodeHelper.ToPngDataUri(job.Content, 10) + "\" alt=\"\" />"
+            + "</h1><img src=\"" + QrCodeHelper.ToPngDataUri(job.Content, 10) + "\" alt=\"\" />"
             + (string.IsNullOrWhiteSpace(job.Caption) ? "" : "<p>" + System.Net.WebUtility.HtmlEncode(job.Caption) + "</p>")
             + "</body></html>";
     }
@@ -151,7 +150,7 @@ public static class SystemPrinterHelper
                 doc.PrintController = new StandardPrintController();
                 // The stream must stay open for as long as the image exists, because GDI+ reads
                 // from it lazily; both are disposed only after Print returns.
-                using var qrStream = new MemoryStream(QC.ToPng(job.Content, 10));
+                using var qrStream = new MemoryStream(QrCodeHelper.ToPng(job.Content, 10));
                 using var qr = Image.FromStream(qrStream);
                 using var titleFont = new Font("Arial", 28f, FontStyle.Bold);
                 using var captionFont = new Font("Arial", 14f, FontStyle.Regular);

@@ -3,7 +3,7 @@ using RalriVan.Shared.Enums;
 
 namespace RalriVan.Shared.Rules;
 
-/// <summary>Cupom de desconto (F203): o código que o cliente digita, o link de divulgação pronto, se ele vale hoje e quanto desconta.</summary>
+/// <summary>Cupom de desconto: o código que o cliente digita, o link de divulgação pronto, se ele vale hoje e quanto desconta.</summary>
 public static partial class CouponRules
 {
     // Digitado e exibido em MAIÚSCULAS.

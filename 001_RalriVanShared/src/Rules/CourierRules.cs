@@ -23,8 +23,7 @@ public static class CourierRules
     public static bool IsValidPhone(string? phone)
     {
         // Only digits are counted, so "(11) 98765-4321" has 11.
-        var digits = PhoneDigits(phone).Length;
-        return digits is 10 or 11;
+        return PhoneDigits(phone).Length is 10 or 11;
     }
 
     /// <summary>6+ caracteres, com maiúscula, número e símbolo.</summary>

@@ -2,7 +2,7 @@ using RalriVan.Shared.Enums;
 
 namespace RalriVan.Shared.Rules;
 
-/// <summary>Nome do status do pedido do ponto de vista do cliente (F159): "Aguardando confirmação", "Em preparo", "Pronto", "Saiu para entrega"/"Pronto para retirar", "Entregue"/"Retirado"/"Entregue na mesa". Modalidade é a do próprio pedido (Source + IsDelivery), nunca a da empresa.</summary>
+/// <summary>Nome do status do pedido do ponto de vista do cliente: "Aguardando confirmação", "Em preparo", "Pronto", "Saiu para entrega"/"Pronto para retirar", "Entregue"/"Retirado"/"Entregue na mesa". Modalidade é a do próprio pedido (Source + IsDelivery), nunca a da empresa.</summary>
 public static class CustomerOrderStatus
 {
     /// <summary>Modalidade do pedido — a do cliente, não a da empresa.</summary>
@@ -25,7 +25,7 @@ public static class CustomerOrderStatus
         _ => status.ToString(),
     };
 
-    /// <summary>Etapas da barra de progresso (F159), na ordem em que a modalidade passa por elas.</summary>
+    /// <summary>Etapas da barra de progresso, na ordem em que a modalidade passa por elas.</summary>
     public static IReadOnlyList<string> Steps(CustomerOrderKind kind) => kind switch
     {
         CustomerOrderKind.Delivery => ["Recebido", "Em preparo", "Pronto", "A caminho", "Entregue"],

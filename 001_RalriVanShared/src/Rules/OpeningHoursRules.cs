@@ -254,7 +254,7 @@ public static class OpeningHoursRules
             {
                 // After splitting, the early-morning part of a shift is checked against the shifts
                 // of the next day. Here touching ends are allowed.
-                if ((double)ordered[i].Start.TotalMinutes < ordered[i - 1].Start.TotalMinutes + ordered[i - 1].DurationMinutes)
+                if (ordered[i].Start.TotalMinutes < ordered[i - 1].Start.TotalMinutes + ordered[i - 1].DurationMinutes)
                 {
                     return "Os turnos do mesmo dia não podem se sobrepor.";
                 }

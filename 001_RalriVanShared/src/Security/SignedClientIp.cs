@@ -4,7 +4,7 @@ using System.Text;
 
 namespace RalriVan.Shared.Security;
 
-/// <summary>Propaga o IP do cliente (F34) internamente — edge → gateway → Identity. Decisões de segurança não podem confiar no header solto/forjável (auth-less): o Identity só aceita o IP se o valor bate com a assinatura HMAC e o repasse partiu do gateway.</summary>
+/// <summary>Propaga o IP do cliente internamente — edge → gateway → Identity. Decisões de segurança não podem confiar no header solto/forjável (auth-less): o Identity só aceita o IP se o valor bate com a assinatura HMAC e o repasse partiu do gateway.</summary>
 public static class SignedClientIp
 {
     public const string IpHeader = "X-Client-IP";

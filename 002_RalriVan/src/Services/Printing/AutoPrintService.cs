@@ -86,16 +86,16 @@ public class AutoPrintService : IAutoPrintService
     private async Task<List<OrderResponse>?> GetLiveOrdersAsync()
     {
         using var scope = _scopeFactory.CreateScope();
-        var orders = scope.ServiceProvider.GetRequiredService<IOrderService>();
-        return await orders.GetByStatusAsync(LiveOrders.FinishedSince, LiveStatuses);
+        var orderService = scope.ServiceProvider.GetRequiredService<IOrderService>();
+        return await orderService.GetByStatusAsync(LiveOrders.FinishedSince, LiveStatuses);
     }
 
     private async Task<List<OrderResponse>?> GetRecentCancelledAsync()
     {
         using var scope = _scopeFactory.CreateScope();
-        var orders = scope.ServiceProvider.GetRequiredService<IOrderService>();
+        var orderService = scope.ServiceProvider.GetRequiredService<IOrderService>();
 
-        return await orders.GetByStatusAsync(
+        return await orderService.GetByStatusAsync(
             DateTimeOffset.UtcNow.AddDays(-1),
             OrderStatus.Cancelled);
     }

@@ -31,11 +31,11 @@ public class SfDialog : ComponentBase
     private bool _shown;
     // Like Syncfusion's, a dialog opened later stacks above the ones already open (a confirmation
     // asked from inside a dialog shows on top of it), whatever their order in the page.
-    private static int _opened;
+    private static int _openCount;
     private int _layer;
 
     protected override void OnParametersSet() =>
-        _layer = !Visible ? 0 : _layer == 0 ? Interlocked.Increment(ref _opened) : _layer;
+        _layer = !Visible ? 0 : _layer == 0 ? Interlocked.Increment(ref _openCount) : _layer;
 
     private Task Hide() => VisibleChanged.InvokeAsync(false);
 

@@ -48,8 +48,8 @@ public static class CourierEndpoints
             {
                 Name = request.Name.Trim(),
                 Phone = CourierRules.PhoneDigits(request.Phone),
-                Vehicle = Blank(request.Vehicle),
-                Plate = Blank(request.Plate),
+                Vehicle = Text(request.Vehicle),
+                Plate = Text(request.Plate),
                 PasswordHash = PasswordHasher.Hash(request.Password),
                 PayMode = request.PayMode,
                 PayAmount = request.PayAmount,
@@ -68,8 +68,8 @@ public static class CourierEndpoints
             ThrowIfAny(errors, "Não foi possível salvar o entregador.");
             c.Name = request.Name.Trim();
             c.Phone = CourierRules.PhoneDigits(request.Phone);
-            c.Vehicle = Blank(request.Vehicle);
-            c.Plate = Blank(request.Plate);
+            c.Vehicle = Text(request.Vehicle);
+            c.Plate = Text(request.Plate);
             c.Active = request.Active;
             if (!string.IsNullOrEmpty(request.Password))
                 c.PasswordHash = PasswordHasher.Hash(request.Password);
@@ -164,5 +164,5 @@ public static class CourierEndpoints
     private static CourierRecord Find(DataStore s, Guid id) =>
         s.Couriers.FirstOrDefault(c => c.Id == id) ?? throw CourierException.ThrowNotFound();
 
-    private static string? Blank(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
+    private static string? Text(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
 }

@@ -348,8 +348,7 @@ public static class IFoodEndpoints
                 .Where(t => !string.IsNullOrWhiteSpace(t))),
             [operation],
             [.. s.IFood.Pauses.Where(p => p.End > now).OrderBy(p => p.Start).Select(p => p.ToResponse())],
-            [.. company.OpeningShifts.Select(shift => new IFoodShiftResponse(shift.Day, shift.Start,
-                (int)((shift.End > shift.Start ? shift.End - shift.Start : shift.End + TimeSpan.FromDays(1) - shift.Start).TotalMinutes)))]);
+            [.. company.OpeningShifts.Select(shift => new IFoodShiftResponse(shift.Day, shift.Start, OpeningHoursRules.DurationMinutes(shift)))]);
     }
 
     private static void Validate(DataStore s, IFoodPricingResponse pricing)

@@ -131,17 +131,17 @@ public static class MarketplaceOrderEndpoints
 
         // The customer asked the platform to cancel (iFood, 99Food) or refund (99Food): the store answers on the order.
         stub.MapPost("/ifood/orders/{orderId:guid}/cancellation-request", (Guid orderId, CustomerRequestStub request, DataStore store, TimeProvider clock, HubNotifier hub) =>
-            CustomerAsync(orderId, "IFoodCancellationRequested", request.Reason, store, clock, hub, (m, now) => m.IFoodCancellationRequestedAt = now));
+            CustomerRequestAsync(orderId, "IFoodCancellationRequested", request.Reason, store, clock, hub, (m, now) => m.IFoodCancellationRequestedAt = now));
 
         stub.MapPost("/food99/orders/{orderId:guid}/cancellation-request", (Guid orderId, CustomerRequestStub request, DataStore store, TimeProvider clock, HubNotifier hub) =>
-            CustomerAsync(orderId, "Food99CancellationRequested", request.Reason, store, clock, hub, (m, now) =>
+            CustomerRequestAsync(orderId, "Food99CancellationRequested", request.Reason, store, clock, hub, (m, now) =>
             {
                 m.Food99CancelApplyReason = request.Reason;
                 m.Food99CancelApplyAt = now;
             }));
 
         stub.MapPost("/food99/orders/{orderId:guid}/refund-request", (Guid orderId, CustomerRequestStub request, DataStore store, TimeProvider clock, HubNotifier hub) =>
-            CustomerAsync(orderId, "Food99RefundRequested", request.Reason, store, clock, hub, (m, now) =>
+            CustomerRequestAsync(orderId, "Food99RefundRequested", request.Reason, store, clock, hub, (m, now) =>
             {
                 m.Food99RefundApplyReason = request.Reason;
                 m.Food99RefundApplyAt = now;
@@ -181,7 +181,7 @@ public static class MarketplaceOrderEndpoints
         return Results.Ok(order);
     }
 
-    private static async Task<IResult> CustomerAsync(Guid orderId, string alert, string? reason, DataStore store, TimeProvider clock,
+    private static async Task<IResult> CustomerRequestAsync(Guid orderId, string alert, string? reason, DataStore store, TimeProvider clock,
         HubNotifier hub, Action<MarketplaceRecord, DateTimeOffset> request)
     {
         var now = clock.GetUtcNow();
@@ -214,7 +214,7 @@ public static class MarketplaceOrderEndpoints
             if (cancel)
                 refunded = OrderEndpoints.Move(s, o!, OrderStatus.Cancelled, new UpdateOrderRequest(CancellationReason: reason),
                     CurrentUser.Of(http.User, s).UserName, now);
-            return (o?.ToResponse(s), cancel, o is null ? [] : OrderEndpoints.Paid(refunded, o));
+            return (o?.ToResponse(s), cancel, o is null ? [] : OrderEndpoints.PaymentChanges(refunded, o));
         });
         if (order is not null && moved)
             await OrderEndpoints.StatusChangedAsync(hub, order, now);
@@ -238,7 +238,7 @@ public static class MarketplaceOrderEndpoints
             var before = o.Status;
             var moved = change(s, o, now) as List<PaymentRecord> ?? [];
             o.UpdatedAt = now;
-            return (o.ToResponse(s), before, OrderEndpoints.Paid(moved, o));
+            return (o.ToResponse(s), before, OrderEndpoints.PaymentChanges(moved, o));
         });
         if (order.Status != before)
             await OrderEndpoints.StatusChangedAsync(hub, order, now);

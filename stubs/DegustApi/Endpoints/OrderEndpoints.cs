@@ -101,7 +101,7 @@ public static class OrderEndpoints
                     o.UpdatedAt = now;
                 var table = s.Tables.FirstOrDefault(t => t.Id == o.TableId);
                 return (Order: o.ToResponse(s, warnings), Before: before, Edited: edited, Moved: moved,
-                    Kitchen: table is null ? [] : kitchenAdded, Returned: Paid(returned, o));
+                    Kitchen: table is null ? [] : kitchenAdded, Returned: PaymentChanges(returned, o));
             });
             var o = change.Order;
             if (change.Edited)
@@ -173,7 +173,7 @@ public static class OrderEndpoints
                 var table = s.Tables.FirstOrDefault(t => t.Id == o.TableId);
                 // Taken out by the kitchen: the dish or option is not available.
                 var unavailable = user.Roles.Contains(Role.Chef) ? removed : [];
-                return (Order: o.ToResponse(s, warnings), Unavailable: unavailable, TableNumber: table?.Number, Returned: Paid(returned, o));
+                return (Order: o.ToResponse(s, warnings), Unavailable: unavailable, TableNumber: table?.Number, Returned: PaymentChanges(returned, o));
             });
             var o = change.Order;
             await hub.OrderChangedAsync(new OrderChangedNotification(o.OrderNumber, o.Table?.Number, o.Source.ToString(), now.UtcDateTime));
@@ -561,7 +561,7 @@ public static class OrderEndpoints
     private static void ApplyCoupon(DataStore s, OrderRecord o, string code)
     {
         var coupon = s.Coupons.FirstOrDefault(c => c.Code == CouponRules.Normalize(code) && c.Active);
-        if (coupon is null || !CouponRules.IsWithinDates(coupon.StartDate, coupon.EndDate, StoreRules.ToBrazil(o.CreatedAt) is var day ? DateOnly.FromDateTime(day) : default))
+        if (coupon is null || !CouponRules.IsWithinDates(coupon.StartDate, coupon.EndDate, DateOnly.FromDateTime(StoreRules.ToBrazil(o.CreatedAt))))
             throw CouponException.ThrowInvalid();
         if (CouponRules.Requirement(coupon.Kind, coupon.MinimumOrderValue, o.SubTotal, o.IsDelivery) is { } requirement)
             CouponException.ThrowRequirementNotMet(requirement);
@@ -572,7 +572,7 @@ public static class OrderEndpoints
         o.CouponValue = coupon.Value;
     }
 
-    internal static List<(long Number, Guid Id, int OrderNumber, PaymentStatus Status)> Paid(List<PaymentRecord> payments, OrderRecord o) =>
+    internal static List<(long Number, Guid Id, int OrderNumber, PaymentStatus Status)> PaymentChanges(List<PaymentRecord> payments, OrderRecord o) =>
         [.. payments.Select(p => (p.Number, p.Id, o.OrderNumber, p.Status))];
 
     public static async Task PaymentEvents(HubNotifier hub, List<(long Number, Guid Id, int OrderNumber, PaymentStatus Status)> payments, DateTimeOffset now)

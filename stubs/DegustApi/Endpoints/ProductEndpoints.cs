@@ -130,7 +130,7 @@ public static class ProductEndpoints
 
         product.MapPut("/{id:guid}/pizza", async (Guid id, SavePizzaRequest request, DataStore store, TimeProvider clock, HubNotifier hub) =>
         {
-            if (PizzaProblem(request) is { } invalid)
+            if (InvalidPizza(request) is { } invalid)
                 return invalid;
             return Results.Ok(await Change(id, store, clock, hub, (p, s, now) => SavePizza(p, request, s, now)));
         });
@@ -250,7 +250,7 @@ public static class ProductEndpoints
     private static bool? Bool(IFormCollection form, string key) =>
         bool.TryParse(form[key], out var value) ? value : null;
 
-    private static IResult? PizzaProblem(SavePizzaRequest request)
+    private static IResult? InvalidPizza(SavePizzaRequest request)
     {
         if (request.Sizes is not { Count: > 0 })
             return ApiErrors.BadRequest("Cadastre pelo menos 1 tamanho.", new ErrorDetail("Sizes", "Cadastre pelo menos 1 tamanho."));
@@ -294,10 +294,10 @@ public static class ProductEndpoints
         foreach (var (part, rows) in new[] { (PizzaPart.Flavor, request.Flavors), (PizzaPart.Edge, request.Edges), (PizzaPart.Crust, request.Crusts) })
         {
             var ids = Items((rows ?? []).Select(x => (x.Id, x.Name, x.Active)));
-            for (var r = 0; r < ids.Count; r++)
-                for (var z = 0; z < sizeIds.Count; z++)
-                    if (rows![r].Prices[z] is { } price)
-                        prices.Add(new PizzaPriceResponse(sizeIds[z], ids[r], part, price));
+            for (var row = 0; row < ids.Count; row++)
+                for (var size = 0; size < sizeIds.Count; size++)
+                    if (rows![row].Prices[size] is { } price)
+                        prices.Add(new PizzaPriceResponse(sizeIds[size], ids[row], part, price));
             parts.Add((part, ids));
         }
 

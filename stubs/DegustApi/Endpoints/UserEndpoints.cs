@@ -61,8 +61,8 @@ public static class UserEndpoints
                     UserName = request.UserName.Trim(),
                     Name = request.Name.Trim(),
                     PasswordHash = PasswordHasher.Hash(request.Password),
-                    TaxId = Blank(request.TaxId),
-                    Address = Blank(request.Address),
+                    TaxId = Text(request.TaxId),
+                    Address = Text(request.Address),
                     CreatedAt = clock.GetUtcNow(),
                 });
                 return true;
@@ -76,8 +76,8 @@ public static class UserEndpoints
                 throw Invalid("Não foi possível atualizar o usuário.", [new(nameof(ApplicationUserUpdateRequest.Name), Required)]);
             u.Name = request.Name.Trim();
             u.Active = request.Active;
-            u.TaxId = Blank(request.TaxId);
-            u.Address = Blank(request.Address);
+            u.TaxId = Text(request.TaxId);
+            u.Address = Text(request.Address);
             return true;
         }));
 
@@ -117,5 +117,5 @@ public static class UserEndpoints
     private static ValidationException Invalid(string message, List<ErrorDetail> errors) =>
         new(new ErrorResponse(errors.Count == 1 ? errors[0].Message : message, ErrorRespondCode.BAD_REQUEST, errors));
 
-    private static string? Blank(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
+    private static string? Text(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
 }

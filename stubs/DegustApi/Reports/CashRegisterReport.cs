@@ -1,5 +1,6 @@
 // Stand-in for the backend API, written for RalriVan: the cash register PDFs (one closing, and the
 // closed registers of a period).
+using RalriVan.Shared.Enums;
 using RalriVan.Shared.Models.CashRegister;
 using RalriVan.Shared.Rules;
 
@@ -16,7 +17,7 @@ public static class CashRegisterReport
         {
             pdf.Heading("Movimentações").Row("Descrição", "Tipo", "Valor", "Por", "Data");
             foreach (var m in c.Movements)
-                pdf.Row(m.Description, Kind(m.Type), PdfReport.Money(m.Amount), m.CreatedByName, When(m.CreatedAt));
+                pdf.Row(m.Description, CashMovementTypeNames.Of(m.Type), PdfReport.Money(m.Amount), m.CreatedByName, When(m.CreatedAt));
         }
         if (c.Sales.Count > 0)
         {
@@ -80,13 +81,6 @@ public static class CashRegisterReport
         : c.Difference is not { } diff || diff == 0 ? "Sem diferença"
         : diff > 0 ? "Sobra " + PdfReport.Money(diff)
         : "Falta " + PdfReport.Money(-diff);
-
-    private static string Kind(RalriVan.Shared.Enums.CashMovementType type) => type switch
-    {
-        RalriVan.Shared.Enums.CashMovementType.Supply => "Suprimento",
-        RalriVan.Shared.Enums.CashMovementType.Withdrawal => "Sangria",
-        _ => "Saída",
-    };
 
     /// <summary>A stored moment on the store's clock (Brazil).</summary>
     public static string When(DateTimeOffset at) => StoreRules.ToBrazil(at).ToString("dd/MM/yyyy HH:mm");

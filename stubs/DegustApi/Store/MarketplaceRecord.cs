@@ -32,7 +32,7 @@ public sealed class MarketplaceRecord
     public DateTimeOffset? Food99RefundApplyAt { get; set; }
     public DateTimeOffset? Food99CashConfirmedAt { get; set; }
 
-    public OrderResponse On(OrderResponse o) => o with
+    public OrderResponse ApplyTo(OrderResponse o) => o with
     {
         IFoodDisplayId = IFoodDisplayId,
         IFoodOrderType = IFoodOrderType,

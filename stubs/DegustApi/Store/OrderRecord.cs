@@ -104,7 +104,7 @@ public sealed class OrderRecord
             DeliveryCity = neighborhood?.City?.Name,
             CustomerName = CustomerName,
         };
-        return Marketplace?.On(response) ?? response;
+        return Marketplace?.ApplyTo(response) ?? response;
     }
 }
 

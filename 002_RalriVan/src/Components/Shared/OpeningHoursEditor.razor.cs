@@ -88,7 +88,7 @@ public class OpeningHoursEditor : ComponentBase
                 }
 
                 // Caps a day at three shifts. The add button disappears at the third one.
-                if (day.Shifts.Count < 3)
+                if (day.Shifts.Count < OpeningHoursRules.MaxShiftsPerDay)
                 {
                     AddShiftButton(builder, 44, day, "Turno");
                 }

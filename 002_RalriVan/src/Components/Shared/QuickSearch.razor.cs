@@ -10,7 +10,7 @@ using Microsoft.JSInterop;
 namespace RalriVan.Components.Shared
 {
     /// <summary>
-    /// Busca rápida: pesquisa tudo o que os botões do SideMenu
+    /// Busca rápida: pesquisa tudo o que os botões do NavMenu
     /// alcançam (telas + itens do submenu Gerenciar de cada grupo) e, no Cardápio,
     /// também os produtos do restaurante.
     /// </summary>
@@ -23,7 +23,7 @@ namespace RalriVan.Components.Shared
 
         private const int MaxProducts = 8;
 
-        // Mesmas páginas do SideMenu (grupos + itens dos submenus), montada uma única vez.
+        // Mesmas páginas do NavMenu (grupos + itens dos submenus), montada uma única vez.
         private static readonly List<Result> Pages = AppNavigation.Groups()
             .Append(AppNavigation.MenuShortcuts())
             .SelectMany(group => (group.Children ?? new()).Select(

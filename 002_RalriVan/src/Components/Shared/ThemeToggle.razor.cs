@@ -42,7 +42,7 @@ public class ThemeToggle : ComponentBase
         __builder.AddAttribute(3, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, ToggleAsync));
         __builder.AddAttribute(4, "title", "Alternar tema claro/escuro");
         __builder.OpenElement(5, "span");
-        __builder.AddAttribute(6, "class", (string)("e-icons " + (isDark ? "e-brightness" : "e-contrast")));
+        __builder.AddAttribute(6, "class", "e-icons " + (isDark ? "e-brightness" : "e-contrast"));
         __builder.AddAttribute(7, "aria-hidden", "true");
         __builder.CloseElement();
         __builder.CloseElement();

@@ -350,7 +350,7 @@ public class Food99Pricing : ComponentBase
         builder.OpenComponent<SfNumericTextBox<decimal>>(2);
         // Every margin entered here, default or exception, is limited to 0 through 200 percent.
         builder.AddComponentParameter(3, "Min", 0m);
-        builder.AddComponentParameter(4, "Max", 200m);
+        builder.AddComponentParameter(4, "Max", MarketplacePriceRules.MaxMarginPercent);
         builder.AddComponentParameter(5, "Format", "0.##");
         builder.AddComponentParameter(6, "ShowSpinButton", false);
         builder.AddComponentParameter(7, "Value", value);

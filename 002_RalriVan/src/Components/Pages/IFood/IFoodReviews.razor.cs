@@ -506,8 +506,7 @@ public class IFoodReviews : ComponentBase
         builder.AddAttribute(279, "class", "ifr-muted " + (outOfRange ? "ifr-bad" : ""));
         builder.AddAttribute(280, CssScope);
         builder.AddContent(281, AnswerLength);
-        // Literal display of the limit, matching AnswerMaxLength.
-        builder.AddContent(282, "/300");
+        builder.AddContent(282, "/" + IFoodReviewRules.AnswerMaxLength);
         builder.CloseElement();
 
         builder.OpenElement(284, "a");

@@ -441,7 +441,7 @@ public class IFoodStore : ComponentBase, IDisposable
     /// pulando a volta se houver uma operação em andamento ou se estiver sem conexão.</summary>
     private async Task AutoRefresh(CancellationToken cancellationToken)
     {
-        using var timer = new PeriodicTimer(TimeSpan.FromSeconds(30));
+        using var timer = new PeriodicTimer(TimeSpan.FromSeconds(IFoodStoreRules.StatusIntervalSeconds));
         try
         {
             while (await timer.WaitForNextTickAsync(cancellationToken))

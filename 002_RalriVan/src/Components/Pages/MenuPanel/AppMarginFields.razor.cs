@@ -45,7 +45,7 @@ public class AppMarginFields : ComponentBase
         builder.AddComponentParameter(12, "ValueChanged", EventCallback.Factory.Create<decimal>(this, MarginChanged));
         // Limits the margin to 0–200%; the box keeps typed values inside this range.
         builder.AddComponentParameter(13, "Min", 0m);
-        builder.AddComponentParameter(14, "Max", 200m);
+        builder.AddComponentParameter(14, "Max", RalriVan.Shared.Rules.MarketplacePriceRules.MaxMarginPercent);
         // Up to two decimal places, with no trailing zeros: 12.5 shows as "12.5", and 12 shows as
         // "12".
         builder.AddComponentParameter(15, "Format", "0.##");

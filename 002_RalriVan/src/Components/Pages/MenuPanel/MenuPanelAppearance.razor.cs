@@ -64,7 +64,7 @@ public class MenuPanelAppearance : ComponentBase, IDisposable
     private bool isSavingColor;
     private string primaryColor = DefaultColor;
     private string? coverUrl;
-    private decimal coverFocusX = 50, coverFocusY = 50, coverZoom = 1;
+    private decimal coverFocusX = MenuCoverRules.DefaultFocus, coverFocusY = MenuCoverRules.DefaultFocus, coverZoom = MenuCoverRules.DefaultZoom;
     private bool isSavingCover;
     private bool isSavingCoverFocus;
     private UpdateCompanyCoverFocusRequest? pendingCoverFocus;
@@ -603,9 +603,9 @@ public class MenuPanelAppearance : ComponentBase, IDisposable
     private void UseCover(CompanyResponse? company)
     {
         coverUrl = company?.CoverUrl;
-        coverFocusX = company?.CoverFocusX ?? 50;
-        coverFocusY = company?.CoverFocusY ?? 50;
-        coverZoom = company?.CoverZoom ?? 1;
+        coverFocusX = company?.CoverFocusX ?? MenuCoverRules.DefaultFocus;
+        coverFocusY = company?.CoverFocusY ?? MenuCoverRules.DefaultFocus;
+        coverZoom = company?.CoverZoom ?? MenuCoverRules.DefaultZoom;
     }
 
     private async Task LoadCategoriesAsync()

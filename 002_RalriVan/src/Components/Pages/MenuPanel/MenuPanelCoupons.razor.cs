@@ -335,7 +335,7 @@ public class MenuPanelCoupons : ComponentBase
         builder.OpenComponent<SfTextBox>(125);
         builder.AddComponentParameter(126, "Placeholder", "Ex.: BEMVINDO10");
         builder.AddComponentParameter(127, "CssClass", "cp-code-input");
-        builder.AddComponentParameter(128, "MaxLength", 30);
+        builder.AddComponentParameter(128, "MaxLength", CouponRules.CodeMaxLength);
         builder.AddComponentParameter(129, "Value", formCode);
         builder.AddComponentParameter(130, "ValueChanged", EventCallback.Factory.Create<string>(this, value => formCode = value));
         builder.AddComponentParameter(131, "ValueExpression", (Expression<Func<string>>)(() => formCode));

@@ -1080,7 +1080,7 @@ public partial class MenuPanelProducts : ComponentBase
                 return;
             }
 
-            // An empty ingredient list with TracksStock on switches the product to control by
+            // An empty ingredient list with TrackResale on switches the product to control by
             // unit.
             var result = await StockService.SaveProductStockAsync(
                 product.Id,

@@ -301,8 +301,8 @@ public partial class IFoodPricing : ComponentBase
     }
 
     /// <summary>
-    /// Feeds only the preview table. Pauses are left null because the preview reads them from the
-    /// local rows in PreviewLines.
+    /// Feeds the preview table and, with the pauses added, the baseline of a save that returns no
+    /// data. Pauses are left null because the preview reads them from the local rows in PreviewLines.
     /// </summary>
     private IFoodPricingResponse BuildRequestAsResponse() => new(
         MarginPercent: marginPercent,
